@@ -1,0 +1,8 @@
+namespace CYVARO.MisaRia.ParcelEditor
+{
+    public enum INTERACTION_MODE
+    {
+        SINGLE,
+        MULTIPLE
+    }
+}

@@ -1,0 +1,21 @@
+namespace CYVARO.MisaRia.ParcelEditor
+{
+    public enum MenuPanel
+    {
+        PARCEL,
+        INFOS,
+        CHARTS,
+        FILTERS,
+        ACTION = 10,
+    }
+
+    public enum InfoSubType
+    {
+        PARCEL
+    }
+
+    public enum ActionSubType
+    {
+        SINGULAR
+    }
+}

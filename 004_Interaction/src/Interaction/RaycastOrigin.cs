@@ -1,0 +1,9 @@
+namespace BrivaTec.Framework.Interaction
+{
+    public enum RaycastOrigin
+    {
+        None,
+        CameraCenter,
+        MousePointer
+    }
+}

@@ -1,0 +1,11 @@
+using System.ComponentModel;
+
+namespace BrivaTec.MisaRia.Common.Data
+{
+    public enum Zone
+    {
+        [Description("Plate")] Flat,
+        [Description("Humide")] Humid,
+        [Description("Pente")] Slope
+    }
+}

@@ -1,0 +1,59 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using UnityEngine;
+
+namespace BrivaTec.MisaRia.Common.Utilities
+{
+    /// <summary>
+    /// Converter for Vector3.
+    /// </summary>
+    public class Vector3Converter : JsonConverter
+    {
+        /// <summary>
+        /// If the type can be converted by this converter.
+        /// </summary>
+        /// <param name="objectType">Type to evaluate.</param>
+        /// <returns>True if can be converted.</returns>
+        public override bool CanConvert(Type objectType)
+        {
+            return objectType == typeof(Vector3);
+        }
+
+        /// <summary>
+        /// Deserializes the custom objects.
+        /// </summary>
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        {
+            var jsonArray = JArray.Load(reader);
+            if (jsonArray.Count != 3)
+            {
+                throw new JsonSerializationException("Array of length 3 expected.");
+            }
+
+            float x = jsonArray[0].ToObject<float>();
+            float y = jsonArray[1].ToObject<float>();
+            float z = jsonArray[2].ToObject<float>();
+
+            return new Vector3(x, y, z);
+        }
+
+        /// <summary>
+        /// Serializes Vector3.
+        /// </summary>
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+        {
+            Formatting formatting = writer.Formatting;
+            writer.Formatting = Formatting.None;
+
+            var vectorValue = (Vector3)value;
+            var jsonArray = new JArray();
+            jsonArray.Add(vectorValue.x);
+            jsonArray.Add(vectorValue.y);
+            jsonArray.Add(vectorValue.z);
+            jsonArray.WriteTo(writer);
+
+            writer.Formatting = formatting;
+        }
+    }
+}

@@ -1,0 +1,68 @@
+using Cysharp.Threading.Tasks;
+using Newtonsoft.Json;
+using System.Collections.Generic;
+using BrivaTec.Framework.LearningManagementSystemConnection;
+using UnityEngine;
+
+
+namespace BrivaTec.MisaRia.Common.Lms
+{
+
+    public class ScenarioRequester : MonoBehaviour{
+
+
+        /// <summary>
+        /// Represents a scenario list request.
+        /// </summary>
+        private struct ScenarioListRequest{
+            [JsonProperty("scenarii")]
+            public List<Scenario> Scenarios;
+        }
+
+        /// <summary>
+        /// Represents a scenario request.
+        /// </summary>
+        private struct ScenarioRequest{
+            [JsonProperty("scenario")]
+            public Scenario Scenario;
+        }
+
+        private struct ScenarioIdRequest{
+            [JsonProperty("scenario")]
+            public ScenarioId ScenarioId;
+        }
+
+        public static async UniTask<List<Scenario>> GetScenarioList(string token){
+            string scenarioString = await Requester.SendRequest(RequestMethod.GET, "/api/v1/scenarii", token);
+            return JsonConvert.DeserializeObject<ScenarioListRequest>(scenarioString).Scenarios;
+        }
+
+        public static async UniTask<Scenario> GetScenario(string token, int id){
+            string scenarioFileContent = await Requester.SendRequest(RequestMethod.GET, $"/api/v1/scenarii/{id}", token);
+            Scenario scenario = JsonConvert.DeserializeObject<ScenarioRequest>(scenarioFileContent).Scenario;
+            return scenario;
+        }
+        
+        public static async UniTask<int> CreateScenario(string token){
+            string scenarioFileContent = await Requester.SendRequest(RequestMethod.POST, "/api/v1/scenarii/create_id", token);
+            int createdScenarioId = JsonConvert.DeserializeObject<ScenarioIdRequest>(scenarioFileContent).ScenarioId.Id;;
+            return createdScenarioId;
+        }
+
+        public static async UniTask<Scenario> UpdateScenario(string token, string fileContent, Data.Scenario scenario){
+
+            var fileFormLine = new RequestFormLine("scenario[file]", fileContent, scenario.FileName);
+            var nameFormLine = new RequestFormLine("scenario[name]", scenario.Title);
+            var parcelAttributesFormLine = new RequestFormLine("scenario[parcel_attributes][id]", scenario.ParcelId.ToString());
+            
+            string scenarioFileContent = await Requester.SendRequest(RequestMethod.PATCH, $"/api/v1/scenarii/{scenario.Id}", token, fileFormLine, nameFormLine, parcelAttributesFormLine);
+            Scenario updatedScenario = JsonConvert.DeserializeObject<ScenarioRequest>(scenarioFileContent).Scenario;
+            return updatedScenario;
+        }
+
+        public static async UniTask<string> DownloadFile(string token, string url){
+            return await Requester.SendTextDownloadRequest(url, token);
+        }
+    }
+
+}

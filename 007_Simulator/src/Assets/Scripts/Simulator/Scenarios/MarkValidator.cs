@@ -1,0 +1,120 @@
+using System;
+using System.Linq;
+using BrivaTec.Framework.Core;
+using BrivaTec.Framework.ScenarioSystem;
+using BrivaTec.MisaRia.Common.Data;
+using BrivaTec.MisaRia.Simulator.Eden;
+using static BrivaTec.MisaRia.Simulator.Eden.EdenTypeTools;
+
+namespace BrivaTec.MisaRia.Simulator.Scenarios
+{
+    public class MarkValidator : IStepValidator
+    {
+        public Action OnValidate { get; set; }
+
+        private MarkTask _task;
+        private IMarker _marker;
+
+        public MarkValidator(MarkTask task)
+        {
+            _task = task;
+
+            _marker = DependencyService.GetService<IMarker>();
+        }
+
+        public void StartCheck()
+        {
+            switch(_task.MarkType)
+            {
+                case MarkType.Cut :
+                    _marker.OnCutMarkingChange += Check;
+                    Check(_marker.CurrentCutMarkingInfo);
+                    break;
+                case MarkType.Future :
+                    _marker.OnFutureMarkingChange += Check;
+                    Check(_marker.CurrentFutureMarkingInfo);
+                    break;
+            }
+        }
+
+        private void Check(MarkingInfo markingInfo)
+        {
+            switch(_task.MarkValidation)
+            {
+                case MarkValidation.MarkedCount:
+                {
+                        int nbMarked = 0;
+
+                        foreach (LAND_TAG zone in Enum.GetValues(typeof(LAND_TAG)))
+                        {
+                            if (_task.Zones.Contains(zone.ToScenarioZone()))
+                            {
+                                nbMarked += markingInfo.CountByZone[zone];
+                            }
+                        }
+
+                        if (nbMarked == _task.Stems)
+                            OnValidate();
+                        break;
+                    }
+                case MarkValidation.BasalArea:
+                    {
+                        float totalBasalArea = 0f;
+
+                        foreach (LAND_TAG zone in Enum.GetValues(typeof(LAND_TAG)))
+                        {
+                            if (_task.Zones.Contains(zone.ToScenarioZone()))
+                            {
+                                totalBasalArea += markingInfo.SurfaceByZone[zone];
+                            }
+                        }
+
+                        if (totalBasalArea >= _task.BasalArea)
+                            OnValidate();
+
+                        break;
+                    }
+
+                case MarkValidation.TotalVolume:
+                    {
+                        float totalVolume = 0f;
+
+                        foreach (LAND_TAG zone in Enum.GetValues(typeof(LAND_TAG)))
+                        {
+                            if (_task.Zones.Contains(zone.ToScenarioZone()))
+                            {
+                                totalVolume += markingInfo.VolumeByZone[zone];
+                            }
+                        }
+
+                        if (totalVolume >= _task.TotalVolume)
+                            OnValidate();
+
+                        break;
+                    }
+
+                case MarkValidation.AverageDiameter:
+                    {
+                        float totalDiameter = 0f;
+                        int zoneCount = 0;
+
+                        foreach (LAND_TAG zone in Enum.GetValues(typeof(LAND_TAG)))
+                        {
+                            if (_task.Zones.Contains(zone.ToScenarioZone()))
+                            {
+                                totalDiameter += markingInfo.AverageDiameterByZone[zone];
+                                zoneCount++;
+                            }
+                        }
+
+                        totalDiameter /= zoneCount;
+
+                        if (totalDiameter >= _task.AverageDiameter)
+                            OnValidate();
+
+                        break;
+                    }
+            }
+        }
+    }
+}

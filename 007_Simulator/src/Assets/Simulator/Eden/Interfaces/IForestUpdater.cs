@@ -1,0 +1,11 @@
+using System;
+
+namespace BrivaTec.MisaRia.Simulator.Eden
+{
+    public interface IForestUpdater
+    {
+        event Action<int> OnForestUpdate;
+
+        void UpdateForest(int numberOfYears);
+    }
+}

@@ -1,0 +1,7 @@
+namespace BrivaTec.MisaRia.Simulator.Terrain
+{
+    public interface ITerrainTextureProvider
+    {
+        TerrainLayerTextures GetTexture(string textureId);
+    }
+}

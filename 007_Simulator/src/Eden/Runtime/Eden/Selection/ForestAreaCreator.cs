@@ -1,0 +1,189 @@
+using BrivaTec.Framework.Core;
+using Unity.Jobs;
+using UnityEngine;
+
+namespace BrivaTec.MisaRia.Simulator.Eden
+{
+    public class ForestAreaCreator : IAreaCreator
+    {
+        private uint _currentId;
+
+        public Unity.Collections.NativeArray<Vector3> SelectedCells;
+
+        public AreaData CreateRectangleArea(float x, float z, float width, float height, float rotation, AreaSelectParameters areaSelectParameters, bool shouldCompact)
+        {
+            _currentId++;
+            var yRotation = Quaternion.Euler(0, rotation, 0);
+            var point1 = yRotation * new Vector3(width / 2, 0, height / 2);
+            var point2 = yRotation * new Vector3(width / 2, 0, -height / 2);
+            var point3 = yRotation * new Vector3(-width / 2, 0, -height / 2);
+            var point4 = yRotation * new Vector3(-width / 2, 0, height / 2);
+
+            EdenParcelManager.PositionLocation(x + point1.x, z + point1.z, out var point1Position1, out var point1Position2);
+            EdenParcelManager.PositionLocation(x + point2.x, z + point2.z, out var point2Position1, out var point2Position2);
+            EdenParcelManager.PositionLocation(x + point3.x, z + point3.z, out var point3Position1, out var point3Position2);
+            EdenParcelManager.PositionLocation(x + point4.x, z + point4.z, out var point4Position1, out var point4Position2);
+            EdenInterface.MapPokeQuad(EdenParcelManager.SelectionMap(), _currentId, point1Position1, point1Position2, point2Position1, point2Position2, point3Position1, point3Position2, point4Position1, point4Position2);
+
+            MarkEntities(areaSelectParameters, _currentId);
+
+            var startX = (uint)Mathf.Round(width * 2);
+            var startZ = (uint)Mathf.Round(height * 2);
+            if (areaSelectParameters.SelectSubVegetation || shouldCompact)
+            {
+                var job = new MapRectangleRegionSelectionJob()
+                {
+                    RemoveSubVegetation = areaSelectParameters.SelectSubVegetation,
+                    StartU = point3Position1,
+                    StartV = point3Position2,
+                    Width = startX,
+                    Rotation = -rotation * Mathf.Deg2Rad,
+                    CompactValue = shouldCompact ? 1f : -1f,
+                    DeCompactValue = shouldCompact ? 0f : -1f
+                };
+                var count = startX * startZ;
+                var batchCount = 256;
+                var handle = new JobHandle();
+                handle = job.Schedule((int)count, batchCount, handle);
+                handle.Complete();
+            }
+
+            if (shouldCompact)
+            {
+                DependencyService.GetService<IForestUpdater>().UpdateForest(0);
+            }
+
+            return new AreaData
+            {
+                Id = _currentId,
+                CenterX = point3Position1,
+                CenterY = point3Position2,
+                Dimension1 = startX,
+                Dimension2 = startZ,
+                IsRectangle = true,
+                DecompactOnDelete = shouldCompact,
+                Rotation = -rotation * Mathf.Deg2Rad
+            };
+        }
+
+        public AreaData CreateCircleArea(float x, float z, float radius, AreaSelectParameters areaSelectParameters, bool shouldCompact)
+        {
+            _currentId++;
+            EdenParcelManager.PositionLocation(x, z, out var startX, out var startZ);
+            EdenParcelManager.PositionLocation(radius, radius, out var dim1, out _);
+            EdenInterface.MapPokeCircle(EdenParcelManager.SelectionMap(), _currentId, startX, startZ, dim1);
+
+            MarkEntities(areaSelectParameters, _currentId);
+
+            if (areaSelectParameters.SelectSubVegetation || shouldCompact)
+            {
+                var job = new MapCircularRegionSelectionJob()
+                {
+                    RemoveSubVegetation = areaSelectParameters.SelectSubVegetation,
+                    CenterX = startX,
+                    CenterY = startZ,
+                    Radius = dim1,
+                    CompactValue = shouldCompact ? 1f : -1f,
+                    DeCompactValue = shouldCompact ? 0f : -1f
+                };
+                var count = 200 * 200;
+                var batchCount = 256;
+                var handle = new JobHandle();
+                handle = job.Schedule((int)count, batchCount, handle);
+                handle.Complete();
+            }
+
+            if (shouldCompact)
+            {
+                DependencyService.GetService<IForestUpdater>().UpdateForest(0);
+            }
+
+            return new AreaData
+            {
+                Id = _currentId,
+                CenterX = startX,
+                CenterY = startZ,
+                Dimension1 = dim1,
+                IsRectangle = false,
+                DecompactOnDelete = shouldCompact
+            };
+        }
+
+        private void MarkEntities(AreaSelectParameters areaSelectParameters, uint areaId)
+        {
+            if (areaSelectParameters.SelectTrees)
+            {
+                var markingType = EdenInterface.MarkTypeCut();
+                if(areaSelectParameters.SelectStumps)
+                {
+                    markingType = EdenInterface.MarkTypeFull();
+                }
+                else if(areaSelectParameters.SelectDeadTrees)
+                {
+                    markingType = EdenInterface.MarkTypeLog();
+                }
+                EdenParcelManager.MarkRegionTrees(areaId, markingType);
+            }
+
+            if (areaSelectParameters.SelectShrubs)
+            {
+                EdenParcelManager.MarkRegionShrubs(areaId, EdenInterface.MarkTypeCut());
+            }
+
+            if (areaSelectParameters.SelectStumps)
+            {
+                EdenParcelManager.MarkRegionStumps(areaId, EdenInterface.MarkTypeFull());
+            }
+
+            if (areaSelectParameters.SelectDeadTrees)
+            {
+                EdenParcelManager.MarkRegionGroundTrunks(areaId, EdenInterface.MarkTypeFull());
+            }
+        }
+
+        public void DeleteArea(AreaData areaData)
+        {
+            EdenInterface.MapUnset(EdenParcelManager.SelectionMap(), areaData.Id);
+
+            JobHandle handle;
+            if (areaData.IsRectangle)
+            {
+                var job = new MapRectangleRegionSelectionJob()
+                {
+                    RemoveSubVegetation = false,
+                    StartU = areaData.CenterX,
+                    StartV = areaData.CenterY,
+                    Width = areaData.Dimension1,
+                    CompactValue = 0f,
+                    DeCompactValue = .1f,
+                    Rotation = areaData.Rotation
+                };
+                var count = areaData.Dimension1 * areaData.Dimension2;
+                var batchCount = 256;
+                handle = new JobHandle();
+                handle = job.Schedule((int)count, batchCount, handle);
+                handle.Complete();
+            }
+            else
+            {
+                var job = new MapCircularRegionSelectionJob()
+                {
+                    RemoveSubVegetation = false,
+                    CenterX = areaData.CenterX,
+                    CenterY = areaData.CenterY,
+                    Radius = areaData.Dimension1,
+                    CompactValue = 0f,
+                    DeCompactValue = .1f
+                };
+                var count = 200 * 200;
+                var batchCount = 256;
+                handle = new JobHandle();
+                handle = job.Schedule((int)count, batchCount, handle);
+                handle.Complete();
+            }
+        }
+
+        public System.Collections.Generic.List<Rect> DefinedAreas { get; } = new System.Collections.Generic.List<Rect>();
+        public System.Collections.Generic.List<(Vector2, float)> DefinedCircles { get; } = new System.Collections.Generic.List<(Vector2, float)>();
+    }
+}

@@ -1,0 +1,10 @@
+namespace BrivaTec.MisaRia.Simulator.Auth
+{
+    public enum LoginStatus
+    {
+        Success,
+        Denied,
+        NetworkError,
+        ParseError
+    }
+}

@@ -1,0 +1,9 @@
+namespace BrivaTec.MisaRia.Utilities
+{
+    public enum CullingType
+    {
+        None,
+        Frustum,
+        All
+    }
+}

@@ -1,0 +1,7 @@
+namespace BrivaTec.MisaRia.Utilities
+{
+    public interface ICullingActivator
+    {
+        public CullingType CullingType { get; set; }
+    }
+}

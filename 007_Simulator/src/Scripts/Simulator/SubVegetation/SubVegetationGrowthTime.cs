@@ -1,0 +1,8 @@
+namespace BrivaTec.MisaRia.Simulator.SubVegetation
+{
+    public enum GrowthStage
+    {
+        FirstStage = 0,
+        SecondStage
+    }
+}

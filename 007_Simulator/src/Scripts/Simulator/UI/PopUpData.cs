@@ -1,0 +1,10 @@
+namespace BrivaTec.MisaRia.Simulator.UI
+{
+    public enum PopUpType
+    {
+        None,
+        Information,
+        Notification,
+        Choice
+    }
+}

@@ -1,0 +1,90 @@
+using BrivaTec.Framework.Core;
+using BrivaTec.Framework.ScenarioSystem;
+using BrivaTec.MisaRia.Common.Data;
+using System;
+using UnityEngine;
+using UnityEngine.Events;
+using BrivaTec.MisaRia.Simulator.Tools;
+using BrivaTec.MisaRia.Simulator.Interactions;
+using static BrivaTec.MisaRia.Simulator.UI.PrincipalMenu;
+using BrivaTec.MisaRia.Simulator.UI;
+using BrivaTec.MisaRia.Simulator.PathSystem;
+using BrivaTec.Framework.Settings;
+
+namespace BrivaTec.MisaRia.Simulator.Scenarios
+{
+    public class InstructionStartScenarioStep : IScenarioStep
+    {
+        private PopUpManager _popUpManager;
+        private ActionMenu _actionMenu;
+        private Timeline _timeline;
+        private PrincipalMenu _principalMenu;
+
+        private InstructionActivity _instructionActivity;
+
+        public InstructionStartScenarioStep(InstructionActivity instructionActivity)
+        {
+            _popUpManager = DependencyService.GetService<PopUpManager>();
+            _actionMenu = DependencyService.GetService<ActionMenu>();
+            _timeline = DependencyService.GetService<Timeline>();
+            _principalMenu = DependencyService.GetService<PrincipalMenu>();
+            _instructionActivity = instructionActivity;
+            OnStepStart = new UnityEvent();
+            OnStepValidate = new UnityEvent();
+            PopUpData popUpData = new PopUpData(PopUpType.Notification, instructionActivity.Title, instructionActivity.Statement);
+            popUpData.CloseButtons.Add("Close");
+            popUpData.CloseButtons.Add("Understood");
+            popUpData.ButtonActions["Close"] = () =>
+            {
+                OnStepValidate.Invoke();
+            };
+            popUpData.ButtonActions["Understood"] = () =>
+            {
+                OnStepValidate.Invoke();
+            };
+            _popUpManager.Register(this, popUpData);
+        }
+        public string ID { get; set; }
+
+        public int StepIndex { get; set; }
+
+        public bool IsValidated { get; set; }
+
+        public void StartStep()
+        {
+            _actionMenu.EnableInteraction(Interaction.MultipleSelect, _instructionActivity.EnabledActions.Contains(EnabledAction.Selection));
+            _actionMenu.EnableInteraction(Interaction.MarkForCut, _instructionActivity.EnabledActions.Contains(EnabledAction.MarkForCut));
+            _actionMenu.EnableInteraction(Interaction.MarkForLog, _instructionActivity.EnabledActions.Contains(EnabledAction.MarkForSave));
+            _actionMenu.EnableInteraction(Interaction.MarkForFuture, _instructionActivity.EnabledActions.Contains(EnabledAction.MarkForWood));
+            _actionMenu.EnableInteraction(Interaction.MarkZone, _instructionActivity.EnabledActions.Contains(EnabledAction.MarkZone));
+            _actionMenu.EnableInteraction(Interaction.Unmark, _instructionActivity.EnabledActions.Contains(EnabledAction.MarkForCut)
+                                                           || _instructionActivity.EnabledActions.Contains(EnabledAction.MarkForSave)
+                                                           || _instructionActivity.EnabledActions.Contains(EnabledAction.MarkForWood)
+                                                           || _instructionActivity.EnabledActions.Contains(EnabledAction.MarkZone));
+            _actionMenu.EnableInteraction(Interaction.CutBranch, _instructionActivity.EnabledActions.Contains(EnabledAction.Saw));
+            _actionMenu.EnableInteraction(Interaction.CutTree, _instructionActivity.EnabledActions.Contains(EnabledAction.Saw));
+            _actionMenu.EnableInteraction(Interaction.MeasureLine, _instructionActivity.EnabledActions.Contains(EnabledAction.MeasureLine));
+            _actionMenu.EnableInteraction(Interaction.MeasureCircle, _instructionActivity.EnabledActions.Contains(EnabledAction.MeasureCircle));
+            _actionMenu.EnableInteraction(Interaction.EquipmentCreation, _instructionActivity.EnabledActions.Contains(EnabledAction.Equipment));
+            _actionMenu.EnableInteraction(Interaction.PlantSingle, _instructionActivity.EnabledActions.Contains(EnabledAction.PlantSingle));
+            _actionMenu.EnableInteraction(Interaction.PlantLine, _instructionActivity.EnabledActions.Contains(EnabledAction.PlantLine));
+            _actionMenu.EnableInteraction(Interaction.PlantArea, _instructionActivity.EnabledActions.Contains(EnabledAction.PlantArea));
+            _actionMenu.EnableInteraction(Interaction.AreaCreation, _instructionActivity.EnabledActions.Contains(EnabledAction.Fence));
+
+            _timeline.Enable(_instructionActivity.EnabledActions.Contains(EnabledAction.Time));
+
+            _principalMenu.EnableInformationSubPanel(InformationSubPanel.Inventory, _instructionActivity.EnabledMenus.Contains(EnabledMenu.Inventory));
+            _principalMenu.EnableInformationSubPanel(InformationSubPanel.Mark, _instructionActivity.EnabledMenus.Contains(EnabledMenu.Mark));
+            _principalMenu.EnableSubPanel(SubPanel.HistoIBP, _instructionActivity.EnabledMenus.Contains(EnabledMenu.Histogram));
+            _principalMenu.EnableSubPanel(SubPanel.Filter, _instructionActivity.EnabledMenus.Contains(EnabledMenu.Filters));
+
+            _popUpManager.ShowNext(this);
+        }
+
+        public UnityEvent OnStepStart { get; set; }
+
+        public UnityEvent OnStepValidate { get; set; }
+
+        public IStepValidator StepValidator { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+using BrivaTec.Framework.Interaction;
+using BrivaTec.MisaRia.Simulator.Interactions;
+using UnityEngine;
+
+namespace BrivaTec.MisaRia.Simulator.Terrain
+{
+    public class TerrainInteraction : MonoBehaviour
+    {
+        
+        private InteractionManager _interactionManager;
+        private void Start()
+        {
+            _interactionManager = InteractionManager.Instance;
+            GetComponent<RaycastInteractiveItem>().OnClickEnd.AddListener((v3) => { _interactionManager.Interact((Vector3)v3); });
+        }
+    }
+}
