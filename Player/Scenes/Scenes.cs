@@ -1,0 +1,14 @@
+using UnityEngine;
+
+namespace MisaRia.Player
+{
+    /// <summary>The scenes of the programs, by the name that SceneManager.LoadScene and the command line use.</summary>
+    public static class Scenes
+    {
+        public static void RegisterAll()
+        {
+            EngineLoop.RegisterScene("Splash", SplashScene.Build);
+            EngineLoop.RegisterScene("LoginMenu", () => { });
+        }
+    }
+}

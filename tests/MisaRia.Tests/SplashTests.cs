@@ -1,0 +1,31 @@
+using Xunit;
+
+namespace MisaRia.Tests
+{
+    public class SplashTests
+    {
+        [Fact]
+        public void SplashShowsTheJpegThenTheLoginMenu()
+        {
+            using var player = new TestPlayer("Splash");
+
+            Assert.Contains("SplashImage [raw image: texture 64x36", player.Run("show Canvas"));
+            Assert.Contains(player.Logs, l => l.StartsWith("[Log] [SV-1] Splash loaded from: "));
+
+            player.Run("wait 1.2");
+            player.Run("key Space");
+            player.Run("wait 1");
+            Assert.Equal("LoginMenu", player.Run("scene"));
+        }
+
+        [Fact]
+        public void WithoutJpegTheSplashWarnsAndGoesOn()
+        {
+            using var player = new TestPlayer("Splash", withRunFiles: false);
+
+            Assert.Contains(player.Logs, l => l.StartsWith("[Warning] [SV-1] No splash JPEG found"));
+            player.Run("wait 5");
+            Assert.Equal("LoginMenu", player.Run("scene"));
+        }
+    }
+}
