@@ -25,7 +25,7 @@ namespace UnityEngine
 
         public static void LogException(Exception exception) => Write(LogType.Exception, exception);
 
-        public static void DrawLine(Vector3 start, Vector3 end, Color color)
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f)
         {
         }
 

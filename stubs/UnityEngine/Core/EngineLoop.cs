@@ -58,6 +58,9 @@ namespace UnityEngine
 
         public static void EndWork() => Interlocked.Decrement(ref _busy);
 
+        /// <summary>Runs an action on the main thread at the next frame.</summary>
+        internal static void Post(Action action) => _context.Post(_ => action(), null);
+
         #region Registry
 
         internal static void RegisterRoot(GameObject go)

@@ -11,7 +11,7 @@ namespace UnityEngine.SceneManagement
 
         public string name { get; }
 
-        public bool IsValid() => name != null;
+        public GameObject[] GetRootGameObjects() => System.Linq.Enumerable.ToArray(EngineLoop.Roots());
 
         public static bool operator ==(Scene a, Scene b) => a.name == b.name;
 

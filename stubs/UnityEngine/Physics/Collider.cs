@@ -1,7 +1,138 @@
-// Stand-in for UnityEngine.Collider: world bounds that Physics queries test.
+// Stand-in for UnityEngine's colliders: shapes in their transform's space that the Physics
+// queries test (rays are tested in the collider's local space; capsules and meshes by their box).
+using System;
+
 namespace UnityEngine
 {
     public class Collider : Component
     {
+        public bool enabled { get; set; } = true;
+
+        public bool isTrigger { get; set; }
+
+        /// <summary>The shape's box in local space: center and size.</summary>
+        internal virtual Bounds LocalBox => new Bounds(Vector3.zero, Vector3.zero);
+
+        public Bounds bounds
+        {
+            get
+            {
+                var box = LocalBox;
+                var world = new Bounds(transform.TransformPoint(box.center), Vector3.zero);
+                for (int i = 0; i < 8; i++)
+                {
+                    var corner = box.center + Vector3.Scale(box.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1));
+                    world.Encapsulate(transform.TransformPoint(corner));
+                }
+                return world;
+            }
+        }
+
+        /// <summary>Where a ray first meets the shape, if within maxDistance.</summary>
+        internal virtual bool Raycast(Ray ray, float maxDistance, out RaycastHit hit)
+        {
+            hit = default;
+            var toLocal = transform.worldToLocalMatrix;
+            var localOrigin = toLocal.MultiplyPoint3x4(ray.origin);
+            var localDirection = toLocal.MultiplyVector(ray.direction);
+            float scale = localDirection.magnitude;
+            if (scale == 0f || !LocalBox.IntersectRay(new Ray(localOrigin, localDirection), out float localDistance))
+            {
+                return false;
+            }
+            float distance = localDistance / scale;
+            if (distance > maxDistance)
+            {
+                return false;
+            }
+            var point = ray.GetPoint(distance);
+            hit = new RaycastHit(this, point, BoxNormal(toLocal.MultiplyPoint3x4(point)), distance);
+            return true;
+        }
+
+        private Vector3 BoxNormal(Vector3 localPoint)
+        {
+            var box = LocalBox;
+            var d = localPoint - box.center;
+            var n = Vector3.zero;
+            float best = float.MaxValue;
+            for (int i = 0; i < 3; i++)
+            {
+                float gap = Math.Abs(Math.Abs(d[i]) - box.extents[i]);
+                if (gap < best)
+                {
+                    best = gap;
+                    n = Vector3.zero;
+                    n[i] = Math.Sign(d[i]);
+                }
+            }
+            return transform.TransformDirection(n).normalized;
+        }
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 center { get; set; }
+
+        public Vector3 size { get; set; } = Vector3.one;
+
+        internal override Bounds LocalBox => new Bounds(center, size);
+    }
+
+    public class SphereCollider : Collider
+    {
+        public Vector3 center { get; set; }
+
+        public float radius { get; set; } = 0.5f;
+
+        internal override Bounds LocalBox => new Bounds(center, Vector3.one * radius * 2f);
+    }
+
+    public class CapsuleCollider : Collider
+    {
+        public Vector3 center { get; set; }
+
+        public float radius { get; set; } = 0.5f;
+
+        public float height { get; set; } = 2f;
+
+        public int direction { get; set; } = 1;
+
+        internal override Bounds LocalBox
+        {
+            get
+            {
+                var size = Vector3.one * radius * 2f;
+                size[direction] = Math.Max(height, radius * 2f);
+                return new Bounds(center, size);
+            }
+        }
+    }
+
+    public class MeshCollider : Collider
+    {
+        public Mesh sharedMesh { get; set; }
+        
+    }
+
+    public struct RaycastHit
+    {
+        internal RaycastHit(Collider collider, Vector3 point, Vector3 normal, float distance)
+        {
+            this.collider = collider;
+            this.point = point;
+            this.normal = normal;
+            this.distance = distance;
+        }
+
+        public Collider collider { get; }
+
+        public Vector3 point { get; }
+
+        public Vector3 normal { get; }
+
+        public float distance { get; }
+
+        public Transform transform => collider != null ? collider.transform : null;
     }
 }

@@ -13,6 +13,8 @@ namespace UnityEngine
         public static Camera main => EngineLoop.FindObjects(typeof(Camera), false).Cast<Camera>()
             .FirstOrDefault(c => c.CompareTag("MainCamera"));
 
+        public static Camera current => main;
+
         public float fieldOfView { get; set; } = 60f;
 
         public bool orthographic { get; set; }
