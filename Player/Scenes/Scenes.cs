@@ -9,6 +9,7 @@ namespace MisaRia.Player
         {
             EngineLoop.RegisterScene("Splash", SplashScene.Build);
             EngineLoop.RegisterScene("LoginMenu", () => { });
+            EngineLoop.RegisterScene("TestNewEden", TestNewEdenScene.Build);
         }
     }
 }

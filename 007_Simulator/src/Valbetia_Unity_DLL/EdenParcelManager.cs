@@ -448,7 +448,7 @@ namespace BrivaTec.MisaRia.Simulator.Eden
                     return "hornbeam";
                 case TreeSpecies.Ash:
                     return "ash";
-                case TreeSpecies.Lime:
+                case TreeSpecies.Linden:
                     return "tilia";
                 case TreeSpecies.Elm:
                     return "elm";
@@ -477,7 +477,7 @@ namespace BrivaTec.MisaRia.Simulator.Eden
                 case "ash":
                     return TreeSpecies.Ash;
                 case "tilia":
-                    return TreeSpecies.Lime;
+                    return TreeSpecies.Linden;
                 case "elm":
                     return TreeSpecies.Elm;
                 case "maple":
@@ -497,7 +497,7 @@ namespace BrivaTec.MisaRia.Simulator.Eden
             {
                 case ShrubSpecies.Hawthorn:
                     return "hawthorn";
-                case ShrubSpecies.Hazel:
+                case ShrubSpecies.FlatHazel:
                     return "hazel";
                 case ShrubSpecies.Holly:
                     return "holly";
@@ -524,7 +524,7 @@ namespace BrivaTec.MisaRia.Simulator.Eden
                 default:
                     return ShrubSpecies.Hawthorn;
                 case "hazel":
-                    return ShrubSpecies.Hazel;
+                    return ShrubSpecies.FlatHazel;
                 case "holly":
                     return ShrubSpecies.Holly;
                 case "ash-willow":

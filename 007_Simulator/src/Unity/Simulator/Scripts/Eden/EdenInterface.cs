@@ -22,6 +22,16 @@ namespace BrivaTec.MisaRia.Simulator.Eden
 
         #region Entity
 
+        /// <summary>
+        /// Dimensions of an entity's position (EntityPosCoord): Z is the elevation.
+        /// </summary>
+        public enum PositionProperty
+        {
+            X = 0,
+            Y = 1,
+            Z = 2
+        }
+
         [DllImport("Forest.dll", EntryPoint = "NodeId", CallingConvention = CallingConvention.Cdecl)]
         public static extern int NodeId(IntPtr node);
 
@@ -446,6 +456,9 @@ namespace BrivaTec.MisaRia.Simulator.Eden
 
         [DllImport("Forest.dll", EntryPoint = "TreeSpeciesSetHeightGrowth", CallingConvention = CallingConvention.Cdecl)]
         public static extern bool TreeSpeciesSetHeightGrowth(IntPtr species, int i, int age, float mpy);
+
+        [DllImport("Forest.dll", EntryPoint = "NumHeightGrowthPoint", CallingConvention = CallingConvention.Cdecl)]
+        public static extern int NumHeightGrowthPoint();
 
         [DllImport("Forest.dll", EntryPoint = "TreeSpeciesLandTypeAdaptation", CallingConvention = CallingConvention.Cdecl)]
         public static extern float TreeSpeciesLandTypeAdaptation(IntPtr species, uint landtype);
