@@ -3,7 +3,6 @@ using BrivaTec.Framework.ScenarioSystem;
 using BrivaTec.Framework.Settings;
 using BrivaTec.MisaRia.Common.Data;
 using BrivaTec.MisaRia.Simulator.Interactions;
-using BrivaTec.MisaRia.Simulator.PathSystem;
 using BrivaTec.MisaRia.Simulator.Saves;
 using BrivaTec.MisaRia.Simulator.UI;
 using TMPro;

@@ -4,11 +4,9 @@ using BrivaTec.MisaRia.Common.Data;
 using System;
 using UnityEngine;
 using UnityEngine.Events;
-using BrivaTec.MisaRia.Simulator.Tools;
 using BrivaTec.MisaRia.Simulator.Interactions;
 using static BrivaTec.MisaRia.Simulator.UI.PrincipalMenu;
 using BrivaTec.MisaRia.Simulator.UI;
-using BrivaTec.MisaRia.Simulator.PathSystem;
 using BrivaTec.Framework.Settings;
 
 namespace BrivaTec.MisaRia.Simulator.Scenarios

@@ -3,7 +3,6 @@ using BrivaTec.Framework.ScenarioSystem;
 using BrivaTec.MisaRia.Common.Data;
 using UnityEngine;
 using UnityEngine.Events;
-using BrivaTec.MisaRia.Simulator.Tools;
 using BrivaTec.MisaRia.Simulator.Interactions;
 using TMPro;
 using UnityEngine.UI;

@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using BrivaTec.MisaRia.Simulator.Equipments;
 using BrivaTec.MisaRia.Simulator.ForestEntities;
-using BrivaTec.MisaRia.Common.ResourceSystem;
 using Newtonsoft.Json;
 
 namespace BrivaTec.MisaRia.Simulator.Scenarios

@@ -6,7 +6,6 @@ using BrivaTec.MisaRia.Simulator.Eden;
 using BrivaTec.MisaRia.Common.Data;
 using BrivaTec.Framework.Core.ClassExtension;
 using BrivaTec.MisaRia.Simulator.SubVegetation;
-using BrivaTec.MisaRia.Common.Constant;
 
 namespace CYVARO.MisaRia.ParcelEditor
 {

@@ -1,4 +1,3 @@
-using Common.Logging;
 using Cysharp.Threading.Tasks;
 using Sirenix.OdinInspector;
 using BrivaTec.Framework.Core;

@@ -6,7 +6,6 @@ using BrivaTec.MisaRia.Simulator.Session;
 using BrivaTec.MisaRia.Simulator.Trees;
 using BrivaTec.Framework.Core;
 using UnityEngine;
-using BrivaTec.MisaRia.Simulator.Eden.Data;
 
 namespace BrivaTec.MisaRia.Simulator.Initializers
 {

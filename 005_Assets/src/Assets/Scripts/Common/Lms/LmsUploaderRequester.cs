@@ -16,7 +16,7 @@ namespace BrivaTec.MisaRia.Common.Lms
     {
         public static async UniTask<List<Course>> GetCourseList(string token)
         {
-                var response = await Requester.SendRequest(RequestMethod.Get, "/api/v1/trainings", token);
+                var response = await Requester.SendRequest(RequestMethod.GET, "/api/v1/trainings", token);
 
                 CourseListRequest courseListRequest = JsonConvert.DeserializeObject<CourseListRequest>(response);
 
@@ -26,7 +26,7 @@ namespace BrivaTec.MisaRia.Common.Lms
         public static async UniTask<Course> GetCourse(string token, int id)
         {
 
-                var response = await Requester.SendRequest(RequestMethod.Get, $"/api/v1/trainings/{id}", token);
+                var response = await Requester.SendRequest(RequestMethod.GET, $"/api/v1/trainings/{id}", token);
 
                 CourseRequest courseRequest = JsonConvert.DeserializeObject<CourseRequest>(response);
 

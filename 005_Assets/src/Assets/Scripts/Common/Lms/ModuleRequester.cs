@@ -10,7 +10,7 @@ namespace BrivaTec.MisaRia.Common.Lms
     {
         public static async UniTask<List<Module>> GetModuleList(string token)
         {
-            var response = await Requester.SendRequest(RequestMethod.Get, "/api/v1/reference_modules", token);
+            var response = await Requester.SendRequest(RequestMethod.GET, "/api/v1/reference_modules", token);
 
             ModuleListRequest courseListRequest = JsonConvert.DeserializeObject<ModuleListRequest>(response);
 
@@ -19,7 +19,7 @@ namespace BrivaTec.MisaRia.Common.Lms
 
         public static async UniTask<Module> GetModule(string token, int id)
         {
-            var response = await Requester.SendRequest(RequestMethod.Get, $"/api/v1/reference_modules/{id}", token);
+            var response = await Requester.SendRequest(RequestMethod.GET, $"/api/v1/reference_modules/{id}", token);
 
             ModuleRequest moduleRequest = JsonConvert.DeserializeObject<ModuleRequest>(response);
 

@@ -1,5 +1,5 @@
 using UnityEngine;
-using EdenTypeTools;
+using static BrivaTec.MisaRia.Simulator.Eden.EdenTypeTools;
 
 namespace BrivaTec.MisaRia.Simulator.Eden
 {

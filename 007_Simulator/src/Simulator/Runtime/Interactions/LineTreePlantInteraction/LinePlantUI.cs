@@ -1,7 +1,6 @@
 using System.Globalization;
 using System.Text;
 using BrivaTec.Framework.Core;
-using BrivaTec.MisaRia.Common.ConfigData;
 using BrivaTec.MisaRia.Common.Data;
 using BrivaTec.MisaRia.Simulator.Cameras;
 using BrivaTec.MisaRia.Simulator.Filters;

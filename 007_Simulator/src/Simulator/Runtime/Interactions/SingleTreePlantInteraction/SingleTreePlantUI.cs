@@ -1,5 +1,4 @@
 using BrivaTec.Framework.Core;
-using BrivaTec.MisaRia.Common.ConfigData;
 using BrivaTec.MisaRia.Common.Data;
 using BrivaTec.MisaRia.Simulator.Filters;
 using BrivaTec.MisaRia.Simulator.Trees;

@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;
 using Cysharp.Threading.Tasks;
+using BrivaTec.Framework.Settings;
 
 namespace BrivaTec.MisaRia.Simulator.Auth
 {
@@ -11,7 +12,6 @@ namespace BrivaTec.MisaRia.Simulator.Auth
     /// </summary>
     public static class AuthService
     {
-        private const string LoginUrl = "https://auth.example/api/v2-login.php";
 
         public static async UniTask<LoginResult> LoginAsync(string email, string password, string appVersion)
         {
@@ -21,7 +21,7 @@ namespace BrivaTec.MisaRia.Simulator.Auth
             form.AddField("password", password);
             form.AddField("app_version", appVersion);
 
-            using var request = UnityWebRequest.Post(LoginUrl, form);
+            using var request = UnityWebRequest.Post(ConnectionSettings.Read().LoginUrl, form);
 
             try
             {

@@ -1,7 +1,5 @@
 using BrivaTec.Framework.Core;
 using BrivaTec.MisaRia.Common.Data;
-using BrivaTec.MisaRia.Simulator.MarkingHammer;
-using BrivaTec.MisaRia.Simulator.Seedlings;
 using BrivaTec.MisaRia.Simulator.Trees;
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using BrivaTec.Framework.Core;
 using BrivaTec.MisaRia.Simulator.ForestEntities;
-using BrivaTec.MisaRia.Simulator.MarkingHammer;
 using BrivaTec.MisaRia.Simulator.Trees;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using BrivaTec.MisaRia.Simulator.Seedlings;
 using BrivaTec.MisaRia.Simulator.Trees;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using BrivaTec.MisaRia.Common.Data;
 using Color = UnityEngine.Color;
 using UnityEngine.Events;
 using BrivaTec.Framework.Core.ClassExtension;
-using BrivaTec.Framework.Core.PlatformExtension;
 
 namespace BrivaTec.MisaRia.ScenarioEditor.Cards
 {

@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using SimpleFileBrowser;
 using CYVARO.MisaRia.ParcelEditor;
 using System.IO;
-using Simulator;
 
 namespace CYVARO.MisaRia.ParcelEditor
 {

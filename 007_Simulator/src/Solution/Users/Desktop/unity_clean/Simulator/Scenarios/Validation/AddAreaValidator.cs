@@ -4,7 +4,6 @@ using BrivaTec.Framework.ScenarioSystem;
 using BrivaTec.MisaRia.Common.Data;
 using BrivaTec.MisaRia.Simulator.Equipments;
 using BrivaTec.MisaRia.Simulator.Interactions;
-using BrivaTec.MisaRia.Simulator.Tools;
 using UnityEngine;
 
 namespace BrivaTec.MisaRia.Simulator.Scenarios
