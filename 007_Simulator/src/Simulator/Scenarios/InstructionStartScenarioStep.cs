@@ -50,30 +50,30 @@ namespace BrivaTec.MisaRia.Simulator.Scenarios
 
         public void StartStep()
         {
-            _actionMenu.EnableInteraction(Interaction.MultipleSelect, _instructionActivity.EnabledActions.Contains(EnabledAction.Selection));
-            _actionMenu.EnableInteraction(Interaction.MarkForCut, _instructionActivity.EnabledActions.Contains(EnabledAction.MarkForCut));
-            _actionMenu.EnableInteraction(Interaction.MarkForLog, _instructionActivity.EnabledActions.Contains(EnabledAction.MarkForSave));
-            _actionMenu.EnableInteraction(Interaction.MarkForFuture, _instructionActivity.EnabledActions.Contains(EnabledAction.MarkForWood));
-            _actionMenu.EnableInteraction(Interaction.MarkZone, _instructionActivity.EnabledActions.Contains(EnabledAction.MarkZone));
-            _actionMenu.EnableInteraction(Interaction.Unmark, _instructionActivity.EnabledActions.Contains(EnabledAction.MarkForCut)
-                                                           || _instructionActivity.EnabledActions.Contains(EnabledAction.MarkForSave)
-                                                           || _instructionActivity.EnabledActions.Contains(EnabledAction.MarkForWood)
-                                                           || _instructionActivity.EnabledActions.Contains(EnabledAction.MarkZone));
-            _actionMenu.EnableInteraction(Interaction.CutBranch, _instructionActivity.EnabledActions.Contains(EnabledAction.Saw));
-            _actionMenu.EnableInteraction(Interaction.CutTree, _instructionActivity.EnabledActions.Contains(EnabledAction.Saw));
-            _actionMenu.EnableInteraction(Interaction.MeasureLine, _instructionActivity.EnabledActions.Contains(EnabledAction.MeasureLine));
-            _actionMenu.EnableInteraction(Interaction.MeasureCircle, _instructionActivity.EnabledActions.Contains(EnabledAction.MeasureCircle));
-            _actionMenu.EnableInteraction(Interaction.EquipmentCreation, _instructionActivity.EnabledActions.Contains(EnabledAction.Equipment));
-            _actionMenu.EnableInteraction(Interaction.PlantSingle, _instructionActivity.EnabledActions.Contains(EnabledAction.PlantSingle));
-            _actionMenu.EnableInteraction(Interaction.PlantLine, _instructionActivity.EnabledActions.Contains(EnabledAction.PlantLine));
-            _actionMenu.EnableInteraction(Interaction.PlantArea, _instructionActivity.EnabledActions.Contains(EnabledAction.PlantArea));
-            _actionMenu.EnableInteraction(Interaction.AreaCreation, _instructionActivity.EnabledActions.Contains(EnabledAction.Fence));
+            _actionMenu.EnableInteraction(Interaction.MultipleSelect, _instructionActivity.EnabledActions.Contains(EnabledAction.MultipleSelect));
+            _actionMenu.EnableInteraction(Interaction.MarkForCut, _instructionActivity.EnabledActions.Contains(EnabledAction.CutMark));
+            _actionMenu.EnableInteraction(Interaction.MarkForLog, _instructionActivity.EnabledActions.Contains(EnabledAction.LogMark));
+            _actionMenu.EnableInteraction(Interaction.MarkForFuture, _instructionActivity.EnabledActions.Contains(EnabledAction.FutureMark));
+            _actionMenu.EnableInteraction(Interaction.MarkZone, _instructionActivity.EnabledActions.Contains(EnabledAction.ZoneMark));
+            _actionMenu.EnableInteraction(Interaction.Unmark, _instructionActivity.EnabledActions.Contains(EnabledAction.CutMark)
+                                                           || _instructionActivity.EnabledActions.Contains(EnabledAction.LogMark)
+                                                           || _instructionActivity.EnabledActions.Contains(EnabledAction.FutureMark)
+                                                           || _instructionActivity.EnabledActions.Contains(EnabledAction.ZoneMark));
+            _actionMenu.EnableInteraction(Interaction.CutBranch, _instructionActivity.EnabledActions.Contains(EnabledAction.Cut));
+            _actionMenu.EnableInteraction(Interaction.CutTree, _instructionActivity.EnabledActions.Contains(EnabledAction.Cut));
+            _actionMenu.EnableInteraction(Interaction.MeasureLine, _instructionActivity.EnabledActions.Contains(EnabledAction.LineMeasure));
+            _actionMenu.EnableInteraction(Interaction.MeasureCircle, _instructionActivity.EnabledActions.Contains(EnabledAction.CircleMeasure));
+            _actionMenu.EnableInteraction(Interaction.EquipmentCreation, _instructionActivity.EnabledActions.Contains(EnabledAction.AddEquipment));
+            _actionMenu.EnableInteraction(Interaction.PlantSingle, _instructionActivity.EnabledActions.Contains(EnabledAction.SinglePlant));
+            _actionMenu.EnableInteraction(Interaction.PlantLine, _instructionActivity.EnabledActions.Contains(EnabledAction.LinePlant));
+            _actionMenu.EnableInteraction(Interaction.PlantArea, _instructionActivity.EnabledActions.Contains(EnabledAction.BouquetPlan));
+            _actionMenu.EnableInteraction(Interaction.AreaCreation, _instructionActivity.EnabledActions.Contains(EnabledAction.AddArea));
 
-            _timeline.Enable(_instructionActivity.EnabledActions.Contains(EnabledAction.Time));
+            _timeline.Enable(_instructionActivity.EnabledActions.Contains(EnabledAction.UpdateForest));
 
             _principalMenu.EnableInformationSubPanel(InformationSubPanel.Inventory, _instructionActivity.EnabledMenus.Contains(EnabledMenu.Inventory));
             _principalMenu.EnableInformationSubPanel(InformationSubPanel.Mark, _instructionActivity.EnabledMenus.Contains(EnabledMenu.Mark));
-            _principalMenu.EnableSubPanel(SubPanel.HistoIBP, _instructionActivity.EnabledMenus.Contains(EnabledMenu.Histogram));
+            _principalMenu.EnableSubPanel(SubPanel.HistoIBP, _instructionActivity.EnabledMenus.Contains(EnabledMenu.HistogramAndIBP));
             _principalMenu.EnableSubPanel(SubPanel.Filter, _instructionActivity.EnabledMenus.Contains(EnabledMenu.Filters));
 
             _popUpManager.ShowNext(this);

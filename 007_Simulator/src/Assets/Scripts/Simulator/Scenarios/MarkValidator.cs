@@ -41,7 +41,7 @@ namespace BrivaTec.MisaRia.Simulator.Scenarios
         {
             switch(_task.MarkValidation)
             {
-                case MarkValidation.MarkedCount:
+                case MarkValidation.Stems:
                 {
                         int nbMarked = 0;
 

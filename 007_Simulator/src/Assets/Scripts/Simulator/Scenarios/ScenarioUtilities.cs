@@ -19,10 +19,10 @@ namespace BrivaTec.MisaRia.Simulator.Scenarios
         {
             switch (edenZone)
             {
-                case EdenTypeTools.LAND_TAG.LowLand: return Zone.LowLand;
-                case EdenTypeTools.LAND_TAG.Wetland: return Zone.WetLand;
-                case EdenTypeTools.LAND_TAG.Mountain: return Zone.MountainSlope;
-                default: return Zone.LowLand;
+                case EdenTypeTools.LAND_TAG.LowLand: return Zone.Flat;
+                case EdenTypeTools.LAND_TAG.Wetland: return Zone.Humid;
+                case EdenTypeTools.LAND_TAG.Mountain: return Zone.Slope;
+                default: return Zone.Flat;
             }
         }
 
@@ -35,9 +35,9 @@ namespace BrivaTec.MisaRia.Simulator.Scenarios
         {
             switch (internalEquipmentType)
             {
-                case InternalEquipmentType.PicnicTable: return EquipmentType.PicnicTable;
-                case InternalEquipmentType.Watchtower: return EquipmentType.Watchtower;
-                default: return EquipmentType.PicnicTable;
+                case InternalEquipmentType.PicnicTable: return EquipmentType.Table;
+                case InternalEquipmentType.Watchtower: return EquipmentType.Tower;
+                default: return EquipmentType.Table;
             }
         }
     }

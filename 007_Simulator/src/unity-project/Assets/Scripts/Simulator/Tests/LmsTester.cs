@@ -141,7 +141,7 @@ namespace BrivaTec.MisaRia.Simulator.Tests
 
         private async UniTaskVoid AddSave()
         {
-            await UserRequester.UploadSave(Session.CurrentSession.Token, new byte[0], $"Save{_fileIndex}.json", FileNature.Save, _scenarioId);
+            await UserRequester.UploadSave(Session.CurrentSession.Token, new byte[0], $"Save{_fileIndex}.json", FileNature.Manual, _scenarioId);
             _fileIndex++;
 
             ListSaves().Forget();
