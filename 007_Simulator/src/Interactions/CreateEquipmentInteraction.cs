@@ -15,7 +15,7 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
 		[SerializeField] private EquipmentCreationUI _equipmentCreationUI;
 		[SerializeField] private CircularArea _circularArea;
 		[Tooltip("Used to align the equipments with the terrain")]
-		[SerializeField] private Terrain _terrain;
+		[SerializeField] private UnityEngine.Terrain _terrain;
 
 		private ForestEquipment _currentEquipment;
 		private float _rectangleWidth;

@@ -16,7 +16,7 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
         [SerializeField] private Transform _handleTopLeft;
         [SerializeField] private TMP_Text _idText;
         [Tooltip("Used to calculate fence x,z rotation on a hill")]
-        [SerializeField] private Terrain _terrain;
+        [SerializeField] private UnityEngine.Terrain _terrain;
 
         [field: SerializeField] public float Height { get; private set; }
 

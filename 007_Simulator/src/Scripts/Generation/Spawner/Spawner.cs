@@ -20,7 +20,7 @@ namespace BrivaTec.MisaRia.Simulator.Generation
         [SerializeField] private bool _forceUpNormals;
         [SerializeField] private float _heightOffset;
         [SerializeField] private float _projectionHeight = 1000;
-        [SerializeField] private Terrain _terrain;
+        [SerializeField] private UnityEngine.Terrain _terrain;
 
         public List<IDensityProvider> DensityProviders { get; set; } = new List<IDensityProvider>();
 

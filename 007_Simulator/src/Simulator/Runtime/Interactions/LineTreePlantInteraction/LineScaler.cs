@@ -11,7 +11,7 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
 
         [Tooltip("Used to calculate fence x,z rotation on a hill")]
         [SerializeField]
-        private Terrain _terrain;
+        private UnityEngine.Terrain _terrain;
 
         private Vector3 _oppositeCornerPosition;
 

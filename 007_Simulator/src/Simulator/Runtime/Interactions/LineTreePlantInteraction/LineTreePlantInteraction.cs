@@ -13,7 +13,7 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
         [SerializeField] private SaplingPlaceholder _saplingPrefab;
         [SerializeField] private LinePlantUI _linePlantUI;
         [SerializeField] private LineScaler _lineScaler;
-        [SerializeField] private Terrain _terrain;
+        [SerializeField] private UnityEngine.Terrain _terrain;
 
         private float _distanceBetweenTrees = 0.5f;
 

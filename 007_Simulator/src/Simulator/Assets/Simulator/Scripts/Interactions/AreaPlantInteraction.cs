@@ -26,7 +26,7 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
         [SerializeField] private SaplingPlaceholder _saplingPrefab;
         [SerializeField] private AreaPlantUI _areaPlantUI;
         [SerializeField] private Camera _camera;
-        [SerializeField] private Terrain _terrain;
+        [SerializeField] private UnityEngine.Terrain _terrain;
         [SerializeField] private Dictionary<AreaPlantShape, Transform> _shapeTransforms;
 
         #endregion
