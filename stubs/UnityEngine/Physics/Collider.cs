@@ -112,7 +112,79 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
+
+        internal override Bounds LocalBox => sharedMesh != null ? sharedMesh.bounds : base.LocalBox;
         
+    }
+
+    /// <summary>The surface of a terrain's heights: a ray is walked along until it goes under it.</summary>
+    public class TerrainCollider : Collider
+    {
+        private const float Step = 0.25f;
+
+        public TerrainData terrainData { get; set; }
+
+        internal override Bounds LocalBox
+        {
+            get
+            {
+                var size = terrainData != null ? terrainData.size : Vector3.zero;
+                return new Bounds(size * 0.5f, size);
+            }
+        }
+
+        private float HeightAt(Vector3 world, out Vector3 normal)
+        {
+            var origin = transform.position;
+            var size = terrainData.size;
+            float u = (world.x - origin.x) / size.x;
+            float v = (world.z - origin.z) / size.z;
+            normal = terrainData.GetInterpolatedNormal(u, v);
+            return origin.y + terrainData.GetInterpolatedHeight(u, v);
+        }
+
+        internal override bool Raycast(Ray ray, float maxDistance, out RaycastHit hit)
+        {
+            hit = default;
+            if (terrainData == null || !bounds.IntersectRay(ray, out float start))
+            {
+                return false;
+            }
+            float end = Math.Min(maxDistance, start + bounds.size.magnitude);
+            float previous = start;
+            for (float t = start; t <= end; t += Step)
+            {
+                var point = ray.GetPoint(t);
+                if (!bounds.Contains(point) && t > start)
+                {
+                    return false;
+                }
+                if (point.y <= HeightAt(point, out _))
+                {
+                    float low = previous;
+                    float high = t;
+                    for (int i = 0; i < 20; i++)
+                    {
+                        float middle = (low + high) * 0.5f;
+                        var p = ray.GetPoint(middle);
+                        if (p.y <= HeightAt(p, out _))
+                        {
+                            high = middle;
+                        }
+                        else
+                        {
+                            low = middle;
+                        }
+                    }
+                    var surface = ray.GetPoint(high);
+                    surface.y = HeightAt(surface, out var normal);
+                    hit = new RaycastHit(this, surface, normal, high);
+                    return high <= maxDistance;
+                }
+                previous = t;
+            }
+            return false;
+        }
     }
 
     public struct RaycastHit
