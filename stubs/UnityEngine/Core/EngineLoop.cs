@@ -33,6 +33,9 @@ namespace UnityEngine
 
         public const float FrameStep = 1f / 30f;
 
+        /// <summary>Raised each frame after FixedUpdate and before Update, for the packages' own player-loop steps.</summary>
+        public static event Action PreUpdate;
+
         /// <summary>Raised once the application has agreed to quit.</summary>
         public static event Action Quitting;
 
@@ -421,6 +424,8 @@ namespace UnityEngine
                 }
             }
             Call("FixedUpdate");
+            InputSystem.InputAction.UpdateAll();
+            PreUpdate?.Invoke();
             Call("Update");
             foreach (var invoke in _invokes.Where(i => i.time <= Time.time).ToArray())
             {
