@@ -1,5 +1,5 @@
 // Stand-in for Unity's coroutines: a stack of enumerators resumed by EngineLoop after Update
-// (null, a nested IEnumerator or Coroutine) or at the end of the frame (WaitForEndOfFrame).
+// (null, a nested IEnumerator, Coroutine or AsyncOperation) or at the end of the frame (WaitForEndOfFrame).
 using System.Collections;
 using System.Collections.Generic;
 
@@ -56,7 +56,8 @@ namespace UnityEngine
                     return;
                 }
             }
-            else if (_waitingOn is WaitForEndOfFrame || _waitingOn is Coroutine c && !c.Done || _resumedThisFrame)
+            else if (_waitingOn is WaitForEndOfFrame || _waitingOn is Coroutine c && !c.Done
+                || _waitingOn is AsyncOperation op && !op.isDone || _resumedThisFrame)
             {
                 return;
             }
