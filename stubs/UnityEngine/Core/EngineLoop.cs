@@ -380,6 +380,7 @@ namespace UnityEngine
         /// <summary>Builds the scene registered under that name, after destroying the current one.</summary>
         public static void LoadSceneNow(string name)
         {
+            SynchronizationContext.SetSynchronizationContext(_context);
             if (!_scenes.TryGetValue(name, out var build))
             {
                 Debug.LogError($"Scene '{name}' couldn't be loaded because it has not been added to the build settings.");

@@ -1,6 +1,6 @@
-using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
 using BrivaTec.Framework.Settings;
+using UnityEngine;
 using UnityEngine.Networking;
 
 namespace BrivaTec.Framework.LearningManagementSystemConnection
@@ -45,20 +45,25 @@ namespace BrivaTec.Framework.LearningManagementSystemConnection
 
         private static UnityWebRequest CreateRequest(RequestMethod method, string url, RequestFormLine[] formLines)
         {
-            if (formLines.Length == 0)
+            if (method == RequestMethod.GET)
             {
-                return new UnityWebRequest(url, method.ToString(), new DownloadHandlerBuffer(), null);
+                return UnityWebRequest.Get(url);
             }
 
-            var sections = new List<IMultipartFormSection>();
+            var form = new WWWForm();
             foreach (RequestFormLine line in formLines)
             {
-                sections.Add(line.IsFile
-                    ? new MultipartFormFileSection(line.Name, line.Content, line.FileName, FileContentType)
-                    : new MultipartFormDataSection(line.Name, line.Value));
+                if (line.IsFile)
+                {
+                    form.AddBinaryData(line.Name, line.Content, line.FileName, FileContentType);
+                }
+                else
+                {
+                    form.AddField(line.Name, line.Value);
+                }
             }
 
-            UnityWebRequest request = UnityWebRequest.Post(url, sections);
+            UnityWebRequest request = UnityWebRequest.Post(url, form);
             request.method = method.ToString();
             return request;
         }
