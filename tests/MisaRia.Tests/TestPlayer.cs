@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using MisaRia.Player;
-using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -12,6 +11,7 @@ namespace MisaRia.Tests
     /// <summary>
     /// Runs a scene through the Player, as a user would, in a copy of the repository's run-time
     /// folders (Data, MisaRia_Data, Splash.jpg) so that what a test writes stays out of the repository.
+    /// The settings point at the test LMS; what the program prints is kept in Logs.
     /// </summary>
     public sealed class TestPlayer : IDisposable
     {
@@ -19,7 +19,9 @@ namespace MisaRia.Tests
         private readonly string _previousDirectory = Directory.GetCurrentDirectory();
         private readonly PlayerHost _host = new PlayerHost();
 
-        public TestPlayer(string scene, bool withRunFiles = true)
+        private readonly TextWriter _previousOut = Console.Out;
+
+        public TestPlayer(string scene, bool withRunFiles = true, int signInTimeoutSeconds = 10)
         {
             Folder = Path.Combine(Path.GetTempPath(), "misaria-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);
@@ -31,7 +33,12 @@ namespace MisaRia.Tests
                 }
             }
             Directory.SetCurrentDirectory(Folder);
-            Application.logMessageReceived += OnLog;
+            if (withRunFiles)
+            {
+                File.WriteAllText(Path.Combine("MisaRia_Data", "StreamingAssets", "Settings.json"),
+                    $"{{ \"LmsUrl\": \"{TestLms.Url}\", \"LoginUrl\": \"{TestLms.Url}/api/v2-login.php\", \"SignInTimeoutSeconds\": {signInTimeoutSeconds} }}");
+            }
+            Console.SetOut(new LineCapture(Logs));
             _host.Start(scene);
         }
 
@@ -41,13 +48,34 @@ namespace MisaRia.Tests
 
         public string Run(string command) => _host.Execute(command);
 
-        private void OnLog(string text, string stackTrace, LogType type) => Logs.Add($"[{type}] {text}");
+        /// <summary>The last page that the program opened in the browser.</summary>
+        public string OpenedUrl => Logs.FindLast(l => l.StartsWith("[OpenURL] "))?.Substring("[OpenURL] ".Length);
 
         public void Dispose()
         {
-            Application.logMessageReceived -= OnLog;
+            Console.SetOut(_previousOut);
             Directory.SetCurrentDirectory(_previousDirectory);
             Directory.Delete(Folder, true);
+        }
+
+        private sealed class LineCapture : TextWriter
+        {
+            private readonly List<string> _lines;
+
+            public LineCapture(List<string> lines)
+            {
+                _lines = lines;
+            }
+
+            public override System.Text.Encoding Encoding => System.Text.Encoding.UTF8;
+
+            public override void WriteLine(string value)
+            {
+                lock (_lines)
+                {
+                    _lines.AddRange(value.Split('\n'));
+                }
+            }
         }
 
         private static void Copy(string source, string target)

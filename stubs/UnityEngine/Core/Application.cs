@@ -15,8 +15,6 @@ namespace UnityEngine
 
         public static event Func<bool> wantsToQuit;
 
-        public static event Action<string, string, LogType> logMessageReceived;
-
         public static void OpenURL(string url)
         {
             Console.Out.WriteLine($"[OpenURL] {url}");
@@ -40,7 +38,5 @@ namespace UnityEngine
             }
             return true;
         }
-
-        internal static void RaiseLog(string text, LogType type) => logMessageReceived?.Invoke(text, "", type);
     }
 }

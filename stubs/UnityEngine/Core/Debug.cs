@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Debug: prints each message as "[Log]", "[Warning]", "[Error]" or
-// "[Exception]" and raises Application.logMessageReceived.
+// "[Exception]".
 using System;
 
 namespace UnityEngine
@@ -38,7 +38,6 @@ namespace UnityEngine
                 Console.Out.WriteLine($"[{label}] {text}");
                 Console.Out.Flush();
             }
-            Application.RaiseLog(text, type);
         }
     }
 }
