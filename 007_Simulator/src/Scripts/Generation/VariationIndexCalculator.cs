@@ -5,11 +5,6 @@ using UnityEngine;
 namespace BrivaTec.MisaRia.Simulator.ForestEntities
 {
 	// ReSharper disable once InconsistentNaming
-	public interface IVariationIndexCalculator
-	{
-		int CalculateVariationIndex(IForestEntityData forestEntityData, int maxIndex);
-	}
-
 	public class DeadTreeVariationIndexCalculator : IVariationIndexCalculator
 	{
 		public int CalculateVariationIndex(IForestEntityData forestEntityData, int maxIndex)
@@ -43,7 +38,7 @@ namespace BrivaTec.MisaRia.Simulator.ForestEntities
 
 		if (subVegetationData.Species == Common.Data.SubVegetationType.Green)
 		{
-			if (subVegetationData.GrowthStage != Common.Data.SubVegetationGrowthStage.Juvenile)
+			if (subVegetationData.GrowthStage != SubVegetation.GrowthStage.FirstStage)
 			{
 				return 1;
 			}
@@ -51,7 +46,7 @@ namespace BrivaTec.MisaRia.Simulator.ForestEntities
 		}
 
 		// 0 - 3 for decaying wood, 4 - 8 for low vegetation
-		if (subVegetationData.GrowthStage != Common.Data.SubVegetationGrowthStage.Juvenile)
+		if (subVegetationData.GrowthStage != SubVegetation.GrowthStage.FirstStage)
 			{
 				return Random.Range(4, 9);
 			}

@@ -12,6 +12,7 @@ using BrivaTec.MisaRia.Simulator.UI;
 using UnityEngine;
 using UnityEngine.Events;
 using Tree = BrivaTec.MisaRia.Simulator.Trees.Tree;
+using MarkType = BrivaTec.MisaRia.Simulator.Eden.MarkType;
 
 namespace BrivaTec.MisaRia.Simulator.Scenarios
 {
@@ -103,7 +104,7 @@ namespace BrivaTec.MisaRia.Simulator.Scenarios
                     ShrubData shrubData = (ShrubData)shrub.Data;
                     if (FilterShrubData(shrubData, _eventActivity.CutForAllShrubs))
                     {
-                        shrubToCutList.Add(shrub);
+                        shrubToCutList.Add((Shrub)shrub);
                     }
                 }
                 shrubToCutList.RemoveRange(0, (int)((1 - _eventActivity.CutForAllShrubs.CutRate) * shrubToCutList.Count));
@@ -119,7 +120,7 @@ namespace BrivaTec.MisaRia.Simulator.Scenarios
                     {
                         if (!shrubDictionary.ContainsKey(shrubData.Species)) shrubDictionary[shrubData.Species] = new List<Shrub>();
 
-                        shrubDictionary[shrubData.Species].Add(shrub);
+                        shrubDictionary[shrubData.Species].Add((Shrub)shrub);
                     }
                 }
 

@@ -139,7 +139,7 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
             OnForestEntitiesMarkChange?.Invoke(_markedEntities, true);
         }
 
-        public void Hide(bool unmarkEntities)
+        public void Hide(bool unmarkEntities = true)
         {
             _markerObject.gameObject.SetActive(false);
 

@@ -19,7 +19,7 @@ namespace BrivaTec.MisaRia.Simulator.UI
 		/// <param name="save">The scenario data</param>
 		/// <param name="onClick">Method to call when clicked</param>
 		/// <param name="onDoubleClick">Method to call when double clicked</param>
-		public void AddToggle(Save save, UnityAction<Save> onClick, UnityAction<Save> onDoubleClick)
+		public void AddToggle(Save save, UnityAction<Save> onClick, UnityAction<Save> onDoubleClick = null)
 		{
 			SaveDataToggle saveDataToggle = Instantiate(_saveDataTogglePrefab, _saveDataToggleParent);
 			saveDataToggle.Initialize(save, onClick, onDoubleClick, _toggleGroup, _showSaveType);

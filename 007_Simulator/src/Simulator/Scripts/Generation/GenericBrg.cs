@@ -67,7 +67,7 @@ namespace BrivaTec.MisaRia.Simulator.Generation
 
             foreach (UrpLitBRG brg in _entityBrgs)
             {
-                brg.AddTransforms(_transforms);
+                brg.AddTransforms(_transforms, 0);
                 brg.Init();
             }
 

@@ -142,7 +142,7 @@ namespace BrivaTec.MisaRia.Simulator.Trees
         /// </summary>
         private void UpdateTransform()
         {
-            if (TreeData.Species == TreeSpecies.Douglas)
+            if (TreeData.Species == TreeSpecies.Spruce)
             {
                 _trunkTransform.localScale = new Vector3(TreeData.Diameter, TreeData.Height, TreeData.Diameter);
             }

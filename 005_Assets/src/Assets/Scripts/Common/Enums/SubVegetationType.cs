@@ -13,6 +13,16 @@ namespace BrivaTec.MisaRia.Common.Data
         [Description("Primevère élevée")] Primula,
         [Description("Géranium herbe-à-Robert")] Geranium,
         [Description("Scolopendrium")] Scolopendrium,
-        [Description("Ronce")] Rubus
+        [Description("Ronce")] Rubus,
+        [Description("Roseaux hauts")] ReedsHigh,
+        [Description("Roseaux bas")] ReedsLow,
+        [Description("Roseaux moyens")] ReedsMedium,
+        [Description("Herbe haute")] GrassHigh,
+        [Description("Herbe basse")] GrassLow,
+        [Description("Herbe moyenne")] GrassMedium,
+        [Description("Ajoncs hauts")] GorseHigh,
+        [Description("Ajoncs bas")] GorseLow,
+        [Description("Ajoncs moyens")] GorseMedium,
+        [Description("Verdure")] Green
     }
 }

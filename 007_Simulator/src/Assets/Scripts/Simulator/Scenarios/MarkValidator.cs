@@ -5,6 +5,7 @@ using BrivaTec.Framework.ScenarioSystem;
 using BrivaTec.MisaRia.Common.Data;
 using BrivaTec.MisaRia.Simulator.Eden;
 using static BrivaTec.MisaRia.Simulator.Eden.EdenTypeTools;
+using MarkType = BrivaTec.MisaRia.Common.Data.MarkType;
 
 namespace BrivaTec.MisaRia.Simulator.Scenarios
 {

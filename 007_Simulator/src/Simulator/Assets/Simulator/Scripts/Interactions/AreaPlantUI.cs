@@ -11,7 +11,7 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
 {
     public class AreaPlantUI : MonoBehaviour
     {
-        [SerializeField] private UI.PrincipalMenu _principalMenu;
+        [SerializeField] private Simulator.UI.PrincipalMenu _principalMenu;
         [SerializeField] private AreaTreePlantInteraction _plantInteraction;
         [SerializeField] private Transform _speciesToggleParent;
         [SerializeField] private TMP_Text _validTreeCountText;
@@ -96,7 +96,7 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
 
         public void Show()
         {
-            _principalMenu.OpenActionSubPanel(UI.PrincipalMenu.ActionSubPanel.AreaPlant);
+            _principalMenu.OpenActionSubPanel(Simulator.UI.PrincipalMenu.ActionSubPanel.AreaPlant);
         }
 
         public void Hide()

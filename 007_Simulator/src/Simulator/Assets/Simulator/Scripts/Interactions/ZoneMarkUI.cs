@@ -10,7 +10,7 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
     /// </summary>
     public class ZoneMarkUI : MonoBehaviour
     {
-        [SerializeField] private UI.PrincipalMenu _principalMenu;
+        [SerializeField] private Simulator.UI.PrincipalMenu _principalMenu;
         [SerializeField] private ZoneMarkInteraction _zoneMarkInteraction;
         [SerializeField] private TMP_Text _text;
 
@@ -59,7 +59,7 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
 
         public void Show()
         {
-            _principalMenu.OpenActionSubPanel(UI.PrincipalMenu.ActionSubPanel.ZoneMarking);
+            _principalMenu.OpenActionSubPanel(Simulator.UI.PrincipalMenu.ActionSubPanel.ZoneMarking);
         }
 
         public void Hide()

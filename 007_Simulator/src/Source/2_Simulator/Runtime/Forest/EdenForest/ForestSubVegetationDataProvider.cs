@@ -30,8 +30,8 @@ namespace BrivaTec.MisaRia.Simulator.Eden
             int density = 1;
             int id = 0;
             List<SubVegetationData> list = new List<SubVegetationData>();
-            List<DefinedArea> definedAreas = _areaCreator.DefinedAreas;
-            List<DefinedCircle> definedCircles = _areaCreator.DefinedCircles;
+            var definedAreas = _areaCreator.DefinedAreas;
+            var definedCircles = _areaCreator.DefinedCircles;
             for (int i = 0; i < length; i += density)
             {
                 for (int j = 0; j < length2; j += density)
@@ -131,7 +131,7 @@ namespace BrivaTec.MisaRia.Simulator.Eden
                         }
                         else
                         {
-                            subVegetationData.Species = SubVegetationType.Bramble;
+                            subVegetationData.Species = SubVegetationType.Rubus;
                         }
                     }
 

@@ -114,7 +114,7 @@ namespace BrivaTec.MisaRia.Simulator.Tests
         private async UniTaskVoid AddParcel()
         {
             var parcelId = await ParcelRequester.CreateParcel(Session.CurrentSession.Token);
-            _parcel = new Parcel() { Id = parcelId, Name = "Test Parcel", Size = 10.0f, SizeUnit = ParcelSizeUnit.Hectare };
+            _parcel = new Parcel() { Id = parcelId, Name = "Test Parcel", Size = 10, SizeUnit = ParcelSizeUnit.Hectare };
             await ParcelRequester.UpdateParcel(Session.CurrentSession.Token, parcelId, new byte[0], "TestParcel.json", _parcel);
 
             _addParcel.interactable = false;

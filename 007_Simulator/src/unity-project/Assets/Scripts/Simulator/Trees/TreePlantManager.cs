@@ -55,15 +55,10 @@ namespace BrivaTec.MisaRia.Simulator.Trees
         {
             _treePlanter = DependencyService.GetService<ITreePlanter>();
 
-            PlantedSaplings.Add(TreeSpecies.QuercusIlex, new List<Sapling>());
-            PlantedSaplings.Add(TreeSpecies.PinusPinaster, new List<Sapling>());
-            PlantedSaplings.Add(TreeSpecies.QuercusCorkOak, new List<Sapling>());
-            PlantedSaplings.Add(TreeSpecies.QuercusSuber, new List<Sapling>());
-            PlantedSaplings.Add(TreeSpecies.PinushalepensisMill, new List<Sapling>());
-            PlantedSaplings.Add(TreeSpecies.PinusNigra, new List<Sapling>());
-            PlantedSaplings.Add(TreeSpecies.ArbutusUnedo, new List<Sapling>());
-            PlantedSaplings.Add(TreeSpecies.FagusSylvatica, new List<Sapling>());
-            PlantedSaplings.Add(TreeSpecies.AbiesAlba, new List<Sapling>());
+            foreach (TreeSpecies treeSpecies in Enum.GetValues(typeof(TreeSpecies)))
+            {
+                PlantedSaplings.Add(treeSpecies, new List<Sapling>());
+            }
         }
 
         public Dictionary<TreeSpecies,List<Sapling>> PlantedSaplings { get; private set;} = new Dictionary<TreeSpecies,List<Sapling>>();

@@ -132,7 +132,7 @@ namespace BrivaTec.MisaRia.Simulator.Trees
                 float radius = treeData.Diameter * 0.5f;
                 position -= Vector3.up * radius;
 
-                float itemHeight = treeData.Species == TreeSpecies.DouglasSaveursesDesVosges ?
+                float itemHeight = treeData.Species == TreeSpecies.Spruce ?
                     treeData.Height : treeData.TrunkHeight;
                 itemHeight *= 1.02f; // Add a small percentage to avoid visual glitch on mesh for tree end
 
