@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Net.Http;
+using System.Threading;
 using Microsoft.AspNetCore.Builder;
 using MisaRia.LmsServer;
 
@@ -25,10 +27,13 @@ namespace MisaRia.Tests
 
         public static string Url => Server.Value.Urls.First();
 
-        /// <summary>Signs in on the page that the program opened (its sign_in URL), as the user would in the browser.</summary>
-        public static void SignIn(string openedUrl, string password = Password)
+        /// <summary>
+        /// Signs in on the page that the program opened (its sign_in URL), as the user would in the
+        /// browser, while the program runs frames until the browser has its answer.
+        /// </summary>
+        public static void SignIn(TestPlayer player, string password = Password)
         {
-            var query = new Uri(openedUrl).Query.TrimStart('?').Split('&')
+            var query = new Uri(player.OpenedUrl).Query.TrimStart('?').Split('&')
                 .Select(p => p.Split('=', 2)).ToDictionary(p => p[0], p => Uri.UnescapeDataString(p[1]));
             using var client = new HttpClient();
             var form = new FormUrlEncodedContent(new Dictionary<string, string>
@@ -37,7 +42,13 @@ namespace MisaRia.Tests
                 ["password"] = password,
                 ["redirect_uri"] = query["redirect_uri"]
             });
-            client.PostAsync(Url + "/sign_in", form).GetAwaiter().GetResult();
+            var answer = client.PostAsync(Url + "/sign_in", form);
+            for (var clock = Stopwatch.StartNew(); !answer.IsCompleted && clock.Elapsed.TotalSeconds < 20;)
+            {
+                player.Run("wait 0.1");
+                Thread.Sleep(10);
+            }
+            answer.GetAwaiter().GetResult();
         }
     }
 }

@@ -1,0 +1,57 @@
+using Xunit;
+
+namespace MisaRia.Tests
+{
+    public class LmsTests
+    {
+        private static TestPlayer SignedInTester()
+        {
+            var player = new TestPlayer("LmsTester");
+            player.Run("click LmsTester/Connect");
+            TestLms.SignIn(player);
+            return player;
+        }
+
+        [Fact]
+        public void ConnectSignsInThroughTheBrowserAndShowsTheUser()
+        {
+            using var player = SignedInTester();
+
+            string screen = player.Run("show LmsTester");
+            Assert.Matches("Token \\[text: \"\\d+\"\\]", screen);
+            Assert.Contains("User [text: \"User: Camille Martin\"]", screen);
+        }
+
+        [Fact]
+        public void ListsShowTheServerDataAndAddedItemsAppear()
+        {
+            using var player = SignedInTester();
+
+            string screen = player.Run("show LmsTester");
+            Assert.Contains("Courses [text: \"", screen);
+            Assert.DoesNotContain("Not connected", screen);
+            Assert.Contains("ParcelFiles [text: \"No parcel file\"]", screen);
+
+            player.Run("click LmsTester/AddParcel");
+            player.Run("click LmsTester/AddScenario");
+            player.Run("click LmsTester/AddSave");
+            screen = player.Run("show LmsTester");
+            Assert.Matches("ParcelFiles \\[text: \"'\\d+:Test Parcel'\"\\]", screen);
+            Assert.Matches("ScenarioFiles \\[text: \"'\\d+:Test Scenario'\"\\]", screen);
+            Assert.Contains("SaveFiles [text: \"'Save0.json'\"]", screen);
+        }
+
+        [Fact]
+        public void ARefusedSignInTimesOutAndTheLmsRefusesRequestsWithoutItsToken()
+        {
+            using var player = new TestPlayer("LmsTester", signInTimeoutSeconds: 1);
+            player.Run("click LmsTester/Connect");
+            TestLms.SignIn(player, password: "wrong");
+            System.Threading.Thread.Sleep(1200);
+            player.Run("wait 0.5");
+
+            Assert.Contains("Token [text: \"\"]", player.Run("show LmsTester"));
+            Assert.Contains(player.Logs, l => l.Contains("401"));
+        }
+    }
+}
