@@ -64,7 +64,7 @@ namespace BrivaTec.MisaRia.ScenarioEditor.TaskPanels
 
 		private void DisplaySizeField(int dropdownValue)
 		{
-			_sizeObject.SetActive(dropdownValue == (int)EquipmentType.Trap);
+			_sizeObject.SetActive(dropdownValue == (int)EquipmentType.WoodDeposit);
 		}
 
 		#endregion

@@ -8,6 +8,7 @@ using BrivaTec.MisaRia.ScenarioEditor.Cards;
 using BrivaTec.MisaRia.ScenarioEditor.Elements;
 using BrivaTec.MisaRia.ScenarioEditor.TaskPanels;
 using System.Collections.Generic;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -158,8 +159,8 @@ namespace BrivaTec.MisaRia.ScenarioEditor.ScenarioPanels
                     task = new MarkTask()
                     {
                         Type = TaskType.Mark,
-                        MarkType = MarkType.Global,
-                        Zones = new List<Zone>() { Zone.Exploitation, Zone.Protection, Zone.Security },
+                        MarkType = MarkType.Cut,
+                        Zones = new List<Zone>() { Zone.Flat, Zone.Humid, Zone.Slope },
                         Stems = 0,
                         BasalArea = 0,
                         TotalVolume = 0,
@@ -177,8 +178,8 @@ namespace BrivaTec.MisaRia.ScenarioEditor.ScenarioPanels
                     task = new AddEquipmentTask()
                     {
                         Type = TaskType.AddEquipment,
-                        EquipmentType = EquipmentType.CrossMarker,
-                        Zones = new List<Zone>() { Zone.Exploitation, Zone.Protection, Zone.Security },
+                        EquipmentType = EquipmentType.Table,
+                        Zones = new List<Zone>() { Zone.Flat, Zone.Humid, Zone.Slope },
                         Number = 0,
                         Size = Vector2.zero
                     };
@@ -187,8 +188,8 @@ namespace BrivaTec.MisaRia.ScenarioEditor.ScenarioPanels
                     task = new PlantTask()
                     {
                         Type = TaskType.Plant,
-                        TreeSpecies = new List<TreeSpecies>() { TreeSpecies.Fsyl, TreeSpecies.Cedr, TreeSpecies.Chat, TreeSpecies.Chba, TreeSpecies.Cham, TreeSpecies.Pall, TreeSpecies.Frne, TreeSpecies.Autre, TreeSpecies.Sequoia },
-                        Zones = new List<Zone>() { Zone.Exploitation, Zone.Protection, Zone.Security },
+                        TreeSpecies = new List<TreeSpecies>() { TreeSpecies.Alder, TreeSpecies.Hornbeam, TreeSpecies.Ash, TreeSpecies.Linden, TreeSpecies.Elm, TreeSpecies.Maple, TreeSpecies.Beech, TreeSpecies.Spruce, TreeSpecies.Oak },
+                        Zones = new List<Zone>() { Zone.Flat, Zone.Humid, Zone.Slope },
                         Number = 0
                     };
                     break;

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
+using Scenario = BrivaTec.MisaRia.Common.Data.Scenario;
 
 namespace BrivaTec.MisaRia.ScenarioEditor.ScenarioPanels
 {

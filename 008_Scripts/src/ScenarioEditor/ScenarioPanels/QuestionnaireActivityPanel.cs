@@ -221,30 +221,30 @@ namespace BrivaTec.MisaRia.ScenarioEditor.ScenarioPanels
             IQuestion question = null;
             switch (_questionTypeDropdown.GetEnumValue<QuestionType>())
             {
-                case QuestionType.MultiAnswerQuestion:
+                case QuestionType.MultiAnswer:
                     question = new MultiAnswerQuestion()
                     {
-                        Type = QuestionType.MultiAnswerQuestion,
+                        Type = QuestionType.MultiAnswer,
                         Statement = "Vide",
                         Feedback = "Vide",
                         Answers = new()
                     };
                     break;
-                case QuestionType.NumericalQuestion:
+                case QuestionType.Numerical:
                     question = new NumericalQuestion()
                     {
-                        Type = QuestionType.NumericalQuestion,
+                        Type = QuestionType.Numerical,
                         Statement = "Vide",
                         Feedback = "Vide",
-                        CorrectionValidation = CorrectionValidation.ExactNumber,
+                        CorrectionValidation = CorrectionValidation.Exact,
                         ExactValue = 0,
                         RangedValue = Vector2.zero
                     };
                     break;
-                case QuestionType.FreeQuestion:
+                case QuestionType.Free:
                     question = new FreeQuestion()
                     {
-                        Type = QuestionType.FreeQuestion,
+                        Type = QuestionType.Free,
                         Statement = "Vide",
                         Feedback = "Vide",
                         CorrectionWords = new()
@@ -305,13 +305,13 @@ namespace BrivaTec.MisaRia.ScenarioEditor.ScenarioPanels
         {
             switch (_selectedQuestion.Type)
             {
-                case QuestionType.MultiAnswerQuestion:
+                case QuestionType.MultiAnswer:
                     _multiAnswerQuestionPanel.LoadQuestion(_selectedQuestion);
                     break;
-                case QuestionType.NumericalQuestion:
+                case QuestionType.Numerical:
                     _numericalQuestionPanel.LoadQuestion(_selectedQuestion);
                     break;
-                case QuestionType.FreeQuestion:
+                case QuestionType.Free:
                     _freeQuestionPanel.LoadQuestion(_selectedQuestion);
                     break;
             }
@@ -324,13 +324,13 @@ namespace BrivaTec.MisaRia.ScenarioEditor.ScenarioPanels
         {
             switch (_selectedQuestion.Type)
             {
-                case QuestionType.MultiAnswerQuestion:
+                case QuestionType.MultiAnswer:
                     _multiAnswerQuestionPanel.ReadQuestion();
                     break;
-                case QuestionType.NumericalQuestion:
+                case QuestionType.Numerical:
                     _numericalQuestionPanel.ReadQuestion();
                     break;
-                case QuestionType.FreeQuestion:
+                case QuestionType.Free:
                     _freeQuestionPanel.ReadQuestion();
                     break;
             }
@@ -343,13 +343,13 @@ namespace BrivaTec.MisaRia.ScenarioEditor.ScenarioPanels
         {
             switch (_selectedQuestion.Type)
             {
-                case QuestionType.MultiAnswerQuestion:
+                case QuestionType.MultiAnswer:
                     _multiAnswerQuestionPanel.WriteQuestion();
                     break;
-                case QuestionType.NumericalQuestion:
+                case QuestionType.Numerical:
                     _numericalQuestionPanel.WriteQuestion();
                     break;
-                case QuestionType.FreeQuestion:
+                case QuestionType.Free:
                     _freeQuestionPanel.WriteQuestion();
                     break;
             }
@@ -425,13 +425,13 @@ namespace BrivaTec.MisaRia.ScenarioEditor.ScenarioPanels
 
             switch (_selectedQuestion.Type)
             {
-                case QuestionType.MultiAnswerQuestion:
+                case QuestionType.MultiAnswer:
                     _multiAnswerQuestionPanel.gameObject.SetActive(true);
                     break;
-                case QuestionType.NumericalQuestion:
+                case QuestionType.Numerical:
                     _numericalQuestionPanel.gameObject.SetActive(true);
                     break;
-                case QuestionType.FreeQuestion:
+                case QuestionType.Free:
                     _freeQuestionPanel.gameObject.SetActive(true);
                     break;
             }

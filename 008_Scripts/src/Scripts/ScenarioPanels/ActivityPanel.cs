@@ -35,7 +35,7 @@ namespace BrivaTec.MisaRia.ScenarioEditor.ScenarioPanels
 
         public void Initialize()
         {
-            _activityCardGroup = new CardGroup<IActivity>(_activityCardParent, _activityCardPrefab, SelectActivity, _ => LoadSelectedActivityPanel(), draggable: false);
+            _activityCardGroup = new CardGroup<IActivity>(_activityCardParent, _activityCardPrefab, SelectActivity, _ => LoadSelectedActivityPanel(), false);
 
             _informationActivityPanel.OnBack.AddListener(LoadActivityCardPanel);
             _questionnaireActivityPanel.OnBack.AddListener(LoadActivityCardPanel);
@@ -121,8 +121,8 @@ namespace BrivaTec.MisaRia.ScenarioEditor.ScenarioPanels
                         Type = ActivityType.Instruction,
                         Title = "Nouveau",
                         Statement = "Vide",
-                        EnabledActions = new List<EnabledAction> { EnabledAction.Information, EnabledAction.MarkZone, EnabledAction.MarkTree, EnabledAction.DetectZone, EnabledAction.DetectTree, EnabledAction.IdentifyZone, EnabledAction.IdentifyTree, EnabledAction.CheckTreeCut, EnabledAction.CutTrees, EnabledAction.VerifyTreeCut, EnabledAction.Cleaning, EnabledAction.PlantTrees, EnabledAction.SelectWorksiteType, EnabledAction.OpenResource, },
-                        EnabledMenus = new List<EnabledMenu> { EnabledMenu.Report, EnabledMenu.Skip, EnabledMenu.Advice, EnabledMenu.TestInstruction, },
+                        EnabledActions = new List<EnabledAction> { EnabledAction.MultipleSelect, EnabledAction.CutMark, EnabledAction.LogMark, EnabledAction.FutureMark, EnabledAction.ZoneMark, EnabledAction.UpdateForest, EnabledAction.Cut, EnabledAction.LineMeasure, EnabledAction.CircleMeasure, EnabledAction.AddEquipment, EnabledAction.SinglePlant, EnabledAction.LinePlant, EnabledAction.BouquetPlan, EnabledAction.AddArea, },
+                        EnabledMenus = new List<EnabledMenu> { EnabledMenu.Inventory, EnabledMenu.Mark, EnabledMenu.HistogramAndIBP, EnabledMenu.Filters, },
                         Tasks = new List<ITask>(),
                     };
                     break;
@@ -135,11 +135,11 @@ namespace BrivaTec.MisaRia.ScenarioEditor.ScenarioPanels
                         UseCutForAllTrees = true,
                         CutForAllTrees = new TreeCut
                         {
-                            Zones = new List<Zone> { Zone.A, Zone.B, Zone.C },
+                            Zones = new List<Zone> { Zone.Flat, Zone.Humid, Zone.Slope },
                             AgeRange = new Vector2(0, 1),
                             DiameterRange = new Vector2(0, 1),
                             SizeRange = new Vector2(0, 1),
-                            DeerProtectionChoice = DeerProtectionChoice.All,
+                            DeerProtectionChoice = DeerProtectionChoice.Everything,
                             CutRate = 0.5f,
                         },
                         CutForEachTree = new Dictionary<TreeSpecies, TreeCut>(),
@@ -147,7 +147,7 @@ namespace BrivaTec.MisaRia.ScenarioEditor.ScenarioPanels
                         UseCutForAllShrubs = true,
                         CutForAllShrubs = new ShrubCut
                         {
-                            Zones = new List<Zone> { Zone.A, Zone.B, Zone.C },
+                            Zones = new List<Zone> { Zone.Flat, Zone.Humid, Zone.Slope },
                             CutRate = 0.5f,
                         },
                         CutForEachShrub = new Dictionary<ShrubSpecies, ShrubCut>(),

@@ -114,11 +114,11 @@ namespace BrivaTec.MisaRia.ScenarioEditor.ScenarioPanels
                 {
                     _cutForEachTree[species] = new TreeCut()
                     {
-                        Zones = new List<Zone>{ Zone.Zone1, Zone.Zone2, Zone.Zone3 },
+                        Zones = new List<Zone>{ Zone.Flat, Zone.Humid, Zone.Slope },
                         AgeRange = new Vector2(0, 1),
                         DiameterRange = new Vector2(0, 1),
                         SizeRange = new Vector2(0, 1),
-                        DeerProtectionChoice = DeerProtectionChoice.Any,
+                        DeerProtectionChoice = DeerProtectionChoice.Everything,
                         CutRate = 0.5f
                     };
                     _stateForEachTree[species] = false;
@@ -151,7 +151,7 @@ namespace BrivaTec.MisaRia.ScenarioEditor.ScenarioPanels
                 {
                     _cutForEachShrub[species] = new ShrubCut()
                     {
-                        Zones = new List<Zone>{ Zone.Zone1, Zone.Zone2, Zone.Zone3 },
+                        Zones = new List<Zone>{ Zone.Flat, Zone.Humid, Zone.Slope },
                         CutRate = 0.5f                        
                     };
                     _stateForEachShrub[species] = false;

@@ -293,7 +293,7 @@ namespace BrivaTec.MisaRia.ScenarioEditor.ScenarioPanels
                     _coordinatesObject.SetActive(true);
                     break;
 
-                case PositionType.ClosestTree:
+                case PositionType.Tree:
                     _treeField.gameObject.SetActive(true);
                     break;
             }

@@ -83,7 +83,7 @@ public class NumericalQuestionPanel : MonoBehaviour
         case CorrectionValidation.Exact:
             _exactValueField.gameObject.SetActive(true);
             break;
-        case CorrectionValidation.Range:
+        case CorrectionValidation.Ranged:
             _rangedValueObject.SetActive(true);
             break;
         }

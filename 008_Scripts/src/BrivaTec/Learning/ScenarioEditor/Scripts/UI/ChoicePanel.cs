@@ -49,7 +49,7 @@ public class ChoicePanel : MonoBehaviour
         if (onNoClick != null) _noButton.onClick.AddListener(onNoClick);
     }
 
-    public void Show(string title, string content, UnityAction onYesClicked, UnityAction onNoClick)
+    public void Show(string title, string content, UnityAction onYesClicked, UnityAction onNoClick = null)
     {
         if (gameObject.activeSelf)
         {

@@ -32,7 +32,7 @@ namespace BrivaTec.MisaRia.ScenarioEditor.Cards
             _titleText.text = _beacon.Title.Format();
             switch (_beacon.PositionType)
             {
-                case PositionType.Free:
+                case PositionType.Coordinates:
                     _positionText.text = "Position : " + "(" + _beacon.Coordinates.x + ", " + _beacon.Coordinates.y + ")";
                     break;
                 

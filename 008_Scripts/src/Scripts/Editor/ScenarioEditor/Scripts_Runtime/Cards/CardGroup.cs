@@ -15,7 +15,7 @@ namespace BrivaTec.MisaRia.ScenarioEditor.Cards
         
         private List<ICard<T>> _cards = new ();
         
-        public CardGroup(Transform cardParent, GameObject cardPrefab, UnityAction<T> onClick, UnityAction<T> onDoubleClick, bool allowMultipleSelection)
+        public CardGroup(Transform cardParent, GameObject cardPrefab, UnityAction<T> onClick, UnityAction<T> onDoubleClick = null, bool allowMultipleSelection = false)
         {
             _cardParent = cardParent;
             _cardPrefab = cardPrefab;
