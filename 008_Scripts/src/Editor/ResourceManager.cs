@@ -201,6 +201,7 @@ namespace BrivaTec.MisaRia.ScenarioEditor
             }
 
             _resources.Add(resource);
+            (resource.IsLocal ? _localResources : _onlineResources).Add(resource);
 
             return resource;
         }
@@ -288,6 +289,7 @@ namespace BrivaTec.MisaRia.ScenarioEditor
 
             Directory.Delete(fileName, recursive: true);
             _resources.Remove(resource);
+            _localResources.Remove(resource);
         }
 
         public static void CleanOnlineResources()
