@@ -14,7 +14,8 @@ namespace MisaRia.Player
     /// Scene "ScenarioEditor": on a canvas, the login, scenario list and scenario edition panels and the
     /// choice dialog (hidden), each panel holding the controls, sub-panels and containers that its fields
     /// name (containers hidden until the code shows them); the card and toggle prefabs that the panels
-    /// instantiate; the edition tabs in one toggle group; sliders in seconds or percents; the PanelLoader, which starts on the login panel.
+    /// instantiate; the edition tabs in one toggle group; sliders in seconds or percents; the PanelLoader,
+    /// which starts on the login panel.
     /// </summary>
     public static class ScenarioEditorScene
     {
@@ -68,9 +69,9 @@ namespace MisaRia.Player
         }
 
         /// <summary>
-        /// Gives each serialized field still null what the scene file gives it: a prefab for the prefab
-        /// fields, an event or list for the others that are no object, else a child named after the field
-        /// (an object hidden until the code shows it, a container, or a control or panel filled the same way).
+        /// Gives each serialized field still null what the scene file gives it: its prefab to a prefab field,
+        /// a new event or list to a field that holds no Unity object, else a child named after the field (an
+        /// object hidden until the code shows it, a container, or a control or panel filled the same way).
         /// </summary>
         private static void Fill(Component component)
         {
