@@ -11,6 +11,7 @@ namespace MisaRia.Player
             EngineLoop.RegisterScene("LoginMenu", () => { });
             EngineLoop.RegisterScene("TestNewEden", TestNewEdenScene.Build);
             EngineLoop.RegisterScene("LmsTester", LmsTesterScene.Build);
+            EngineLoop.RegisterScene("ScenarioEditor", ScenarioEditorScene.Build);
         }
     }
 }

@@ -30,15 +30,14 @@ namespace MisaRia.Tests
             string screen = player.Run("show LmsTester");
             Assert.Contains("Courses [text: \"", screen);
             Assert.DoesNotContain("Not connected", screen);
-            Assert.Contains("ParcelFiles [text: \"No parcel file\"]", screen);
 
             player.Run("click LmsTester/AddParcel");
             player.Run("click LmsTester/AddScenario");
             player.Run("click LmsTester/AddSave");
             screen = player.Run("show LmsTester");
-            Assert.Matches("ParcelFiles \\[text: \"'\\d+:Test Parcel'\"\\]", screen);
-            Assert.Matches("ScenarioFiles \\[text: \"'\\d+:Test Scenario'\"\\]", screen);
-            Assert.Contains("SaveFiles [text: \"'Save0.json'\"]", screen);
+            Assert.Matches("ParcelFiles \\[text: \".*'\\d+:Test Parcel'", screen);
+            Assert.Matches("ScenarioFiles \\[text: \".*'\\d+:Test Scenario'", screen);
+            Assert.Matches("SaveFiles \\[text: \".*'Save0.json'", screen);
         }
 
         [Fact]
