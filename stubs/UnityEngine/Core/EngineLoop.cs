@@ -479,10 +479,11 @@ namespace UnityEngine
 
         /// <summary>
         /// True while work started by the last input has not finished: posted continuations, requests in
-        /// flight, a scene to load, or more pool threads at work than before the input.
+        /// flight, a scene to load, or more pool threads at work than before the input, or work queued for them.
         /// </summary>
         public static bool IsBusy(int workerThreadsBefore)
-            => _context.Pending > 0 || _busy > 0 || _pendingScene != null || BusyWorkerThreads() > workerThreadsBefore;
+            => _context.Pending > 0 || _busy > 0 || _pendingScene != null || BusyWorkerThreads() > workerThreadsBefore
+                || ThreadPool.PendingWorkItemCount > 0;
 
         internal static bool RequestQuit()
         {
