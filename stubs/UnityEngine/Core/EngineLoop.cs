@@ -428,6 +428,7 @@ namespace UnityEngine
                 }
             }
             Call("FixedUpdate");
+            Contacts.Send();
             InputSystem.InputAction.UpdateAll();
             PreUpdate?.Invoke();
             Call("Update");

@@ -68,6 +68,10 @@ namespace UnityEngine
         public bool Contains(Vector3 point)
             => point.x >= min.x && point.x <= max.x && point.y >= min.y && point.y <= max.y && point.z >= min.z && point.z <= max.z;
 
+        public bool Intersects(Bounds bounds)
+            => min.x <= bounds.max.x && max.x >= bounds.min.x && min.y <= bounds.max.y && max.y >= bounds.min.y
+                && min.z <= bounds.max.z && max.z >= bounds.min.z;
+
         public bool IntersectRay(Ray ray, out float distance)
         {
             distance = 0f;

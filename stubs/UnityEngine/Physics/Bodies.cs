@@ -5,6 +5,8 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public bool isKinematic { get; set; }
+
+        public bool useGravity { get; set; } = true;
     }
 
     public class CharacterController : Collider

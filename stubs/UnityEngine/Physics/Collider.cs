@@ -113,8 +113,11 @@ namespace UnityEngine
     {
         public Mesh sharedMesh { get; set; }
 
-        internal override Bounds LocalBox => sharedMesh != null ? sharedMesh.bounds : base.LocalBox;
-        
+        public bool convex { get; set; }
+
+        // As Unity does when the collider is added, the mesh of the object's MeshFilter is taken when none is set.
+        internal override Bounds LocalBox => (sharedMesh ?? GetComponent<MeshFilter>()?.sharedMesh)?.bounds ?? base.LocalBox;
+
     }
 
     /// <summary>The surface of a terrain's heights: a ray is walked along until it goes under it.</summary>
