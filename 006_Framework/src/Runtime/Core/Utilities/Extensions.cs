@@ -4,7 +4,10 @@ namespace BrivaTec.Framework
     {
         Degrees,
         Radians,
-        Turns
+        Turns,
+        Degree = Degrees,
+        Radiant = Radians,
+        Turn = Turns
     }
 
     public enum Axe
@@ -16,6 +19,15 @@ namespace BrivaTec.Framework
         W,
         XNegative,
         YNegative,
-        ZNegative
+        ZNegative,
+        Right = X,
+        Up = Y,
+        Forward = Z,
+        RightNegative = XNegative,
+        UpNegative = YNegative,
+        ForwardNegative = ZNegative,
+        OptionalAxe1 = XNegative,
+        OptionalAxe2 = YNegative,
+        OptionalAxe3 = ZNegative
     }
 }
