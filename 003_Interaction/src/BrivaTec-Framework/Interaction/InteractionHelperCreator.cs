@@ -23,6 +23,7 @@ namespace BrivaTec.Framework.InteractionSystem.Automation
                 return;
             }
             
+            _equipmentTransform = transform.parent;
             _interactableTransform = new GameObject().transform;
             _interactableTransform.gameObject.name = "Interactable";
             

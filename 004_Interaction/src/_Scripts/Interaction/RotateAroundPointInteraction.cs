@@ -87,8 +87,10 @@ namespace BrivaTec.Framework.Interaction
                 }
                 float angle = Mathf.Atan2(diff2d.y, diff2d.x) * Mathf.Rad2Deg;
                 if (_inverseAngle) angle *= -1;
+                float storedAngle = _add360ToAngle && angle < 0 ? angle + 360 : angle;
+                float newTotalRotation = (_turnCount + (_previousAngle - storedAngle > 300 ? 1 : _previousAngle - storedAngle < -300 ? -1 : 0)) * 360 + storedAngle;
 
-                if (TotalRotation + angle < MinAngle)
+                if (newTotalRotation < MinAngle)
                 {
                     TotalRotation = MinAngle;
                     switch (_rotationReturnUnit)
@@ -107,7 +109,7 @@ namespace BrivaTec.Framework.Interaction
                     }
                     return;
                 }
-                if (TotalRotation + angle > MaxAngle)
+                if (newTotalRotation > MaxAngle)
                 {
                     TotalRotation = MaxAngle;
                     switch (_rotationReturnUnit)

@@ -9,7 +9,7 @@ public class SetShadowCastType : MonoBehaviour
         
         [SerializeField] private ShadowCastingMode _castType;
 
-        private void Set()
+        public void Set()
         {
                 var childrens = _targetObject.GetComponentsInChildren<Transform>();
 

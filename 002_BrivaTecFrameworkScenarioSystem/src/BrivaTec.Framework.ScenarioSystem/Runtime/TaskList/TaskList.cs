@@ -166,11 +166,11 @@ namespace BrivaTec.Framework.ScenarioSystem.TaskList
                     }
                 }
 
-                elementText = TaskListDataProvider.TaskDataDictionary[(isIgnored ? "#" : "") + currentStep.ID].text;
-                var image = TaskListDataProvider.TaskDataDictionary[(isIgnored ? "#" : "") + currentStep.ID]
+                elementText = TaskListDataProvider.TaskDataDictionary[(isIgnored ? _stepIgnorePrefix : "") + currentStep.ID].text;
+                var image = TaskListDataProvider.TaskDataDictionary[(isIgnored ? _stepIgnorePrefix : "") + currentStep.ID]
                     .image;
                 
-                var videoURL = TaskListDataProvider.TaskDataDictionary[(isIgnored ? "#" : "") + currentStep.ID].videoURL;
+                var videoURL = TaskListDataProvider.TaskDataDictionary[(isIgnored ? _stepIgnorePrefix : "") + currentStep.ID].videoURL;
 
                 if (_currentTask)
                 {

@@ -18,9 +18,11 @@ namespace BrivaTec.Framework.ScenarioSystem
         }
         
         private System.Timers.Timer _timer;
+        private System.Threading.SynchronizationContext _mainThreadContext;
         
         public void StartCheck()
         {
+            _mainThreadContext = System.Threading.SynchronizationContext.Current;
             _timer = new System.Timers.Timer(_time * 1000);
             _timer.Elapsed += TimerOnElapsed;
             _timer.Start();
@@ -29,7 +31,7 @@ namespace BrivaTec.Framework.ScenarioSystem
 
         private void TimerOnElapsed(System.Object sender, ElapsedEventArgs e)
         {
-            OnValidate?.Invoke();
+            _mainThreadContext.Post(_ => OnValidate?.Invoke(), null);
             _timer.Stop();
             _timer.Dispose();
         }

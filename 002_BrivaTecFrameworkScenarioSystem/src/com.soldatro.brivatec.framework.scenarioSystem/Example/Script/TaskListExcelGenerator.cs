@@ -13,7 +13,7 @@ namespace BrivaTec.Framework.ScenarioSystem
 
         private int _tableRowCount;
 
-        void GenerateExcel()
+        public void GenerateExcel()
         {
             if (!Directory.Exists(Application.streamingAssetsPath + "/Scenarios"))
                 Directory.CreateDirectory(Application.streamingAssetsPath + "/Scenarios");
@@ -95,7 +95,10 @@ namespace BrivaTec.Framework.ScenarioSystem
 
 
             if (File.Exists(path))
+            {
+                stream.SetLength(0);
                 package.SaveAs(stream);
+            }
             else
             {
                 using (var output = new FileStream(path, FileMode.Create))

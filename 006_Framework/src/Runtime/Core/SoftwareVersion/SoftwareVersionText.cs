@@ -12,12 +12,13 @@ namespace BrivaTec.Framework.SoftwareVersion
         [SerializeField]
         private string _prefix = "V : ";
 
-        private string _path = Application.streamingAssetsPath + "/version/version.json";
+        private string _path;
         private string _version;
 
         private void Start()
         {
             SoftwareVersion softwareVersion;
+            _path = Application.streamingAssetsPath + "/version/version.json";
 
             if (File.Exists(_path))
             {

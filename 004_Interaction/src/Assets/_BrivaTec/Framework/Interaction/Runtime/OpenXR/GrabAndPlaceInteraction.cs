@@ -75,7 +75,7 @@ namespace BrivaTec.Framework.Interaction.OpenXR
             if ((other.gameObject.layer != 10 && _targetColliderList.Contains(other)) ||
                 (other.transform.parent && _targetColliderList.Contains(other.transform.parent.GetComponent<Collider>())))
             {
-                int index = _targetColliderList.IndexOf(other);
+                int index = _targetColliderList.Contains(other) ? _targetColliderList.IndexOf(other) : _targetColliderList.IndexOf(other.transform.parent.GetComponent<Collider>());
                 if (CheckDirection(index, other.transform))
                 {
                     TouchedColliderIndex = index;
