@@ -1,0 +1,188 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using BrivaTec.Framework;
+using BrivaTec.Framework.Interaction;
+using BrivaTec.Framework.Interaction.OpenXR;
+using BrivaTec.Framework.ScenarioSystem;
+using BrivaTec.Framework.ScenarioSystem.TaskList;
+using MisaRia.Example;
+using UnityEngine;
+using Xunit;
+using static MisaRia.Example.ExampleScene;
+
+namespace MisaRia.Tests
+{
+    public class FrameworkTests
+    {
+        [Fact]
+        public void ScenarioPartPlaysTheStepsAndItsTaskListFollows()
+        {
+            using var player = new TestPlayer("LoginMenu");
+            ScenarioExample.Run();
+
+            Assert.Equal(new[]
+            {
+                "Feuille : ligne 1, étape ShowZone, ordre 000",
+                "Feuille : ligne 2, étape Listen, ordre 001",
+                "Feuille : ligne 3, étape GoToZone, ordre 002",
+                "Liste des tâches : Observer la zone marquée, Se rendre dans la zone",
+                "Tâche en cours : Observer la zone marquée | suivante : Se rendre dans la zone | zone visible : oui, surlignée : non",
+                "Étape 1 validée : 33%",
+                "Tâche en cours : Écouter la consigne | suivante : Se rendre dans la zone | zone visible : oui, surlignée : non",
+                "Étape 2 validée : 67%",
+                "Tâche en cours : Se rendre dans la zone | zone visible : oui, surlignée : oui",
+                "Étape 3 validée : 100%",
+                "Fin du scénario : fenêtre de fin affichée, zone surlignée : non",
+                "- Observer la zone marquée : Fait",
+                "- Se rendre dans la zone : Fait"
+            }, player.Logs);
+
+            // Generated again after a new step, the task list gains its row and keeps the author's texts and hidden rows.
+            UnityEngine.Object.FindObjectOfType<ScenarioPlayer>().ScenarioStepList.Add(new BaseScenarioStep { ID = "Return" });
+            UnityEngine.Object.FindObjectOfType<TaskListExcelGenerator>().GenerateExcel();
+            var tasks = new ExcelTaskListDataProvider(Application.streamingAssetsPath + "/Scenarios/Visite.xlsx").TaskDataDictionary;
+            Assert.Equal(new[] { "Observer la zone marquée", "Écouter la consigne", "Se rendre dans la zone", "" }, new[] { "ShowZone", "#Listen", "GoToZone", "Return" }.Select(id => tasks[id].text));
+        }
+
+        [Fact]
+        public void InteractionPartComputesEachInteractionFromTheHand()
+        {
+            using var player = new TestPlayer("LoginMenu", withRunFiles: false);
+            InteractionExample.Run();
+
+            Assert.Equal(new[]
+            {
+                "Saisir et poser : cible 0, surlignage HighlightGreen, position (0.00, 1.00, 2.00)",
+                "Saisir et viser : cible 0, rayon jusqu'à (10.00, 1.00, 4.50)",
+                "Déplacer : 0.50, position (20.00, 1.00, 0.25)",
+                "Déplacer pour tourner : 0.50, rotation (45.00, 0.00, 0.00)",
+                "Déplacer vers une pose : 1.00, position (40.00, 2.00, 0.00), rotation (0.00, 90.00, 0.00)",
+                "Déplacer pour changer d'état : 0.80",
+                "Déplacer pour changer l'animation : 0.30",
+                "Tourner autour d'un point : 450.00°",
+                "Tourner en torsion : 180.00°, rotation (0.00, 0.00, 180.00)",
+                "Tourner un bouton : cran 1, rotation (0.00, 0.00, 270.00)",
+                "Pomper : 6 passages",
+                "Toucher : survolé par Main, quitté par Main",
+                "Bouton VR : appui 1 : 1.00, position locale (0.00, -0.02, 0.00)",
+                "Bouton VR : appui 2 : 0.00, position locale (0.00, 0.00, 0.00)",
+                "Manette : (0.00, 0.50)",
+                "À deux mains : 2 mains, puis 1"
+            }, player.Logs.Take(16));
+            Assert.Equal(new[]
+            {
+                "Équipement 4",
+                "  Interactable : InteractionColliderManager, Rigidbody cinématique, PumpInteraction",
+                "    Objet : MeshFilter, MeshRenderer, InteractionCreator, MeshCollider convexe",
+                "  Interactable_Limitation",
+                "    Min",
+                "    Max"
+            }, player.Logs.SkipWhile(l => l != "Équipement 4").Take(6));
+            Assert.Contains("  Interactable_TargetPlacements", player.Logs);
+        }
+
+        [Fact]
+        public void CorePartMovesTheCamerasAndActsOnObjects()
+        {
+            using var player = new TestPlayer("LoginMenu");
+            CoreExample.Run();
+
+            Assert.Equal(new[]
+            {
+                "Vue de dessus : position (-10.00, 50.00, 0.00), taille 4.00",
+                "Caméra libre : position (0.00, 0.00, 10.00), caméra à (0.00, 2.00, 0.00), regard (0.00, 10.00, 0.00)",
+                "Version : V : 1.0.0.1",
+                "Projection vers le sol : repère à (30.00, 0.10, 30.00)",
+                "Projection vers le ciel : repère caché",
+                "Ombres : Tronc Off, Feuillage On",
+                "Caisse cinématique : au départ non, une seconde plus tard oui",
+                "Caisse surlignée : oui (HighlightGreen), puis non"
+            }, player.Logs);
+        }
+
+        [Fact]
+        public void TheTaskListHidesTheStepsOfItsOwnPrefix()
+        {
+            using var player = new TestPlayer("LoginMenu", withRunFiles: false);
+            ScenarioExample.Run("_");
+
+            Assert.Contains("Liste des tâches : Observer la zone marquée, Se rendre dans la zone", player.Logs);
+            Assert.Contains("Tâche en cours : Écouter la consigne | suivante : Se rendre dans la zone | zone visible : oui, surlignée : non", player.Logs);
+            Assert.Contains("Étape 3 validée : 100%", player.Logs);
+        }
+
+        [Fact]
+        public void RotatingAroundAPointTakesTheHandsAngleUpToTheLimit()
+        {
+            using var player = new TestPlayer("LoginMenu", withRunFiles: false);
+            var (crank, hand) = Interaction<RotateAroundPointInteraction>(crank => crank.Set("_centerPoint", crank.transform.parent)
+                .Set("_rotationAxe", Axe.Z).Set("_centerPointUpAxe", Axe.Y).Set("_centerPointRightAxe", Axe.X).MaxAngle = 90);
+
+            var values = Drive(crank, hand, new[] { 30f, 60f, 120f, 45f }.Select(a => new Vector3(Mathf.Cos(a * Mathf.Deg2Rad), Mathf.Sin(a * Mathf.Deg2Rad), 0)));
+            Assert.Equal(new[] { 30, 60, 90, 45 }, values.Select(Mathf.RoundToInt));
+        }
+
+        [Fact]
+        public void APumpCountsOnlyTheStrokesThatReachTheirEnd()
+        {
+            using var player = new TestPlayer("LoginMenu", withRunFiles: false);
+            var (pump, hand) = Interaction<PumpInteraction>(pump => pump.Set("_minPositionLerpValue", 0.1f).Set("_maxPositionLerpValue", 0.9f).EndPosition = Vector3.up);
+
+            var counts = Drive(pump, hand, new[] { 0.5f, 0f, 1f, 0.5f, 0.05f, 0.85f, 0f }.Select(y => Vector3.up * y));
+            Assert.Equal(new float[] { 0, 0, 1, 1, 2, 2, 2 }, counts);
+        }
+
+        [Fact]
+        public void APlacedObjectTouchingAChildOfATargetTakesThatTargetsIndex()
+        {
+            using var player = new TestPlayer("LoginMenu", withRunFiles: false);
+            var targets = new List<Collider>();
+            var (log, hand) = Interaction<GrabAndPlaceInteraction>(log =>
+            {
+                log.gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.2f;
+                log.gameObject.AddComponent<Rigidbody>().isKinematic = true;
+                targets.Add(Object("Support A", null, new Vector3(0, 0, 5)).AddComponent<BoxCollider>());
+                targets.Add(Object("Support B", null, new Vector3(0, 0, 10)).AddComponent<BoxCollider>());
+                var part = Object("Partie", targets[1].gameObject, Vector3.right * 2).AddComponent<BoxCollider>();
+                targets.ForEach(t => t.isTrigger = part.isTrigger = true);
+                log.Set("_targetColliderList", targets);
+            });
+
+            var wrapper = (XrInteractableWrapper)log.InteractableFrameworkWrapper;
+            wrapper.Grab(hand, true);
+            hand.position = new Vector3(2, 0, 10);
+            Frames(2);
+            Assert.Equal(1, log.TouchedColliderIndex);
+        }
+
+        /// <summary>One VR interaction under a parent, with its events and XR wrapper, and a hand at the origin.</summary>
+        private static (T, Transform) Interaction<T>(System.Action<T> setUp) where T : BaseVRInteraction
+        {
+            T interaction = null;
+            Load("Interaction", () =>
+            {
+                interaction = Box("Objet", Object("Parent"), Vector3.zero).AddComponent<T>();
+                interaction.InteractableFrameworkWrapper = new XrInteractableWrapper();
+                interaction.OnClickStay = new UnityObjectEvent();
+                setUp(interaction);
+            });
+            Frames(1);
+            return (interaction, Object("Main").transform);
+        }
+
+        /// <summary>The values that the interaction gives, the hand taking each position of the path in turn.</summary>
+        private static List<float> Drive(BaseVRInteraction interaction, Transform hand, IEnumerable<Vector3> path)
+        {
+            var values = new List<float>();
+            interaction.OnClickStay.AddListener(v => values.Add(System.Convert.ToSingle(v)));
+            ((XrInteractableWrapper)interaction.InteractableFrameworkWrapper).Grab(hand, false);
+            foreach (var position in path)
+            {
+                hand.position = position;
+                Frames(1);
+            }
+            return values;
+        }
+    }
+}
