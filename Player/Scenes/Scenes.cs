@@ -8,7 +8,8 @@ namespace MisaRia.Player
         public static void RegisterAll()
         {
             EngineLoop.RegisterScene("Splash", SplashScene.Build);
-            EngineLoop.RegisterScene("LoginMenu", () => { });
+            EngineLoop.RegisterScene("LoginMenu", MenuScenes.BuildLoginMenu);
+            EngineLoop.RegisterScene("MainMenu", MenuScenes.BuildMainMenu);
             EngineLoop.RegisterScene("TestNewEden", TestNewEdenScene.Build);
             EngineLoop.RegisterScene("LmsTester", LmsTesterScene.Build);
             EngineLoop.RegisterScene("ScenarioEditor", ScenarioEditorScene.Build);
