@@ -10,8 +10,9 @@ namespace MisaRia.Player
             EngineLoop.RegisterScene("Splash", SplashScene.Build);
             EngineLoop.RegisterScene("LoginMenu", MenuScenes.BuildLoginMenu);
             EngineLoop.RegisterScene("MainMenu", MenuScenes.BuildMainMenu);
-            EngineLoop.RegisterScene("TestNewEden", TestNewEdenScene.Build);
-            EngineLoop.RegisterScene("LmsTester", LmsTesterScene.Build);
+            EngineLoop.RegisterScene("TestNewEden", TestScenes.BuildTestNewEden);
+            EngineLoop.RegisterScene("LmsTester", TestScenes.BuildLmsTester);
+            EngineLoop.RegisterScene("ParcelUploader", TestScenes.BuildParcelUploader);
             EngineLoop.RegisterScene("ScenarioEditor", ScenarioEditorScene.Build);
         }
     }
