@@ -17,6 +17,7 @@ namespace UnityEngine
     {
         private static readonly List<GameObject> _roots = new List<GameObject>();
         private static readonly List<Behaviour> _behaviours = new List<Behaviour>();
+        private static readonly HashSet<Behaviour> _registered = new HashSet<Behaviour>();
         private static readonly List<Coroutine> _coroutines = new List<Coroutine>();
         private static readonly List<(MonoBehaviour target, string method, float time)> _invokes = new List<(MonoBehaviour, string, float)>();
         private static readonly List<(Object target, float time)> _destroys = new List<(Object, float)>();
@@ -118,7 +119,7 @@ namespace UnityEngine
 
         internal static void ComponentAdded(Component component)
         {
-            if (component is Behaviour b)
+            if (component is Behaviour b && _registered.Add(b))
             {
                 _behaviours.Add(b);
                 if (!_building && component.gameObject.activeInHierarchy)
@@ -132,7 +133,7 @@ namespace UnityEngine
         {
             foreach (var b in go.GetComponentsInChildren<Behaviour>(true))
             {
-                if (!_behaviours.Contains(b))
+                if (_registered.Add(b))
                 {
                     _behaviours.Add(b);
                 }
@@ -285,6 +286,7 @@ namespace UnityEngine
         private static void Forget(Behaviour b)
         {
             _behaviours.Remove(b);
+            _registered.Remove(b);
             _awoken.Remove(b);
             _enabled.Remove(b);
             _started.Remove(b);
@@ -419,7 +421,6 @@ namespace UnityEngine
         public static void Frame()
         {
             SynchronizationContext.SetSynchronizationContext(_context);
-            _context.Pump();
             foreach (var b in _behaviours.ToArray())
             {
                 if (b.isActiveAndEnabled && _awoken.Contains(b) && _started.Add(b))
@@ -427,6 +428,7 @@ namespace UnityEngine
                     Send(b, "Start");
                 }
             }
+            _context.Pump();
             Call("FixedUpdate");
             InputSystem.InputAction.UpdateAll();
             PreUpdate?.Invoke();

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Rigidbody and CharacterController: a character controller moves its
-// transform and rests on the first collider below it.
+// transform and rests on the first collider below it (one above its head, before the move, is passed under).
 namespace UnityEngine
 {
     public class Rigidbody : Component
@@ -23,11 +23,12 @@ namespace UnityEngine
             var bottom = position + center - Vector3.up * (height * 0.5f);
             isGrounded = false;
             var ray = new Ray(new Vector3(bottom.x, bottom.y + 1000f, bottom.z), Vector3.down);
+            float top = bottom.y - motion.y + height;
             float nearest = float.MaxValue;
             foreach (var collider in Object.FindObjectsOfType<Collider>())
             {
                 if (collider != this && !collider.isTrigger && collider.enabled
-                    && collider.Raycast(ray, 2000f, out var hit) && hit.distance < nearest)
+                    && collider.Raycast(ray, 2000f, out var hit) && hit.distance < nearest && ray.GetPoint(hit.distance).y <= top)
                 {
                     nearest = hit.distance;
                 }
