@@ -46,7 +46,7 @@ namespace BrivaTec.MisaRia.Simulator.Terrain
                 Debug.LogWarning("Terrain has more than 4 textures, performance will be worse.");
             }
             
-            _terrain.transform.position = new Vector3(0, _silvaTerrainData.TerrainMinHeight,0);
+            _terrain.transform.position = Vector3.zero;
             _terrain.terrainData.size = silvaTerrainData.TerrainSize;
             
             //Add terrain textures to the terrain, depending on the ids provided in the TextureIds array.

@@ -166,8 +166,8 @@ namespace BrivaTec.MisaRia.Simulator.Eden
 
         public EdenTypeTools.LAND_TAG CalculateZone(Vector3 position)
         {
-            int num = (int)position.x;
-            int num2 = (int)position.z;
+            int num = (int)(position.x / 0.5f);
+            int num2 = (int)(position.z / 0.5f);
             if (num < 0 || num >= _landData.GetLength(0))
             {
                 return EdenTypeTools.LAND_TAG.Any;
