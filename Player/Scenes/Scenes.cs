@@ -10,6 +10,7 @@ namespace MisaRia.Player
             EngineLoop.RegisterScene("Splash", SplashScene.Build);
             EngineLoop.RegisterScene("LoginMenu", () => { });
             EngineLoop.RegisterScene("TestNewEden", TestNewEdenScene.Build);
+            EngineLoop.RegisterScene("Simulator", SimulatorScene.Build);
         }
     }
 }
