@@ -45,6 +45,7 @@ namespace MisaRia.Player
     public static class SimulatorScene
     {
         private const int DefaultLayer = 0;
+        private const int IgnoreRaycastLayer = 2;
 
         public static void Build()
         {
@@ -117,6 +118,7 @@ namespace MisaRia.Player
         private static Camera BuildCameras(Image cursor)
         {
             var player = SceneBuilder.Object("Player");
+            player.layer = IgnoreRaycastLayer;
             player.transform.position = new Vector3(10f, 440f, 2f);
             var controller = player.AddComponent<CharacterController>();
             controller.center = new Vector3(0f, controller.height * 0.5f, 0f);
