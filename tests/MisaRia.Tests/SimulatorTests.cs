@@ -41,7 +41,9 @@ namespace MisaRia.Tests
             Assert.Equal(EdenInterface.GroupSize(EdenParcelManager.ShrubGroup()), entities["Shrubs"]);
             var undergrowth = new[] { EdenInterface.ContentTypeHerbaceous1(), EdenInterface.ContentTypeHerbaceous2(), EdenInterface.ContentTypeRubus1(), EdenInterface.ContentTypeRubus2() };
             var content = EdenParcelManager.ContentMap();
-            Assert.Equal(Enumerable.Range(0, 200 * 200).Count(c => undergrowth.Contains(EdenInterface.MapPeek(content, (uint)(c % 200), (uint)(c / 200)))), entities["SubVegetation"]);
+            uint width = EdenInterface.MapWidth(content);
+            Assert.Equal(Enumerable.Range(0, (int)(width * EdenInterface.MapHeight(content))).Count(c => undergrowth.Contains(EdenInterface.MapPeek(content, (uint)c % width, (uint)c / width))),
+                entities["SubVegetation"]);
 
             player.Run("click Canvas/PrincipalMenu/Buttons/Information");
             var plot = player.Run($"show {Information}/Plot");
