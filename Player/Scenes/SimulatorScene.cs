@@ -76,6 +76,7 @@ namespace MisaRia.Player
             BuildPrincipalMenu(canvas, forest, filters);
             var map = BuildMaps(canvas, camera.transform.parent);
             SceneBuilder.Ui("Timeline", canvas).AddComponent<Timeline>();
+            SceneBuilder.Set(Find<ForestUpdateInteraction>(), ("_loadingSpinner", Hidden("LoadingSpinner", canvas)));
             SceneBuilder.Ui("CharacterHeightText", canvas).AddComponent<CharacterHeightText>();
             var progress = SceneBuilder.Ui("ScenarioProgressButton", canvas).AddComponent<Button>();
             SceneBuilder.Set(scenario, ("_scenarioProgressButton", progress), ("_scenarioProgressLabel", SceneBuilder.Ui("Label", progress.gameObject).AddComponent<TextMeshProUGUI>()));
