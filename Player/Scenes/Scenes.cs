@@ -14,6 +14,7 @@ namespace MisaRia.Player
             EngineLoop.RegisterScene("LmsTester", TestScenes.BuildLmsTester);
             EngineLoop.RegisterScene("ParcelUploader", TestScenes.BuildParcelUploader);
             EngineLoop.RegisterScene("ScenarioEditor", ScenarioEditorScene.Build);
+            EngineLoop.RegisterScene("Simulator", SimulatorScene.Build);
         }
     }
 }

@@ -94,6 +94,7 @@ namespace MisaRia.Tests
         public void LocalScenariosAreCreatedListedOpenedAndDeletedAndInvalidFilesSkipped()
         {
             using var player = Offline();
+            File.Delete("Data/Scenarios/Default.json");
             Run(player, $"click {List}CreateScenarioButton", $"type {Parameters}TitleField Premier", $"click {Edition}SaveScenarioButton");
             Assert.True(File.Exists("Data/Scenarios/Premier.json"));
             Run(player, $"type {Parameters}TitleField Second", $"click {Edition}SaveScenarioButton");
@@ -344,7 +345,7 @@ namespace MisaRia.Tests
                 $"type {Parameters}TitleField Scénario en ligne", $"choose {Parameters}CourseDropdown 1",
                 $"click {Toggle(Parameters + "SkillsTextToggleList", 3)}",
                 $"click {Edition}SaveScenarioButton", "wait 0.5", $"click {Edition}BackButton", Yes, "wait 0.5");
-            Assert.False(Directory.Exists("Data/Scenarios") && Directory.GetFiles("Data/Scenarios").Length > 0);
+            Assert.Equal(new[] { "Default.json" }, Directory.GetFiles("Data/Scenarios").Select(Path.GetFileName));
             string cards = player.Run($"show {Cards}");
             int card = cards.IndexOf("Scénario en ligne");
             Assert.True(card > 0, cards);
