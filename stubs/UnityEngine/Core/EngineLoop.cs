@@ -15,7 +15,8 @@ namespace UnityEngine
 {
     public static class EngineLoop
     {
-        private static readonly List<GameObject> _roots = new List<GameObject>();
+        private static readonly LinkedList<GameObject> _roots = new LinkedList<GameObject>();
+        private static readonly Dictionary<GameObject, LinkedListNode<GameObject>> _rootNodes = new Dictionary<GameObject, LinkedListNode<GameObject>>();
         private static readonly List<Behaviour> _behaviours = new List<Behaviour>();
         private static readonly HashSet<Behaviour> _registered = new HashSet<Behaviour>();
         private static readonly List<Coroutine> _coroutines = new List<Coroutine>();
@@ -69,13 +70,19 @@ namespace UnityEngine
 
         internal static void RegisterRoot(GameObject go)
         {
-            if (!go._isPrefab && !_roots.Contains(go))
+            if (!go._isPrefab && !_rootNodes.ContainsKey(go))
             {
-                _roots.Add(go);
+                _rootNodes[go] = _roots.AddLast(go);
             }
         }
 
-        internal static void UnregisterRoot(GameObject go) => _roots.Remove(go);
+        internal static void UnregisterRoot(GameObject go)
+        {
+            if (_rootNodes.Remove(go, out var node))
+            {
+                _roots.Remove(node);
+            }
+        }
 
         public static IEnumerable<GameObject> Roots() => _roots.Where(g => !g._destroyed).ToArray();
 
@@ -243,7 +250,7 @@ namespace UnityEngine
                     {
                         go.transform.parent._children.Remove(go.transform);
                     }
-                    _roots.Remove(go);
+                    UnregisterRoot(go);
                     MarkDestroyed(go.transform);
                     break;
                 case Component c:
@@ -258,6 +265,7 @@ namespace UnityEngine
                     }
                     c._destroyed = true;
                     c.gameObject?._components.Remove(c);
+                    Physics.All.Remove(c as Collider);
                     break;
                 default:
                     obj._destroyed = true;
@@ -275,6 +283,7 @@ namespace UnityEngine
             foreach (var c in go._components)
             {
                 c._destroyed = true;
+                Physics.All.Remove(c as Collider);
                 if (c is Behaviour b)
                 {
                     Forget(b);

@@ -71,6 +71,10 @@ namespace UnityEngine
         {
             component._gameObject = this;
             _components.Add(component);
+            if (component is Collider collider)
+            {
+                Physics.All.Add(collider);
+            }
         }
 
         internal RectTransform ReplaceTransformWithRect()

@@ -76,17 +76,6 @@ namespace UnityEngine
             this[3, index] = column.w;
         }
 
-        public static Matrix4x4 Translate(Vector3 v)
-        {
-            var m = identity;
-            m.m03 = v.x;
-            m.m13 = v.y;
-            m.m23 = v.z;
-            return m;
-        }
-
-        public static Matrix4x4 Scale(Vector3 v) => new Matrix4x4 { m00 = v.x, m11 = v.y, m22 = v.z, m33 = 1f };
-
         public static Matrix4x4 Rotate(Quaternion q)
         {
             float x = q.x * 2f, y = q.y * 2f, z = q.z * 2f;
@@ -102,7 +91,15 @@ namespace UnityEngine
             };
         }
 
-        public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s) => Translate(pos) * Rotate(q) * Scale(s);
+        public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
+        {
+            var m = Rotate(q);
+            m.m00 *= s.x; m.m10 *= s.x; m.m20 *= s.x;
+            m.m01 *= s.y; m.m11 *= s.y; m.m21 *= s.y;
+            m.m02 *= s.z; m.m12 *= s.z; m.m22 *= s.z;
+            m.m03 = pos.x; m.m13 = pos.y; m.m23 = pos.z;
+            return m;
+        }
 
         public Vector3 lossyScale => new Vector3(((Vector3)GetColumn(0)).magnitude, ((Vector3)GetColumn(1)).magnitude, ((Vector3)GetColumn(2)).magnitude);
 
@@ -129,59 +126,40 @@ namespace UnityEngine
         {
             get
             {
-                var a = new double[4, 8];
-                for (int r = 0; r < 4; r++)
+                float a2323 = m22 * m33 - m23 * m32, a1323 = m21 * m33 - m23 * m31, a1223 = m21 * m32 - m22 * m31;
+                float a0323 = m20 * m33 - m23 * m30, a0223 = m20 * m32 - m22 * m30, a0123 = m20 * m31 - m21 * m30;
+                float a2313 = m12 * m33 - m13 * m32, a1313 = m11 * m33 - m13 * m31, a1213 = m11 * m32 - m12 * m31;
+                float a2312 = m12 * m23 - m13 * m22, a1312 = m11 * m23 - m13 * m21, a1212 = m11 * m22 - m12 * m21;
+                float a0313 = m10 * m33 - m13 * m30, a0213 = m10 * m32 - m12 * m30, a0312 = m10 * m23 - m13 * m20;
+                float a0212 = m10 * m22 - m12 * m20, a0113 = m10 * m31 - m11 * m30, a0112 = m10 * m21 - m11 * m20;
+                float det = m00 * (m11 * a2323 - m12 * a1323 + m13 * a1223)
+                    - m01 * (m10 * a2323 - m12 * a0323 + m13 * a0223)
+                    + m02 * (m10 * a1323 - m11 * a0323 + m13 * a0123)
+                    - m03 * (m10 * a1223 - m11 * a0223 + m12 * a0123);
+                if (Math.Abs(det) < 1e-20f)
                 {
-                    for (int c = 0; c < 4; c++)
-                    {
-                        a[r, c] = this[r, c];
-                    }
-                    a[r, r + 4] = 1.0;
+                    return zero;
                 }
-                for (int col = 0; col < 4; col++)
+                det = 1f / det;
+                return new Matrix4x4
                 {
-                    int pivot = col;
-                    for (int r = col + 1; r < 4; r++)
-                    {
-                        if (Math.Abs(a[r, col]) > Math.Abs(a[pivot, col]))
-                        {
-                            pivot = r;
-                        }
-                    }
-                    if (Math.Abs(a[pivot, col]) < 1e-12)
-                    {
-                        return zero;
-                    }
-                    for (int c = 0; c < 8; c++)
-                    {
-                        (a[col, c], a[pivot, c]) = (a[pivot, c], a[col, c]);
-                    }
-                    double p = a[col, col];
-                    for (int c = 0; c < 8; c++)
-                    {
-                        a[col, c] /= p;
-                    }
-                    for (int r = 0; r < 4; r++)
-                    {
-                        if (r != col)
-                        {
-                            double f = a[r, col];
-                            for (int c = 0; c < 8; c++)
-                            {
-                                a[r, c] -= f * a[col, c];
-                            }
-                        }
-                    }
-                }
-                var result = new Matrix4x4();
-                for (int r = 0; r < 4; r++)
-                {
-                    for (int c = 0; c < 4; c++)
-                    {
-                        result[r, c] = (float)a[r, c + 4];
-                    }
-                }
-                return result;
+                    m00 = det * (m11 * a2323 - m12 * a1323 + m13 * a1223),
+                    m01 = det * -(m01 * a2323 - m02 * a1323 + m03 * a1223),
+                    m02 = det * (m01 * a2313 - m02 * a1313 + m03 * a1213),
+                    m03 = det * -(m01 * a2312 - m02 * a1312 + m03 * a1212),
+                    m10 = det * -(m10 * a2323 - m12 * a0323 + m13 * a0223),
+                    m11 = det * (m00 * a2323 - m02 * a0323 + m03 * a0223),
+                    m12 = det * -(m00 * a2313 - m02 * a0313 + m03 * a0213),
+                    m13 = det * (m00 * a2312 - m02 * a0312 + m03 * a0212),
+                    m20 = det * (m10 * a1323 - m11 * a0323 + m13 * a0123),
+                    m21 = det * -(m00 * a1323 - m01 * a0323 + m03 * a0123),
+                    m22 = det * (m00 * a1313 - m01 * a0313 + m03 * a0113),
+                    m23 = det * -(m00 * a1312 - m01 * a0312 + m03 * a0112),
+                    m30 = det * -(m10 * a1223 - m11 * a0223 + m12 * a0123),
+                    m31 = det * (m00 * a1223 - m01 * a0223 + m02 * a0123),
+                    m32 = det * -(m00 * a1213 - m01 * a0213 + m02 * a0113),
+                    m33 = det * (m00 * a1212 - m01 * a0212 + m02 * a0112)
+                };
             }
         }
 
@@ -202,18 +180,25 @@ namespace UnityEngine
             m10 * v.x + m11 * v.y + m12 * v.z,
             m20 * v.x + m21 * v.y + m22 * v.z);
 
-        public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
+        public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b) => new Matrix4x4
         {
-            var m = new Matrix4x4();
-            for (int r = 0; r < 4; r++)
-            {
-                for (int c = 0; c < 4; c++)
-                {
-                    m[r, c] = a[r, 0] * b[0, c] + a[r, 1] * b[1, c] + a[r, 2] * b[2, c] + a[r, 3] * b[3, c];
-                }
-            }
-            return m;
-        }
+            m00 = a.m00 * b.m00 + a.m01 * b.m10 + a.m02 * b.m20 + a.m03 * b.m30,
+            m01 = a.m00 * b.m01 + a.m01 * b.m11 + a.m02 * b.m21 + a.m03 * b.m31,
+            m02 = a.m00 * b.m02 + a.m01 * b.m12 + a.m02 * b.m22 + a.m03 * b.m32,
+            m03 = a.m00 * b.m03 + a.m01 * b.m13 + a.m02 * b.m23 + a.m03 * b.m33,
+            m10 = a.m10 * b.m00 + a.m11 * b.m10 + a.m12 * b.m20 + a.m13 * b.m30,
+            m11 = a.m10 * b.m01 + a.m11 * b.m11 + a.m12 * b.m21 + a.m13 * b.m31,
+            m12 = a.m10 * b.m02 + a.m11 * b.m12 + a.m12 * b.m22 + a.m13 * b.m32,
+            m13 = a.m10 * b.m03 + a.m11 * b.m13 + a.m12 * b.m23 + a.m13 * b.m33,
+            m20 = a.m20 * b.m00 + a.m21 * b.m10 + a.m22 * b.m20 + a.m23 * b.m30,
+            m21 = a.m20 * b.m01 + a.m21 * b.m11 + a.m22 * b.m21 + a.m23 * b.m31,
+            m22 = a.m20 * b.m02 + a.m21 * b.m12 + a.m22 * b.m22 + a.m23 * b.m32,
+            m23 = a.m20 * b.m03 + a.m21 * b.m13 + a.m22 * b.m23 + a.m23 * b.m33,
+            m30 = a.m30 * b.m00 + a.m31 * b.m10 + a.m32 * b.m20 + a.m33 * b.m30,
+            m31 = a.m30 * b.m01 + a.m31 * b.m11 + a.m32 * b.m21 + a.m33 * b.m31,
+            m32 = a.m30 * b.m02 + a.m31 * b.m12 + a.m32 * b.m22 + a.m33 * b.m32,
+            m33 = a.m30 * b.m03 + a.m31 * b.m13 + a.m32 * b.m23 + a.m33 * b.m33
+        };
 
         public static Vector4 operator *(Matrix4x4 m, Vector4 v) => new Vector4(
             m.m00 * v.x + m.m01 * v.y + m.m02 * v.z + m.m03 * v.w,

@@ -27,9 +27,9 @@ namespace UnityEngine
             var ray = new Ray(new Vector3(bottom.x, bottom.y + 1000f, bottom.z), Vector3.down);
             float top = bottom.y - motion.y + height;
             float nearest = float.MaxValue;
-            foreach (var collider in Object.FindObjectsOfType<Collider>())
+            foreach (var collider in Physics.Colliders(~0))
             {
-                if (collider != this && !collider.isTrigger && collider.enabled
+                if (collider != this && !collider.isTrigger
                     && collider.Raycast(ray, 2000f, out var hit) && hit.distance < nearest && ray.GetPoint(hit.distance).y <= top)
                 {
                     nearest = hit.distance;

@@ -28,10 +28,28 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Whether the shape's bounding sphere comes within that distance of the point (a quick first test).</summary>
+        internal bool IsNear(Vector3 point, float distance)
+        {
+            var box = LocalBox;
+            var scale = transform.lossyScale;
+            float radius = box.extents.magnitude * Math.Max(Math.Abs(scale.x), Math.Max(Math.Abs(scale.y), Math.Abs(scale.z)));
+            return (transform.TransformPoint(box.center) - point).sqrMagnitude <= (radius + distance) * (radius + distance);
+        }
+
         /// <summary>Where a ray first meets the shape, if within maxDistance.</summary>
         internal virtual bool Raycast(Ray ray, float maxDistance, out RaycastHit hit)
         {
             hit = default;
+            var sphereBox = LocalBox;
+            var lossy = transform.lossyScale;
+            float radius = sphereBox.extents.magnitude * Math.Max(Math.Abs(lossy.x), Math.Max(Math.Abs(lossy.y), Math.Abs(lossy.z)));
+            var toCenter = transform.TransformPoint(sphereBox.center) - ray.origin;
+            float along = Vector3.Dot(toCenter, ray.direction);
+            if ((toCenter - ray.direction * along).sqrMagnitude > radius * radius || along < -radius || along - radius > maxDistance)
+            {
+                return false;
+            }
             var toLocal = transform.worldToLocalMatrix;
             var localOrigin = toLocal.MultiplyPoint3x4(ray.origin);
             var localDirection = toLocal.MultiplyVector(ray.direction);

@@ -20,11 +20,13 @@ namespace UnityEngine
 
         internal static void Send()
         {
-            var colliders = EngineLoop.FindObjects(typeof(Collider), false).Cast<Collider>().Where(c => c.enabled).ToArray();
+            var colliders = Physics.Colliders(~0).ToArray();
             var touching = new HashSet<(Collider, Collider)>();
             foreach (var a in colliders.Where(c => Body(c) != null))
             {
-                foreach (var b in colliders.Where(b => b.gameObject != a.gameObject && a.bounds.Intersects(b.bounds)))
+                var box = a.bounds;
+                float reach = box.extents.magnitude;
+                foreach (var b in colliders.Where(b => b.gameObject != a.gameObject && b.IsNear(box.center, reach) && box.Intersects(b.bounds)))
                 {
                     var pair = a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a);
                     if (!touching.Add(pair))

@@ -11,9 +11,12 @@ namespace UnityEngine
 
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
-        private static IEnumerable<Collider> Colliders(int layerMask)
-            => EngineLoop.FindObjects(typeof(Collider), false).Cast<Collider>()
-                .Where(c => c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0);
+        /// <summary>Every collider of every object, registered as it is added and forgotten as it is destroyed.</summary>
+        internal static readonly HashSet<Collider> All = new HashSet<Collider>();
+
+        /// <summary>The enabled colliders of active objects on the mask's layers.</summary>
+        internal static IEnumerable<Collider> Colliders(int layerMask)
+            => All.Where(c => c.enabled && !c._destroyed && (layerMask & (1 << c.gameObject.layer)) != 0 && c.gameObject.activeInHierarchy).ToArray();
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
         {
@@ -41,7 +44,7 @@ namespace UnityEngine
             int count = 0;
             foreach (var collider in Colliders(layerMask))
             {
-                if (count < results.Length && collider.bounds.SqrDistance(position) <= radius * radius)
+                if (count < results.Length && collider.IsNear(position, radius) && collider.bounds.SqrDistance(position) <= radius * radius)
                 {
                     results[count++] = collider;
                 }
