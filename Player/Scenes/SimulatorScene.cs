@@ -38,7 +38,8 @@ namespace MisaRia.Player
     /// WASD moves, E/Q up and down, the arrows look, shift is fast, H the default height, C the controller toggle)
     /// and the hidden top-down camera; the interaction manager with one child per interaction; the filter, plant,
     /// equipment and culling managers; and a canvas with the tool bar (ActionMenu), the principal menu and its
-    /// panels, the maps, the timeline, the camera height, the pop-ups, the question panels and the pause menu.
+    /// panels, the maps, the timeline, the camera height, the pop-ups, the question panels and the pause menu (Escape
+    /// opens it; resume, main menu and quit buttons, the save menu).
     /// OnLoadCompleted runs the Init methods, loads the save and the scenario and draws the maps; OnForestUpdate
     /// refreshes the interactions and the map.
     /// </summary>
@@ -84,7 +85,11 @@ namespace MisaRia.Player
             BuildQuestionPanels(canvas);
             var pause = SceneBuilder.Ui("PauseMenu", canvas);
             var pausePanel = Hidden("PauseMenuPanel", pause);
-            SceneBuilder.Set(pause.AddComponent<PauseMenu>(), ("_pauseMenuPanel", pausePanel));
+            var pauseMenu = SceneBuilder.Set(pause.AddComponent<PauseMenu>(), ("_pauseMenuPanel", pausePanel));
+            SceneBuilder.Action("Pause", "<Keyboard>/escape").action.performed += _ => pauseMenu.Open();
+            SceneBuilder.Ui("ResumeButton", pausePanel).AddComponent<Button>().onClick.AddListener(pauseMenu.Close);
+            SceneBuilder.Ui("MainMenuButton", pausePanel).AddComponent<Button>().onClick.AddListener(pauseMenu.ReturnToMainMenu);
+            SceneBuilder.Ui("QuitButton", pausePanel).AddComponent<Button>().onClick.AddListener(pauseMenu.Quit);
             var saveList = SceneBuilder.Ui("SaveList", SceneBuilder.Ui("SaveMenu", pausePanel).AddComponent<SaveMenu>().gameObject).AddComponent<SaveListUI>();
             saveList.gameObject.AddComponent<ToggleGroup>().allowSwitchOff = true;
             var saveToggle = SceneBuilder.Prefab<SaveDataToggle>("SaveDataToggle", true);

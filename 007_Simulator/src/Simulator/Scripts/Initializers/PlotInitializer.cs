@@ -60,7 +60,7 @@ namespace BrivaTec.MisaRia.Simulator.Initializers
 
         private async UniTaskVoid LoadPlot()
         {
-            if (PlotManager.DoesLocalPlotFilesExist(Session.CurrentSession.Scenario.ParcelName))
+            if (Session.CurrentSession.Save.Name == null && PlotManager.DoesLocalPlotFilesExist(Session.CurrentSession.Scenario.ParcelName))
             {
                 Session.CurrentSession.Save.ParcelFilePath = PlotManager.GetLocalPlotFilePath(Session.CurrentSession.Scenario.ParcelName);
                 Session.CurrentSession.Save.ParcelDataPath = PlotManager.GetLocalPlotDataPath(Session.CurrentSession.Scenario.ParcelName);
