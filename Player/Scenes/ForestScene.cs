@@ -80,7 +80,10 @@ namespace MisaRia.Player
                 ("Spawner", Spawner(terrain, 40)));
             var clutter = SceneBuilder.Object("Clutter", silva.gameObject);
             clutter.transform.position = grass.transform.position;
-            SceneBuilder.Set(clutter.AddComponent<GenericBrg>(), ("_prefab", Model("Rock")), ("Spawner", Spawner(terrain, 10)));
+            var rock = EngineLoop.NewPrefab("Rock");
+            rock.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+            rock.AddComponent<MeshRenderer>().sharedMaterials = new[] { new Material() };
+            SceneBuilder.Set(clutter.AddComponent<GenericBrg>(), ("_prefab", rock), ("Spawner", Spawner(terrain, 10)));
             var textures = ScriptableObject.CreateInstance<ScriptableObjectTextureProvider>();
             SceneBuilder.Set(textures, ("_textureDictionary", new[] { "Grass", "Moss", "Soil", "DirtRoad", "Default" }
                 .ToDictionary(id => id, id => new TerrainLayerTextures { DiffuseTexture = SceneBuilder.Blank(), NormalMap = SceneBuilder.Blank(), MaskMapTexture = SceneBuilder.Blank(), NormalScale = 1f })));

@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Linq;
 using BrivaTec.MisaRia.Simulator.Eden;
 using BrivaTec.MisaRia.Simulator.Session;
 using Xunit;
@@ -85,6 +87,44 @@ namespace MisaRia.Tests
             Assert.Equal("Simulator", player.Run("scene"));
             Assert.Equal("Essai", CurrentSession.Save.Name);
             Assert.Equal("Data/Saves/Manual_Default_Essai/Plot.json", CurrentSession.Save.ParcelFilePath);
+        }
+
+        [Fact]
+        public void OnlineAScenarioOnAnUploadedParcelIsListedAndANewGameDownloadsItsParcel()
+        {
+            using (var uploader = new TestPlayer("ParcelUploader"))
+            {
+                File.Move("Data/Plots/Mountain.json", "Data/Plots/Colline.json");
+                Directory.Move("Data/Plots/Mountain.data", "Data/Plots/Colline.data");
+                uploader.Run("click Canvas/ParcelUploader/ConnectButton");
+                TestLms.SignIn(uploader);
+                uploader.Run("click Canvas/ParcelUploader/UploadButton");
+            }
+            using (var editor = new TestPlayer("ScenarioEditor"))
+            {
+                editor.Run("click Canvas/LoginPanel/ConnectButton");
+                TestLms.SignIn(editor);
+                editor.Run("click Canvas/LoginPanel/OnlineAccessButton");
+                editor.Run("click Canvas/ScenarioListPanel/CreateScenarioButton");
+                const string parameters = "Canvas/ScenarioEditionPanel/ParameterPanel/";
+                editor.Run($"type {parameters}TitleField Sur la colline");
+                string options = editor.Run($"show {parameters}ParcelDropdown");
+                int colline = options.Substring(options.IndexOf("of ")).Split(", ").ToList().FindLastIndex(o => o.Contains("Colline"));
+                editor.Run($"choose {parameters}ParcelDropdown {colline}");
+                editor.Run("click Canvas/ScenarioEditionPanel/SaveScenarioButton");
+            }
+
+            using var player = new TestPlayer("LoginMenu");
+            SignIn(player, TestLms.Email, TestLms.Password);
+            string scenarios = player.Run($"show {Main}ScenarioListUI");
+            int index = scenarios.Substring(0, scenarios.LastIndexOf("Sur la colline")).Split("ScenarioToggle(Clone)").Length - 2;
+            player.Run($"click {Main}ScenarioListUI/ScenarioToggleParent/ScenarioToggle(Clone)[{index}]");
+            player.Run($"click {Main}NewGameButton");
+
+            Assert.Equal("Simulator", player.Run("scene"));
+            Assert.Equal(384, EdenInterface.GroupSize(EdenParcelManager.TreeGroup()));
+            Assert.DoesNotContain(player.Logs, l => l.StartsWith("[Exception]"));
+            Assert.False(Directory.Exists("Data/Plots/Colline"));
         }
     }
 }

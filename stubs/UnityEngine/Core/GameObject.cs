@@ -146,26 +146,27 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             var results = new List<T>();
-            CollectInChildren(this, includeInactive, results);
+            CollectInChildren(this, includeInactive, results, true);
             return results.ToArray();
         }
 
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
         {
             results.Clear();
-            CollectInChildren(this, includeInactive, results);
+            CollectInChildren(this, includeInactive, results, true);
         }
 
-        private static void CollectInChildren<T>(GameObject go, bool includeInactive, List<T> results)
+        /// <summary>The object searched is searched whatever its state; below it, inactive objects are left out unless asked.</summary>
+        private static void CollectInChildren<T>(GameObject go, bool includeInactive, List<T> results, bool isStart)
         {
-            if (!includeInactive && !go.activeInHierarchy)
+            if (!includeInactive && !isStart && !go._activeSelf)
             {
                 return;
             }
             results.AddRange(go.GetComponents<T>());
             foreach (var child in go.transform._children.ToArray())
             {
-                CollectInChildren(child.gameObject, includeInactive, results);
+                CollectInChildren(child.gameObject, includeInactive, results, false);
             }
         }
 
