@@ -4,6 +4,8 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using BrivaTec.MisaRia.Simulator.UI.Maps;
+using ChartAndGraph;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -109,7 +111,9 @@ namespace MisaRia.Player
                     return $"[raw image: {TextureName(raw.texture)} alpha={F(raw.color.a)}]";
                 case Image image:
                     string fill = image.fillAmount < 1f ? $" fill={F(image.fillAmount)}" : "";
-                    return $"[image: {SpriteName(image.sprite)}{fill}]";
+                    return $"[image: {SpriteName(image.sprite)}{fill}{Icon(image)}]";
+                case AnyChart chart:
+                    return $"[chart: {chart.Describe()}]";
                 case TMP_Text label:
                     return $"[text: {Quote(label.text)}]";
                 case Button button:
@@ -125,6 +129,22 @@ namespace MisaRia.Player
                 default:
                     return null;
             }
+        }
+
+        /// <summary>
+        /// Where an icon of a map stands: its local and anchored positions added (the stand-in keeps them apart, as no
+        /// layout is computed), its scale, its turn and its colour.
+        /// </summary>
+        private static string Icon(Image image)
+        {
+            if (image.GetComponentInParent<Map>() == null && image.GetComponentInParent<MiniMap>() == null)
+            {
+                return "";
+            }
+            var t = (RectTransform)image.transform;
+            var at = (Vector2)t.localPosition + t.anchoredPosition;
+            var c = image.color;
+            return $" at ({F(at.x)}, {F(at.y)}) scale {F(t.localScale.x)} turn {F(t.localEulerAngles.z)} color ({F(c.r)}, {F(c.g)}, {F(c.b)})";
         }
 
         private static string TextureName(Texture texture)

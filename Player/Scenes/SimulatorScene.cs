@@ -176,7 +176,8 @@ namespace MisaRia.Player
                 [Interaction.MeasureLine] = SceneBuilder.Set(Add<LineMeasureInteraction>(Interaction.MeasureLine), ("_secondaryInteractionAction", SceneBuilder.Action("Secondary", "<Mouse>/rightButton"))),
             };
             var circle = Add<CircleMeasureInteraction>(Interaction.MeasureCircle);
-            forestInteractions[Interaction.MeasureCircle] = SceneBuilder.Set(circle, ("_circularArea", Area(circle)));
+            forestInteractions[Interaction.MeasureCircle] = SceneBuilder.Set(circle, ("_circularArea", SceneBuilder.Set(Area(circle), ("_highlightColorType", TreeHighlightColorType.MeasureTo))));
+            ((Component)forestInteractions[Interaction.MeasureLine]).gameObject.SetActive(false);
             var zone = Add<ZoneMarkInteraction>(Interaction.MarkZone);
             var equipment = Add<CreateEquipmentInteraction>(Interaction.EquipmentCreation);
             var groundInteractions = new Dictionary<Interaction, IGroundInteraction>
@@ -229,7 +230,8 @@ namespace MisaRia.Player
 
         /// <summary>
         /// The principal menu: its sub-panel toggles (Buttons) and, in Menu, the hidden sub-panels: Information (toggles and
-        /// the plot, marking and inventory menus), Scenario, HistoIBP (histogram and IBP charts), Filter and Action (the tools' panels).
+        /// the plot, marking and inventory menus), Scenario, HistoIBP (histogram and IBP charts), Filter (its toggles, ranges and buttons
+        /// wired to the filter manager as the scene file's listeners are) and Action (the tools' panels).
         /// </summary>
         private static void BuildPrincipalMenu(GameObject canvas, ForestScene.Parts forest, FilterManager filters)
         {
@@ -274,6 +276,9 @@ namespace MisaRia.Player
             SceneBuilder.Set(histogram.AddComponent<HistogramChart>(), ("_groupSize", 5f), ("_yAxisRoundStep", 5f), ("_categoryMaterials", Enumerable.Range(0, 10).Select(_ => new Material()).ToList()),
                 ("_histogramDataProvider", SceneBuilder.Set(new TreeHistogramDataProvider(), ("_treeManager", forest.TreeManager), ("_treeProperty", nameof(TreeData.Height)),
                     ("_treeSpeciesFilter", Filter<TreeSpecies>(histogram, "Species")), ("_zoneFilter", Zones(histogram)))));
+            var histogramChart = histogram.GetComponent<HistogramChart>();
+            SceneBuilder.Ui("CategoriesToggle", histogram).AddComponent<Toggle>().onValueChanged.AddListener(v => histogramChart.ShouldShowCategories = v);
+            SceneBuilder.Ui("GroupSizeInputField", histogram).AddComponent<TMP_InputField>().onEndEdit.AddListener(histogramChart.SetGroupSize);
             var ibp = SceneBuilder.Ui("Ibp", charts).AddComponent<IbpChart>();
             var radar = SceneBuilder.Ui("RadarChart", ibp.gameObject).AddComponent<CanvasRadarChart>();
             radar.DataSource.AddCategory("silva", new Material());
@@ -282,8 +287,32 @@ namespace MisaRia.Player
                 .Select(g => (g.Item1, (Func<int>)Delegate.CreateDelegate(typeof(Func<int>), ibp, g.Item2))).ToList()));
 
             var filter = subPanels[SubPanel.Filter].GameObject;
-            filter.AddComponent<FilterUI>();
             SceneBuilder.Set(filters, ("_treeSpeciesFilter", Filter<TreeSpecies>(filter, "Species")));
+            Toggle Show(string name, UnityAction<bool> set)
+            {
+                var toggle = Toggle(name, filter, true);
+                toggle.onValueChanged.AddListener(set);
+                toggle.onValueChanged.AddListener(_ => filters.FilterTrees());
+                return toggle;
+            }
+            TMP_InputField Bound(string name, UnityAction<string> set)
+            {
+                var field = SceneBuilder.Ui(name, filter).AddComponent<TMP_InputField>();
+                field.onEndEdit.AddListener(set);
+                return field;
+            }
+            var filterUi = SceneBuilder.Set(filter.AddComponent<FilterUI>(), ("_showMarkedForCutToggle", Show("ShowMarkedForCutToggle", v => filters.ShowMarkedForCutTrees = v)),
+                ("_showMarkedForFutureToggle", Show("ShowMarkedForFutureToggle", v => filters.ShowMarkedForFutureTrees = v)),
+                ("_showNonMarkedToggle", Show("ShowNonMarkedToggle", v => filters.ShowNonMarkedTrees = v)),
+                ("_minAgeInputField", Bound("MinAgeInputField", filters.SetMinAge)), ("_maxAgeInputField", Bound("MaxAgeInputField", filters.SetMaxAge)),
+                ("_minDiameterInputField", Bound("MinDiameterInputField", filters.SetMinDiameterCm)), ("_maxDiameterInputField", Bound("MaxDiameterInputField", filters.SetMaxDiameterCm)),
+                ("_minHeightInputField", Bound("MinHeightInputField", filters.SetMinHeightM)), ("_maxHeightInputField", Bound("MaxHeightInputField", filters.SetMaxHeightM)),
+                ("_microHabitatToggle", Show("MicroHabitatToggle", v => filters.ShowMicrohabitats = v)), ("_aliveTreesToggle", Show("AliveTreesToggle", v => filters.ShowAliveTrees = v)),
+                ("_leavesToggle", Show("LeavesToggle", v => filters.ShowLeaves = v)), ("_shrubsToggle", Show("ShrubsToggle", v => filters.ShowShrubsAndSubVegetation = v)));
+            foreach (var (name, onClick) in new (string, UnityAction)[] { ("SelectAllButton", filters.SelectAllSpecies), ("DeselectAllButton", filters.DeselectAllSpecies), ("ResetButton", filterUi.ResetUI) })
+            {
+                SceneBuilder.Ui(name, filter).AddComponent<Button>().onClick.AddListener(onClick);
+            }
 
             var action = subPanels[SubPanel.Action].GameObject;
             GameObject Tool<T>(ActionSubPanel panel) where T : Component => SceneBuilder.Ui(panel.ToString(), action).AddComponent<T>().gameObject;
@@ -317,14 +346,15 @@ namespace MisaRia.Player
             ((RectTransform)image.transform).sizeDelta = new Vector2(800f, 800f);
             var miniMap = SceneBuilder.Ui("MiniMap", canvas);
             ((RectTransform)miniMap.transform).sizeDelta = new Vector2(200f, 200f);
-            SceneBuilder.Set(miniMap.AddComponent<MiniMap>(), ("_mapRectTransform", (object)miniMap.transform), ("_playerTransform", player));
+            RectTransform Arrow(GameObject map) => (RectTransform)SceneBuilder.Ui("PlayerArrow", map).AddComponent<Image>().transform;
+            SceneBuilder.Set(miniMap.AddComponent<MiniMap>(), ("_mapRectTransform", (object)miniMap.transform), ("_playerTransform", player), ("_playerIconOnMap", Arrow(miniMap)));
             var legendItem = EngineLoop.NewPrefab("LegendItem");
             legendItem.AddComponent<RectTransform>();
             SceneBuilder.Ui("Color", legendItem).AddComponent<Image>();
             SceneBuilder.Ui("Label", legendItem).AddComponent<TextMeshProUGUI>();
             SceneBuilder.Set(go.AddComponent<MapGenerator>(), ("_computeShader", new ComputeShader()), ("_mapImage", image.AddComponent<RawImage>()), ("_miniMapImage", miniMap.AddComponent<RawImage>()),
                 ("_zoneColorList", new List<Color> { new Color(0.6f, 0.8f, 0.4f), new Color(0.3f, 0.6f, 0.8f), new Color(0.3f, 0.6f, 0.8f), new Color(0.6f, 0.5f, 0.4f) }));
-            return SceneBuilder.Set(go.AddComponent<Map>(), ("_mapImageParent", image.transform), ("_playerTransform", player), ("_legendItemPrefab", legendItem),
+            return SceneBuilder.Set(go.AddComponent<Map>(), ("_mapImageParent", image.transform), ("_playerTransform", player), ("_playerIconOnMap", Arrow(image)), ("_legendItemPrefab", legendItem),
                 ("_legendParent", SceneBuilder.Ui("Legend", go).transform), ("_treeImagePrefab", SceneBuilder.Prefab<Image>("TreeImage", true)),
                 ("_treeColors", Enum.GetValues(typeof(TreeSpecies)).Cast<TreeSpecies>().ToDictionary(s => s, s => Color.Lerp(Color.green, Color.red, (int)s / 8f))),
                 ("_equipmentPrefabDictionary", Equipments().ToDictionary(e => e.Key, e => SceneBuilder.Prefab<Image>(e.Key + "Image", true))));
