@@ -17,6 +17,7 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
             get => _circularArea.AreaRadius;
             set
             {
+                _treeBrgManager.DeHighlight(_currentTree, false);
                 _circularArea.AreaRadius = value;
                 _treeBrgManager.Highlight(_currentTree, TreeHighlightColorType.MeasureFrom);
             } 

@@ -67,10 +67,8 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
         {
             if (forestEntity == null) { return; }
             if (!forestEntity.IsVisible) { return; }
-            if (!_markedEntities.Contains(forestEntity))
-            {
-                _markedEntities.Add(forestEntity);
-            }
+            if (_markedEntities.Contains(forestEntity)) { return; }
+            _markedEntities.Add(forestEntity);
 
             if (forestEntity is Trees.Tree tree)
             {

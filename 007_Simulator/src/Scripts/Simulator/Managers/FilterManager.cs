@@ -43,6 +43,7 @@ namespace BrivaTec.MisaRia.Simulator.Filters
         {
             _marker = DependencyService.GetService<IMarker>();
             _treeSpeciesFilter.Init();
+            _treeSpeciesFilter.OnFiltersUpdate += FilterTrees;
             _isInitialized = true;
         }
 
@@ -77,10 +78,10 @@ namespace BrivaTec.MisaRia.Simulator.Filters
             _treeBrgManager.SetLeavesVisibility(ShowLeaves); 
             _shrubBrgManager.SetCullingType(ShowShrubsAndSubVegetation
                 ? CullingType.Frustum
-                : CullingType.None);
+                : CullingType.All);
             _subVegetationBrgManager.SetCullingType(ShowShrubsAndSubVegetation
                 ? CullingType.Frustum
-                : CullingType.None);
+                : CullingType.All);
             _treeBrgManager.UpdateTreesVisibility();
             
             _onTreeVisibilityChange.Invoke();

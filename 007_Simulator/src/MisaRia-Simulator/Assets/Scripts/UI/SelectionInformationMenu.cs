@@ -188,6 +188,8 @@ namespace BrivaTec.MisaRia.Simulator.UI
             _aliveText.transform.parent.gameObject.SetActive(true);
             _ageText.transform.parent.gameObject.SetActive(true);
             _heightText.transform.parent.gameObject.SetActive(true);
+            _ageText.gameObject.SetActive(true);
+            _heightText.gameObject.SetActive(true);
             _flawHeightText.transform.parent.gameObject.SetActive(true);
             _forkHeightText.transform.parent.gameObject.SetActive(true);
             _diameterText.transform.parent.gameObject.SetActive(true);
