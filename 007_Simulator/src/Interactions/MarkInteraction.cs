@@ -34,7 +34,7 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
                     tree.TreeData.IsMarkedForFuture = false;
                     _marker.Unmark(tree);
                     _treeBrgManager.DeHighlight(tree, true);
-                    break;
+                    return;
                 }
                 case MarkType.Cut:
                 {

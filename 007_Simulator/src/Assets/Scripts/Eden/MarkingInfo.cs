@@ -11,7 +11,7 @@ namespace BrivaTec.MisaRia.Simulator.Eden
 
         public float TotalVolume { get; set; }
 
-        private float TotalDiameter { get; set; }
+        public float TotalDiameter { get; set; }
 
         public float AverageDiameter { get; set; }
 

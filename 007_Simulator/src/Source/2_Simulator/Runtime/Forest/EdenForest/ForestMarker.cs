@@ -71,14 +71,18 @@ namespace BrivaTec.MisaRia.Simulator.Eden
             int num = EdenInterface.MarkTypeNone();
             if (markType == MarkType.Cut || markType == MarkType.Log)
             {
-                if (MarkedForCutTrees.Contains(id))
+                if (MarkedForFutureTrees.Remove(id))
                 {
-                    return;
+                    CurrentFutureMarkingInfo.RemoveTree(tree);
                 }
 
-                MarkedForCutTrees.Add(id);
-                CurrentCutMarkingInfo.AddTree(tree);
-                TotalMarkingInfo.AddTree(tree);
+                if (!MarkedForCutTrees.Contains(id))
+                {
+                    MarkedForCutTrees.Add(id);
+                    CurrentCutMarkingInfo.AddTree(tree);
+                    TotalMarkingInfo.AddTree(tree);
+                }
+
                 num = ((markType == MarkType.Cut)
                     ? EdenInterface.MarkTypeCut()
                     : EdenInterface.MarkTypeLog());
@@ -88,6 +92,12 @@ namespace BrivaTec.MisaRia.Simulator.Eden
                 if (MarkedForFutureTrees.Contains(id))
                 {
                     return;
+                }
+
+                if (MarkedForCutTrees.Remove(id))
+                {
+                    CurrentCutMarkingInfo.RemoveTree(tree);
+                    TotalMarkingInfo.RemoveTree(tree);
                 }
 
                 CurrentFutureMarkingInfo.AddTree(tree);
