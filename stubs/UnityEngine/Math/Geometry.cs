@@ -142,7 +142,7 @@ namespace UnityEngine
         public static implicit operator LayerMask(int intVal) => new LayerMask { _mask = intVal };
 
         // The project's layers, as the scenes set them.
-        internal static readonly string[] Names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Terrain", "OverAll" };
+        internal static readonly string[] Names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Terrain", "OverAll", "Sapling", "Enclosure" };
 
         public static int GetMask(params string[] layerNames)
         {

@@ -4,6 +4,7 @@ namespace UnityEngine
 {
     public class Rigidbody : Component
     {
+        [field: SerializeField]
         public bool isKinematic { get; set; }
 
         public bool useGravity { get; set; } = true;

@@ -8,6 +8,7 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
 
+        [field: SerializeField]
         public bool isTrigger { get; set; }
 
         /// <summary>The shape's box in local space: center and size.</summary>
@@ -90,8 +91,10 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
+        [field: SerializeField]
         public Vector3 center { get; set; }
 
+        [field: SerializeField]
         public Vector3 size { get; set; } = Vector3.one;
 
         internal override Bounds LocalBox => new Bounds(center, size);

@@ -1,7 +1,8 @@
 // Stand-in for the contact messages of Unity's physics step: after FixedUpdate, colliders whose
 // world boxes overlap get OnTriggerEnter/Stay/Exit (one of them a trigger, one with a Rigidbody or
 // CharacterController) or OnCollisionEnter (neither a trigger, one with a non-kinematic Rigidbody),
-// sent to the behaviours of both objects and of the Rigidbody that each belongs to.
+// sent to the behaviours of both objects and of the Rigidbody that each belongs to; layers that the
+// project's collision matrix keeps apart never touch.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -18,6 +19,10 @@ namespace UnityEngine
     {
         private static HashSet<(Collider, Collider)> _touching = new HashSet<(Collider, Collider)>();
 
+        // The project's layer collision matrix: a sapling placeholder (Sapling) meets only the forest's
+        // entities (Default), an enclosure's trigger (Enclosure) only other enclosures; the other layers meet all.
+        private static readonly Dictionary<int, int> OnlyMeets = new Dictionary<int, int> { [10] = 1 << 0, [11] = 1 << 11 };
+
         internal static void Send()
         {
             var colliders = Physics.Colliders(~0).ToArray();
@@ -26,7 +31,7 @@ namespace UnityEngine
             {
                 var box = a.bounds;
                 float reach = box.extents.magnitude;
-                foreach (var b in colliders.Where(b => b.gameObject != a.gameObject && b.IsNear(box.center, reach) && box.Intersects(b.bounds)))
+                foreach (var b in colliders.Where(b => b.gameObject != a.gameObject && b.IsNear(box.center, reach) && Meets(a, b) && Meets(b, a) && box.Intersects(b.bounds)))
                 {
                     var pair = a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a);
                     if (!touching.Add(pair))
@@ -52,6 +57,9 @@ namespace UnityEngine
             }
             _touching = touching;
         }
+
+        private static bool Meets(Collider a, Collider b)
+            => !OnlyMeets.TryGetValue(a.gameObject.layer, out int mask) || (mask & 1 << b.gameObject.layer) != 0;
 
         private static Component Body(Collider c)
             => (Component)c.GetComponentInParent<Rigidbody>() ?? c.GetComponentInParent<CharacterController>();
