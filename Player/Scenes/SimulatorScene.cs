@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -46,6 +47,9 @@ namespace MisaRia.Player
     {
         private const int DefaultLayer = 0;
         private const int IgnoreRaycastLayer = 2;
+        private const int OverAllLayer = 9;
+        private const int SaplingLayer = 10;
+        private const int EnclosureLayer = 11;
 
         public static void Build()
         {
@@ -59,7 +63,7 @@ namespace MisaRia.Player
 
             var canvas = SceneBuilder.Ui("Canvas");
             var camera = BuildCameras(SceneBuilder.Ui("Cursor", canvas).AddComponent<Image>());
-            var marks = BuildInteractions(forest, camera);
+            var marks = BuildInteractions(forest);
             SceneBuilder.Set(save, ("_cutMarkInteraction", marks[MarkType.Cut]), ("_logMarkInteraction", marks[MarkType.Log]), ("_futureMarkInteraction", marks[MarkType.Future]));
             var managers = SceneBuilder.Object("Managers");
             var filters = SceneBuilder.Set(managers.AddComponent<FilterManager>(), ("_shrubBrgManager", forest.ShrubBrg), ("_subVegetationBrgManager", forest.SubVegetationBrg));
@@ -77,6 +81,7 @@ namespace MisaRia.Player
             var map = BuildMaps(canvas, camera.transform.parent);
             SceneBuilder.Ui("Timeline", canvas).AddComponent<Timeline>();
             SceneBuilder.Set(Find<ForestUpdateInteraction>(), ("_loadingSpinner", Hidden("LoadingSpinner", canvas)));
+            BuildToolControls();
             SceneBuilder.Ui("CharacterHeightText", canvas).AddComponent<CharacterHeightText>();
             var progress = SceneBuilder.Ui("ScenarioProgressButton", canvas).AddComponent<Button>();
             SceneBuilder.Set(scenario, ("_scenarioProgressButton", progress), ("_scenarioProgressLabel", SceneBuilder.Ui("Label", progress.gameObject).AddComponent<TextMeshProUGUI>()));
@@ -151,7 +156,7 @@ namespace MisaRia.Player
         }
 
         /// <summary>The interaction manager and its interactions, one child each, in its dictionaries; returns the mark interactions by mark type.</summary>
-        private static Dictionary<MarkType, MarkInteraction> BuildInteractions(ForestScene.Parts forest, Camera camera)
+        private static Dictionary<MarkType, MarkInteraction> BuildInteractions(ForestScene.Parts forest)
         {
             var root = SceneBuilder.Object("InteractionManager");
             T Add<T>(Interaction interaction) where T : Component => SceneBuilder.Object(interaction.ToString(), root).AddComponent<T>();
@@ -179,29 +184,45 @@ namespace MisaRia.Player
             forestInteractions[Interaction.MeasureCircle] = SceneBuilder.Set(circle, ("_circularArea", Area(circle)));
             var zone = Add<ZoneMarkInteraction>(Interaction.MarkZone);
             var equipment = Add<CreateEquipmentInteraction>(Interaction.EquipmentCreation);
+            var single = Add<SingleTreePlantInteraction>(Interaction.PlantSingle);
             var groundInteractions = new Dictionary<Interaction, IGroundInteraction>
             {
                 [Interaction.MarkZone] = SceneBuilder.Set(zone, ("_markType", MarkType.Cut), ("_circularArea", Area(zone))),
-                [Interaction.PlantSingle] = SceneBuilder.Set(Add<SingleTreePlantInteraction>(Interaction.PlantSingle), ("_treePrefabs", Saplings())),
-                [Interaction.EquipmentCreation] = SceneBuilder.Set(equipment, ("_equipmentPrefabs", Equipments()), ("_circularArea", Area(equipment))),
+                [Interaction.PlantSingle] = SceneBuilder.Set(single, ("_treePrefabs", Previews(Saplings(), single))),
+                [Interaction.EquipmentCreation] = SceneBuilder.Set(equipment, ("_equipmentPrefabs", Previews(Equipments(), equipment)), ("_circularArea", Area(equipment))),
             };
 
             var line = Add<LineTreePlantInteraction>(Interaction.PlantLine);
             var scaler = SceneBuilder.Object("LineScaler", line.gameObject);
-            SceneBuilder.Set(scaler.AddComponent<LineScaler>(), ("_handle1", Handle("Handle1", scaler)), ("_handle2", Handle("Handle2", scaler)));
+            var lineScaler = scaler.AddComponent<LineScaler>();
+            var handle1 = Handle("Handle1", scaler, 80f, h => lineScaler.SelectedHandle = h);
+            var handle2 = Handle("Handle2", scaler, 80f, h => lineScaler.SelectedHandle = h);
+            handle1.position = new Vector3(40f, 440f, 50f);
+            handle2.position = new Vector3(60f, 440f, 50f);
+            SceneBuilder.Set(lineScaler, ("_handle1", handle1), ("_handle2", handle2));
             scaler.SetActive(false);
             var area = Add<AreaTreePlantInteraction>(Interaction.PlantArea);
             var fence = SceneBuilder.Object("FenceScaler", Add<CreateAreaInteraction>(Interaction.AreaCreation).gameObject);
             var fenceLine = SceneBuilder.Object("Fence", fence);
             SceneBuilder.Object("Trimmer", fenceLine);
-            SceneBuilder.Set(fence.AddComponent<FenceScaler>(), ("Fence", fenceLine.transform), ("_handleTopRight", Handle("HandleTopRight", fence)),
-                ("_handleBottomRight", Handle("HandleBottomRight", fence)), ("_handleBottomLeft", Handle("HandleBottomLeft", fence)), ("_handleTopLeft", Handle("HandleTopLeft", fence)),
+            var fenceScaler = fence.AddComponent<FenceScaler>();
+            var enclosure = SceneBuilder.Object("EnclosureTrigger", fenceLine);
+            enclosure.layer = EnclosureLayer;
+            enclosure.AddComponent<BoxCollider>().isTrigger = true;
+            enclosure.AddComponent<Rigidbody>().isKinematic = true;
+            var enclosureEvents = enclosure.AddComponent<TriggerEvents>();
+            enclosureEvents.OnTriggerEnterAction.AddListener(fenceScaler.OnEnclosureTriggerEnter);
+            enclosureEvents.OnTriggerExitAction.AddListener(fenceScaler.OnEnclosureTriggerExit);
+            SceneBuilder.Set(fenceScaler, ("Fence", fenceLine.transform), ("_handleTopRight", Handle("HandleTopRight", fence, 0f, _ => fenceScaler.ScaleFromTopRight())),
+                ("_handleBottomRight", Handle("HandleBottomRight", fence, 0f, _ => fenceScaler.ScaleFromBottomRight())),
+                ("_handleBottomLeft", Handle("HandleBottomLeft", fence, 0f, _ => fenceScaler.ScaleFromBottomLeft())),
+                ("_handleTopLeft", Handle("HandleTopLeft", fence, 0f, _ => fenceScaler.ScaleFromTopLeft())), ("_enclosureTrigger", enclosure.transform),
                 ("Height", 1f), ("_cubeRenderer", SceneBuilder.Renderer("Cube", fence)), ("_validColor", Color.green), ("_invalidColor", Color.red));
             fence.SetActive(false);
             var mapInteractions = new Dictionary<Interaction, IMapInteraction>
             {
                 [Interaction.PlantLine] = SceneBuilder.Set(line, ("_saplingPrefab", SaplingPlaceholder())),
-                [Interaction.PlantArea] = SceneBuilder.Set(area, ("_saplingPrefab", SaplingPlaceholder()), ("_camera", camera), ("_shapeTransforms",
+                [Interaction.PlantArea] = SceneBuilder.Set(area, ("_saplingPrefab", SaplingPlaceholder()), ("_camera", Find<TopDownCameraController>().GetComponent<Camera>()), ("_shapeTransforms",
                     Enum.GetValues(typeof(AreaPlantShape)).Cast<AreaPlantShape>().ToDictionary(s => s, s => SceneBuilder.Object(s.ToString(), area.gameObject).transform))),
                 [Interaction.AreaCreation] = fence.GetComponentInParent<CreateAreaInteraction>(true),
             };
@@ -209,6 +230,73 @@ namespace MisaRia.Player
             SceneBuilder.Set(root.AddComponent<InteractionManager>(), ("_forestInteractionDictionary", forestInteractions), ("_groundInteractionDictionary", groundInteractions),
                 ("_mapInteractionDictionary", mapInteractions), ("_cancelInteractionAction", SceneBuilder.Action("Cancel", "<Keyboard>/escape")));
             return marks;
+        }
+
+        /// <summary>
+        /// The controls of the tools' panels and of the timeline, their events going to the panels' public methods and
+        /// properties as the scene file's persistent listeners do; the top-down camera's ray caster, which picks the handles.
+        /// </summary>
+        private static void BuildToolControls()
+        {
+            var zone = Find<ZoneMarkUI>();
+            foreach (var (name, set) in new (string, UnityAction<bool>)[] { ("MarkTrees", v => zone.MarkTrees = v), ("MarkShrubs", v => zone.MarkShrubs = v),
+                ("MarkSubVegetation", v => zone.MarkSubVegetation = v), ("MarkStumps", v => zone.MarkStumps = v), ("MarkDeadTrees", v => zone.MarkDeadTrees = v) })
+            {
+                Toggle(name, zone.gameObject, true).onValueChanged.AddListener(set);
+            }
+            Button(zone.gameObject, "ValidateButton", zone.OnValidateClick);
+
+            var single = Find<SingleTreePlantUI>();
+            Toggle("Protection", single.gameObject).onValueChanged.AddListener(v => single.IsProtected = v);
+            Button(single.gameObject, "ValidateButton", single.OnValidateClick);
+            var line = Find<LinePlantUI>();
+            var distance = SceneBuilder.Ui("DistanceBetweenTreesInputField", line.gameObject).AddComponent<TMP_InputField>();
+            distance.onEndEdit.AddListener(line.SetDistanceBetweenTrees);
+            SceneBuilder.Set(line, ("_distanceBetweenTreesInputField", distance));
+            Toggle("Protection", line.gameObject).onValueChanged.AddListener(v => line.IsProtected = v);
+            Button(line.gameObject, "ValidateButton", line.OnValidateClick);
+            var area = Find<AreaPlantUI>();
+            Dropdown(area.gameObject, "ShapeDropdown", area.SetShape, "Rectangle", "Cercle", "Croix");
+            foreach (var (name, set) in new (string, UnityAction<string>)[] { ("TreeCountInputField", area.SetTreeCount), ("RectWidthInputField", area.SetRectWidth),
+                ("RectHeightInputField", area.SetRectHeight), ("RadiusInputField", area.SetRadius), ("CrossLengthInputField", area.SetCrossLength) })
+            {
+                SceneBuilder.Ui(name, area.gameObject).AddComponent<TMP_InputField>().onEndEdit.AddListener(set);
+            }
+            Toggle("Protection", area.gameObject).onValueChanged.AddListener(v => area.IsProtected = v);
+            Button(area.gameObject, "ValidateButton", area.OnValidateClick);
+
+            var areaCreation = Find<AreaCreationUI>();
+            SceneBuilder.Set(areaCreation, ("_validateButton", Button(areaCreation.gameObject, "ValidateButton", areaCreation.OnValidateClick)));
+            Button(areaCreation.gameObject, "DeleteButton", areaCreation.OnDeleteClick);
+            var equipment = Find<EquipmentCreationUI>();
+            Dropdown(equipment.gameObject, "EquipmentDropdown", equipment.SetCurrentEquipment, "Table de pique-nique", "Mirador", "Clôture");
+            SceneBuilder.Ui("RotationInputField", equipment.gameObject).AddComponent<TMP_InputField>().onEndEdit.AddListener(equipment.SetRotation);
+            Button(equipment.gameObject, "ValidateButton", equipment.OnValidateClick);
+
+            var timeline = Find<Timeline>();
+            var years = SceneBuilder.Ui("UpdateField", timeline.gameObject).AddComponent<TMP_InputField>();
+            years.onValueChanged.AddListener(v => timeline.NumberOfYears = v);
+            SceneBuilder.Set(timeline, ("_updateField", years), ("_updateButton", Button(timeline.gameObject, "UpdateButton", timeline.Advance)));
+            Button(timeline.gameObject, "CutTreesButton", Find<ForestUpdateInteraction>().CutTrees);
+
+            var topDown = Find<TopDownCameraController>();
+            var rayCaster = SceneBuilder.Set(topDown.gameObject.AddComponent<CameraRayCaster>(), ("_camera", topDown.GetComponent<Camera>()), ("_layerMask", (LayerMask)(1 << OverAllLayer)));
+            rayCaster.RaycastOrigin = RaycastOrigin.MousePointer;
+            SceneBuilder.Set(Find<CameraManager>(), ("_fpsCameraRayCaster", Find<FreeCharacterControllerCamera>().GetComponentInChildren<CameraRayCaster>()));
+        }
+
+        private static Button Button(GameObject parent, string name, UnityAction onClick)
+        {
+            var button = SceneBuilder.Ui(name, parent).AddComponent<Button>();
+            button.onClick.AddListener(onClick);
+            return button;
+        }
+
+        private static void Dropdown(GameObject parent, string name, UnityAction<int> onChange, params string[] options)
+        {
+            var dropdown = SceneBuilder.Ui(name, parent).AddComponent<TMP_Dropdown>();
+            dropdown.AddOptions(options.ToList());
+            dropdown.onValueChanged.AddListener(onChange);
         }
 
         /// <summary>The tool bar: a toggle per interaction in a toggle group, Select on; choosing one opens its action panel, if it has one.</summary>
@@ -292,7 +380,7 @@ namespace MisaRia.Player
                 [ActionSubPanel.SelectionInformation] = Tool<SelectionInformationMenu>(ActionSubPanel.SelectionInformation),
                 [ActionSubPanel.EquipmentCreation] = Tool<EquipmentCreationUI>(ActionSubPanel.EquipmentCreation),
                 [ActionSubPanel.AreaCreation] = Tool<AreaCreationUI>(ActionSubPanel.AreaCreation),
-                [ActionSubPanel.SinglePlant] = SpeciesToggles(Tool<SingleTreePlantUI>(ActionSubPanel.SinglePlant)),
+                [ActionSubPanel.SinglePlant] = SpeciesToggles(Tool<SingleTreePlantUI>(ActionSubPanel.SinglePlant), true),
                 [ActionSubPanel.LinePlant] = SpeciesToggles(Tool<LinePlantUI>(ActionSubPanel.LinePlant)),
                 [ActionSubPanel.AreaPlant] = SpeciesToggles(Tool<AreaPlantUI>(ActionSubPanel.AreaPlant)),
                 [ActionSubPanel.ZoneMarking] = Tool<ZoneMarkUI>(ActionSubPanel.ZoneMarking),
@@ -389,13 +477,14 @@ namespace MisaRia.Player
 
         private static Filter<EdenTypeTools.LAND_TAG> Zones(GameObject parent) => Filter<EdenTypeTools.LAND_TAG>(parent, "Zones");
 
-        /// <summary>A plant panel's species toggles, each naming its species with a SpeciesText.</summary>
-        private static GameObject SpeciesToggles(GameObject panel)
+        /// <summary>A plant panel's species toggles, each naming its species with a SpeciesText; for one species, in a group with the first on.</summary>
+        private static GameObject SpeciesToggles(GameObject panel, bool single = false)
         {
             var parent = SceneBuilder.Ui("Species", panel);
+            var group = single ? parent.AddComponent<ToggleGroup>() : null;
             foreach (TreeSpecies species in Enum.GetValues(typeof(TreeSpecies)))
             {
-                var toggle = Toggle(species.ToString(), parent, species == TreeSpecies.Oak);
+                var toggle = Toggle(species.ToString(), parent, single ? species == default : species == TreeSpecies.Oak, group);
                 var label = SceneBuilder.Ui("Label", toggle.gameObject);
                 label.AddComponent<TextMeshProUGUI>();
                 SceneBuilder.Set(label.AddComponent<SpeciesText>(), ("_treeSpecies", species));
@@ -404,10 +493,22 @@ namespace MisaRia.Player
             return panel;
         }
 
-        private static Transform Handle(string name, GameObject parent)
+        /// <summary>A handle that the top-down camera's ray caster picks (its collider pickHeight above it): a click on it highlights it and grabs it.</summary>
+        private static Transform Handle(string name, GameObject parent, float pickHeight, UnityAction<Transform> grab)
         {
             var renderer = SceneBuilder.Renderer(name, parent);
-            SceneBuilder.Set(renderer.gameObject.AddComponent<RendererMaterialAccessor>(), ("_renderer", renderer), ("_colors", new List<Color> { Color.white, Color.yellow }));
+            var colors = SceneBuilder.Set(renderer.gameObject.AddComponent<RendererMaterialAccessor>(), ("_renderer", renderer), ("_colors", new List<Color> { Color.white, Color.yellow }));
+            renderer.gameObject.layer = OverAllLayer;
+            var collider = renderer.gameObject.AddComponent<SphereCollider>();
+            collider.center = new Vector3(0f, pickHeight, 0f);
+            collider.radius = 1.5f;
+            var item = SceneBuilder.Events(renderer.gameObject.AddComponent<RaycastInteractiveItem>());
+            item.InteractionDistance = 100f;
+            item.OnClickBegin.AddListener(_ =>
+            {
+                colors.ChangeColor(1);
+                grab(renderer.transform);
+            });
             return renderer.transform;
         }
 
@@ -416,11 +517,39 @@ namespace MisaRia.Player
 
         private static Dictionary<InternalEquipmentType, ForestEquipment> Equipments()
             => new[] { InternalEquipmentType.PicnicTable, InternalEquipmentType.Watchtower, InternalEquipmentType.Fence }
-                .ToDictionary(e => e, e => SceneBuilder.Prefab<ForestEquipment>(e.ToString()));
+                .ToDictionary(e => e, e => e == InternalEquipmentType.Fence ? Enclosure(SceneBuilder.Prefab<ForestEquipment>("Fence")) : SceneBuilder.Prefab<ForestEquipment>(e.ToString()));
+
+        /// <summary>The fence's look (EnclosureVisual): a pole at each corner of its unit square, and a wire from each pole to the next.</summary>
+        private static ForestEquipment Enclosure(ForestEquipment fence)
+        {
+            var quadPoles = typeof(EnclosureVisual).GetNestedType("QuadPoles", BindingFlags.NonPublic);
+            var poles = new List<Transform>();
+            var wires = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(quadPoles));
+            for (int i = 0; i < 4; i++)
+            {
+                var pole = SceneBuilder.Renderer($"Pole{i}", fence.gameObject).transform;
+                pole.localPosition = new Vector3(i == 1 || i == 2 ? 0.5f : -0.5f, 0f, i < 2 ? -0.5f : 0.5f);
+                poles.Add(pole);
+            }
+            for (int i = 0; i < 4; i++)
+            {
+                var wire = SceneBuilder.Renderer($"Wire{i}", fence.gameObject).GetComponent<MeshFilter>();
+                wire.sharedMesh.vertices = new Vector3[4];
+                wires.Add(SceneBuilder.Set(Activator.CreateInstance(quadPoles, true), ("QuadMeshFilter", wire), ("Pole1", poles[i]), ("Pole2", poles[(i + 1) % 4])));
+            }
+            SceneBuilder.Set(fence.gameObject.AddComponent<EnclosureVisual>(), ("_cylinders", poles), ("_quadPoles", wires));
+            return fence;
+        }
 
         private static SaplingPlaceholder SaplingPlaceholder()
         {
             var prefab = EngineLoop.NewPrefab("SaplingPlaceholder");
+            prefab.layer = SaplingLayer;
+            var trigger = prefab.AddComponent<BoxCollider>();
+            trigger.isTrigger = true;
+            trigger.center = new Vector3(0f, 0.5f, 0f);
+            trigger.size = new Vector3(0.5f, 1f, 0.5f);
+            prefab.AddComponent<Rigidbody>().isKinematic = true;
             var validators = new List<IPlantPositionValidator> { prefab.AddComponent<MapLimitPlantPositionValidator>(), prefab.AddComponent<TreeCollisionPlantPositionValidator>() };
             prefab.AddComponent<MeshFilter>().sharedMesh = new Mesh();
             var renderer = prefab.AddComponent<MeshRenderer>();
@@ -428,6 +557,15 @@ namespace MisaRia.Player
             return SceneBuilder.Set(prefab.AddComponent<SaplingPlaceholder>(), ("_validMaterial", new Material()), ("_invalidMaterial", new Material()),
                 ("_meshRenderer", renderer), ("_plantPositionValidators", validators));
         }
+
+        /// <summary>Inactive copies of prefabs under a tool, which shows the chosen one where it will be placed.</summary>
+        private static Dictionary<TKey, T> Previews<TKey, T>(Dictionary<TKey, T> prefabs, Component tool) where T : Component
+            => prefabs.ToDictionary(p => p.Key, p =>
+            {
+                var preview = UnityEngine.Object.Instantiate(p.Value, tool.transform);
+                preview.gameObject.SetActive(false);
+                return preview;
+            });
 
         private static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>(true);
     }

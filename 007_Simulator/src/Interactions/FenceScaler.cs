@@ -108,6 +108,7 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
         private void OnEnable()
         {
             Spacing = _spacing;
+            IsDirty = false;
         }
 
         public void SetId(int id)

@@ -133,7 +133,7 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
                     break;
                 
                 _saplings[i].gameObject.SetActive(false);
-                if (_saplings[i].IsValid)
+                if (_saplings[i].IsValid && SelectedTreeSpecies.Count > 0)
                 {
                     _treePlantManager.PlantTree(SelectedTreeSpecies[i % SelectedTreeSpecies.Count], _saplings[i].transform.position,
                         IsProtected);

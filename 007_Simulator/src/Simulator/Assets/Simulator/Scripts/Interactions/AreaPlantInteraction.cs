@@ -313,7 +313,7 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
             {
                 _saplings[i].gameObject.SetActive(true);
                 float distance = (i ) * distanceBetweenTrees;
-                float row = distance / _rectWidth;
+                float row = Mathf.Floor(distance / _rectWidth);
                 
                 Vector3 position =
                     new Vector3(distance % _rectWidth, 0, row * distanceBetweenTrees) + topLeftCornerPosition;
