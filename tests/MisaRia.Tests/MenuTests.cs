@@ -1,9 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
+using BrivaTec.Framework.Core;
 using BrivaTec.MisaRia.Simulator.Eden;
+using BrivaTec.MisaRia.Simulator.Equipments;
+using BrivaTec.MisaRia.Simulator.Trees;
 using BrivaTec.MisaRia.Simulator.Session;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace MisaRia.Tests
 {
@@ -67,12 +71,25 @@ namespace MisaRia.Tests
         }
 
         [Fact]
-        public void AManualSaveFromThePauseMenuIsListedAndLoadsItsPlot()
+        public void AManualSaveFromThePauseMenuIsListedAndRestoresItsMarksEquipmentAndSaplings()
         {
             using var player = new TestPlayer("LoginMenu");
             player.Run($"click {Login}OfflineButton");
             player.Run($"click {FirstScenario}");
             player.Run($"click {Main}NewGameButton");
+            foreach (var command in new[] { "PopUps/Information/Next", "PopUps/Information/Next", "PopUps/Information/Next", "PopUps/Notification/Understood",
+                "ActionMenu/EquipmentCreation" })
+            {
+                player.Run($"click Canvas/{command}");
+            }
+            player.Run(ToolsChangeTests.Point(ToolsChangeTests.Ground(30f, 5f)));
+            player.Run("choose Canvas/PrincipalMenu/Menu/Action/EquipmentCreation/EquipmentDropdown 1");
+            player.Run("click Canvas/PrincipalMenu/Menu/Action/EquipmentCreation/ValidateButton");
+            player.Run("click Canvas/ActionMenu/PlantSingle");
+            player.Run(ToolsChangeTests.Point(ToolsChangeTests.Ground(12f, 9f)));
+            player.Run("click Canvas/PrincipalMenu/Menu/Action/SinglePlant/ValidateButton");
+            player.Run("click Canvas/ActionMenu/MarkForCut");
+            player.Run("mouse 960 540");
             player.Run("key Escape");
             player.Run($"type {SaveMenu}ManualSaveNameField Essai");
             player.Run($"click {SaveMenu}NewManualSaveButton");
@@ -85,8 +102,11 @@ namespace MisaRia.Tests
             player.Run($"double {Main}SaveListUI/SaveDataToggleParent/SaveDataToggle(Clone)");
 
             Assert.Equal("Simulator", player.Run("scene"));
-            Assert.Equal("Essai", CurrentSession.Save.Name);
             Assert.Equal("Data/Saves/Manual_Default_Essai/Plot.json", CurrentSession.Save.ParcelFilePath);
+            Assert.Single(Object.FindObjectOfType<TreeManager>().TreeList, t => t.TreeData.IsMarkedForCut);
+            Assert.Equal(1, DependencyService.GetService<IMarker>().TotalMarkingInfo.MarkedEntitiesCount);
+            Assert.Equal(InternalEquipmentType.Watchtower, Assert.Single(DependencyService.GetService<ForestEquipmentManager>().ForestEquipments).Type);
+            Assert.Single(DependencyService.GetService<TreePlantManager>().PlantedSaplings.Values.SelectMany(s => s));
         }
 
         [Fact]

@@ -246,13 +246,13 @@ namespace MisaRia.Tests
             player.Run(FormattableString.Invariant($"point {toX} 440 {toZ} left up"));
         }
 
-        private static Vector3 Ground(float x, float z)
+        internal static Vector3 Ground(float x, float z)
         {
             var terrain = Object.FindObjectOfType<Terrain>();
             return new Vector3(x, terrain.transform.position.y + terrain.SampleHeight(new Vector3(x, 0f, z)), z);
         }
 
-        private static string Point(Vector3 p) => FormattableString.Invariant($"point {p.x} {p.y} {p.z}");
+        internal static string Point(Vector3 p) => FormattableString.Invariant($"point {p.x} {p.y} {p.z}");
 
         private static float Distance(Vector3 position, float x, float z) => new Vector2(position.x - x, position.z - z).magnitude;
 
