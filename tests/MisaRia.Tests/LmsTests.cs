@@ -1,3 +1,7 @@
+using System;
+using BrivaTec.MisaRia.Common.Lms;
+using BrivaTec.MisaRia.Simulator.Session;
+using Cysharp.Threading.Tasks;
 using Xunit;
 
 namespace MisaRia.Tests
@@ -51,6 +55,28 @@ namespace MisaRia.Tests
 
             Assert.Contains("Token [text: \"\"]", player.Run("show LmsTester"));
             Assert.Contains(player.Logs, l => l.Contains("401"));
+        }
+
+        [Fact]
+        public void ARequestForAnUnknownIdIsRefusedAsNotFound()
+        {
+            using var player = SignedInTester();
+            string error = null;
+            async UniTaskVoid GetUnknownParcel()
+            {
+                try
+                {
+                    await ParcelRequester.GetParcel(CurrentSession.Token, 999999);
+                }
+                catch (Exception e)
+                {
+                    error = e.Message;
+                }
+            }
+
+            GetUnknownParcel().Forget();
+            player.Run("wait 0.2");
+            Assert.Contains("404", error);
         }
     }
 }
