@@ -97,20 +97,18 @@ namespace BrivaTec.MisaRia.Simulator.Scenarios
                 case MarkValidation.AverageDiameter:
                     {
                         float totalDiameter = 0f;
-                        int zoneCount = 0;
+                        int markedCount = 0;
 
                         foreach (LAND_TAG zone in Enum.GetValues(typeof(LAND_TAG)))
                         {
                             if (_task.Zones.Contains(zone.ToScenarioZone()))
                             {
-                                totalDiameter += markingInfo.AverageDiameterByZone[zone];
-                                zoneCount++;
+                                totalDiameter += markingInfo.DiameterByZone[zone];
+                                markedCount += markingInfo.CountByZone[zone];
                             }
                         }
 
-                        totalDiameter /= zoneCount;
-
-                        if (totalDiameter >= _task.AverageDiameter)
+                        if (markedCount > 0 && totalDiameter / markedCount >= _task.AverageDiameter)
                             OnValidate();
 
                         break;

@@ -31,13 +31,13 @@ namespace BrivaTec.MisaRia.Simulator.Scenarios
         /// </summary>
         /// <param name="internalEquipmentType"></param>
         /// <returns></returns>
-        public static EquipmentType ToScenarioEquipmentType(this InternalEquipmentType internalEquipmentType)
+        public static EquipmentType? ToScenarioEquipmentType(this InternalEquipmentType internalEquipmentType)
         {
             switch (internalEquipmentType)
             {
                 case InternalEquipmentType.PicnicTable: return EquipmentType.Table;
                 case InternalEquipmentType.Watchtower: return EquipmentType.Tower;
-                default: return EquipmentType.Table;
+                default: return null;
             }
         }
     }

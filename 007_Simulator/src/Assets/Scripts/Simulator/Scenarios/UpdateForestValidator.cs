@@ -31,7 +31,7 @@ namespace BrivaTec.MisaRia.Simulator.Scenarios
         {
             _yearsPassed += years;
 
-            if(_yearsPassed == _task.Duration)
+            if(_yearsPassed >= _task.Duration)
                 OnValidate();
         }
     }
