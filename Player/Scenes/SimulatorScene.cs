@@ -272,7 +272,7 @@ namespace MisaRia.Player
             var activities = SceneBuilder.Ui("Activities", scroll).transform;
             SceneBuilder.Set(scroll.GetComponent<ScrollRect>(), ("_content", activities));
             SceneBuilder.Set(scenario.AddComponent<ScenarioUI>(), ("_scrollRect", scroll.GetComponent<ScrollRect>()), ("_scenarioActivityUIPrefab", activity),
-                ("_scenarioActivityUIParent", activities));
+                ("_scenarioActivityUIParent", activities), ("_topBarScenarioActivityText", SceneBuilder.Ui("TopBarScenarioActivityText", canvas).AddComponent<TextMeshProUGUI>()));
 
             var charts = subPanels[SubPanel.HistoIBP].GameObject;
             var histogram = SceneBuilder.Ui("Histogram", charts);
