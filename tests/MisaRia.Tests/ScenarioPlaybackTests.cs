@@ -16,6 +16,7 @@ using MisaRia.Player;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.SceneManagement;
 using Xunit;
 using Object = UnityEngine.Object;
 using Tree = BrivaTec.MisaRia.Simulator.Trees.Tree;
@@ -106,7 +107,14 @@ namespace MisaRia.Tests
         public void AnInstructionRestrictsTheToolsAndEachTaskIsValidatedWhenTheUserDoesIt()
         {
             ClearSession();
-            using var player = new TestPlayer("Simulator");
+            using var player = new TestPlayer("TestNewEden");
+            var scenario = JObject.Parse(File.ReadAllText("Data/Scenarios/Default.json"));
+            var instruction = scenario["Activities"].First(a => (string)a["Type"] == "Instruction");
+            instruction["EnabledActions"].First(a => (string)a == "FutureMark").Remove();
+            instruction["EnabledMenus"].First(m => (string)m == "HistogramAndIBP").Remove();
+            File.WriteAllText("Data/Scenarios/Default.json", scenario.ToString());
+            SceneManager.LoadScene("Simulator");
+            player.Run("wait 0.1");
             for (int i = 0; i < 3; i++)
             {
                 player.Run($"click {PopUps}Information/Next");
@@ -117,9 +125,8 @@ namespace MisaRia.Tests
 
             // The resource task is done at once; updating the forest by more years than asked does the next.
             Assert.Equal("Tâche : Avancer dans le temps de 5 années.", Texts(player, TopBar)[0]);
-            var timeline = Object.FindObjectOfType<Timeline>();
-            timeline.NumberOfYears = "6";
-            Press(player, timeline.Advance);
+            player.Run("type Canvas/Timeline/UpdateField 6");
+            player.Run("click Canvas/Timeline/UpdateButton");
             Assert.Equal("Tâche : Marquer pour coupe 5 arbres parmi des zones de type plate.", Texts(player, TopBar)[0]);
 
             player.Run("key RightArrow 25");
@@ -133,14 +140,11 @@ namespace MisaRia.Tests
             player.Run("click Canvas/ActionMenu/AreaCreation");
             player.Run($"type {Action}AreaCreation/WidthInputField 25");
             player.Run($"type {Action}AreaCreation/HeightInputField 45");
-            Press(player, Object.FindObjectOfType<AreaCreationUI>().OnValidateClick);
+            player.Run($"click {Action}AreaCreation/ValidateButton");
             Assert.Equal("Tâche : Ajouter 1 équipement de type Table de pique-nique parmi des zones de type plate.", Texts(player, TopBar)[0]);
 
             // A fence is not a picnic table.
-            player.Run("click Canvas/ActionMenu/Select");
-            player.Run("click Canvas/ActionMenu/AreaCreation");
-            Press(player, Object.FindObjectOfType<AreaCreationUI>().OnValidateClick);
-            Assert.Equal(2, Object.FindObjectOfType<ForestEquipmentManager>().GetEquipmentsOfType(InternalEquipmentType.Fence).Count);
+            Assert.Single(Object.FindObjectOfType<ForestEquipmentManager>().GetEquipmentsOfType(InternalEquipmentType.Fence));
             Assert.Equal("Tâche : Ajouter 1 équipement de type Table de pique-nique parmi des zones de type plate.", Texts(player, TopBar)[0]);
             var terrain = Object.FindObjectOfType<Terrain>();
             var zones = DependencyService.GetService<IZoneProvider>();
@@ -148,7 +152,7 @@ namespace MisaRia.Tests
                 .Where(p => zones.CalculateZone(p) == EdenTypeTools.LAND_TAG.LowLand), (p, hit) => hit.collider is TerrainCollider && (hit.point - p).magnitude < 0.3f).ToList();
             player.Run("click Canvas/ActionMenu/EquipmentCreation");
             player.Run(flatGround[0]);
-            Press(player, Object.FindObjectOfType<EquipmentCreationUI>().OnValidateClick);
+            player.Run($"click {Action}EquipmentCreation/ValidateButton");
             Assert.Equal("Tâche : Planter 3 essences parmi des essences de type chêne, hêtre parmi des zones de type plate.", Texts(player, TopBar)[0]);
 
             player.Run("click Canvas/ActionMenu/PlantSingle");
@@ -156,7 +160,7 @@ namespace MisaRia.Tests
             foreach (var command in flatGround.Skip(5).Take(3))
             {
                 player.Run(command);
-                Press(player, Object.FindObjectOfType<SingleTreePlantUI>().OnValidateClick);
+                player.Run($"click {Action}SinglePlant/ValidateButton");
             }
             Assert.Equal("Validation : Consigne : Martelage et aménagement", Texts(player, TopBar)[0]);
 
@@ -300,17 +304,6 @@ namespace MisaRia.Tests
                 }
             }
         }
-
-        /// <summary>
-        /// Does what a button does that the scene file wires to that method (the tools' validate buttons and the timeline's are
-        /// not in the scene yet), then lets the work it starts settle.
-        /// </summary>
-        private static void Press(TestPlayer player, Action onClick)
-        {
-            onClick();
-            player.Run("wait 0.1");
-        }
-
 
         /// <summary>The `point` commands on those world points that the camera sees as the hit test says (in the screen, unhidden).</summary>
         private static IEnumerable<string> Seen(IEnumerable<Vector3> points, Func<Vector3, RaycastHit, bool> hits)

@@ -216,11 +216,8 @@ namespace MisaRia.Tests
             player.Run($"click {Charts}Histogram/CategoriesToggle");
             player.Run($"click {Charts}Histogram/Species/Spruce");
 
-            // As the timeline's update button does.
-            var timeline = Object.FindObjectOfType<Timeline>();
-            timeline.NumberOfYears = "30";
-            timeline.Advance();
-            player.Run("wait 1");
+            player.Run("type Canvas/Timeline/UpdateField 30");
+            player.Run("click Canvas/Timeline/UpdateButton");
             Assert.Contains("PlotAgeText [text: \"30 ans\"]", player.Run("show Canvas/Timeline"));
             player.Run("click Canvas/PrincipalMenu/Buttons/HistoIBP");
             player.Run("click Canvas/PrincipalMenu/Buttons/HistoIBP");

@@ -57,8 +57,7 @@ namespace BrivaTec.MisaRia.Simulator.Saves
 
             if(_popUpManager == null)
                 _popUpManager = DependencyService.GetService<PopUpManager>();
-            if(_marker == null)
-                _marker = DependencyService.GetService<IMarker>();
+            _marker = DependencyService.GetService<IMarker>();
             if(_forestEquipmentManager == null)
                 _forestEquipmentManager = DependencyService.GetService<ForestEquipmentManager>();
             if(_treePlantManager == null)
