@@ -38,7 +38,7 @@ namespace SimpleFileBrowser
         {
         }
 
-        public static bool AddQuickLink(string name, string path) => true;
+        public static bool AddQuickLink(string name, string path, UnityEngine.Sprite icon = null) => true;
 
         public static bool ShowLoadDialog(OnSuccess onSuccess, OnCancel onCancel, PickMode pickMode = PickMode.Files,
             bool allowMultiSelection = false, string initialPath = null, string initialFilename = null,

@@ -19,6 +19,8 @@ namespace UnityEngine
 
         public bool orthographic { get; set; }
 
+        public int cullingMask { get; set; } = -1;
+
         public float orthographicSize { get; set; } = 5f;
 
         public float nearClipPlane { get; set; } = 0.3f;

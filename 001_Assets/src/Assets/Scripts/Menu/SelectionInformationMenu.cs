@@ -299,22 +299,22 @@ namespace CYVARO.MisaRia.ParcelEditor
 
             if(content == EdenInterface.ContentTypeRubus1())
             {
-                stage = GrowthStage.FIRST_RUBUS;
+                stage = GrowthStage.FirstStage;
                 type = "Rubus";
             }
             else if (content == EdenInterface.ContentTypeRubus2())
             {
-                stage = GrowthStage.SECOND_RUBUS;
+                stage = GrowthStage.SecondStage;
                 type = "Rubus";
             }
             else if (content == EdenInterface.ContentTypeHerbaceous1())
             {
-                stage = GrowthStage.FIRST_RUBUS;
+                stage = GrowthStage.FirstStage;
                 type = "Herbacée";
             }
             else if (content == EdenInterface.ContentTypeHerbaceous2())
             {
-                stage = GrowthStage.SECOND_RUBUS;
+                stage = GrowthStage.SecondStage;
                 type = "Herbacée";
             }
 

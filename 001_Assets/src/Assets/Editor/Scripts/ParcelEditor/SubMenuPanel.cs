@@ -6,6 +6,7 @@ namespace CYVARO.MisaRia.ParcelEditor
         INFOS,
         CHARTS,
         FILTERS,
+        HELP,
         ACTION = 10,
     }
 

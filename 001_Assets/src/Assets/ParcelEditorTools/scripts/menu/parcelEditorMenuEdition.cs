@@ -1,4 +1,5 @@
 using BrivaTec.Framework.Core;
+using BrivaTec.Framework.Core.ClassExtension;
 using BrivaTec.MisaRia.Common.Data;
 using BrivaTec.MisaRia.Simulator.Eden;
 using System;
@@ -169,12 +170,12 @@ namespace CYVARO.MisaRia.ParcelEditor
             parcelEditorManager.getInstance().setSelectionType(choosedType);
             switch (choosedType)
             {
-                case parcelEditorCursorManager.CURSOR_TYPE.NONE:
-                case parcelEditorCursorManager.CURSOR_TYPE.DELETE_TYPE:
+                case parcelEditorCursorManager.CURSOR_TYPE.SQUARE:
+                case parcelEditorCursorManager.CURSOR_TYPE.CIRCLE:
                     _rootSizeSelection.SetActive(true);
                     break;
-                case parcelEditorCursorManager.CURSOR_TYPE.EDIT_TYPE:
-                case parcelEditorCursorManager.CURSOR_TYPE.MARK_TYPE:
+                case parcelEditorCursorManager.CURSOR_TYPE.CELL:
+                case parcelEditorCursorManager.CURSOR_TYPE.LINE:
                     _rootSizeSelection.SetActive(false);
                     break;
             }

@@ -2,6 +2,7 @@ using BrivaTec.Framework.Core;
 using BrivaTec.Framework.Core.ClassExtension;
 using BrivaTec.MisaRia.Common.Data;
 using BrivaTec.MisaRia.Common.Lms;
+using Scenario = BrivaTec.MisaRia.Common.Data.Scenario;
 
 namespace CYVARO.MisaRia.ParcelEditor
 {

@@ -49,10 +49,10 @@ namespace CYVARO.MisaRia.ParcelEditor
             SimpleFileBrowser.FileBrowser.SetFilters(true, new SimpleFileBrowser.FileBrowser.Filter("Silva Files", ".json"));
             SimpleFileBrowser.FileBrowser.SetDefaultFilter(".json");
             SimpleFileBrowser.FileBrowser.SetExcludedExtensions();
-            SimpleFileBrowser.FileBrowser.AddQuickLink("Mes parcelles", Directory.GetCurrentDirectory() + "\\" + parcelEditorManager.getForestBaseFolder());
-            SimpleFileBrowser.FileBrowser.AddQuickLink("Recents", Directory.GetCurrentDirectory() + "\\" + parcelEditorManager.getForestRecentFolder());
+            SimpleFileBrowser.FileBrowser.AddQuickLink("Mes parcelles", Directory.GetCurrentDirectory() + "/" + parcelEditorManager.getForestBaseFolder());
+            SimpleFileBrowser.FileBrowser.AddQuickLink("Recents", Directory.GetCurrentDirectory() + "/" + parcelEditorManager.getForestRecentFolder());
 
-            SimpleFileBrowser.FileBrowser.ShowLoadDialog((onLoadParcel), (onDialogCancel), SimpleFileBrowser.FileBrowser.PickMode.Files, false, Directory.GetCurrentDirectory() + "\\" + parcelEditorManager.getForestBaseFolder(), null, "Charger une parcelle", "Charger");
+            SimpleFileBrowser.FileBrowser.ShowLoadDialog((onLoadParcel), (onDialogCancel), SimpleFileBrowser.FileBrowser.PickMode.Files, false, Directory.GetCurrentDirectory() + "/" + parcelEditorManager.getForestBaseFolder(), null, "Charger une parcelle", "Charger");
 
         }
 
@@ -73,9 +73,9 @@ namespace CYVARO.MisaRia.ParcelEditor
             SimpleFileBrowser.FileBrowser.SetFilters(true, new SimpleFileBrowser.FileBrowser.Filter("Silva Files", ".json"));
             SimpleFileBrowser.FileBrowser.SetDefaultFilter(".json");
             SimpleFileBrowser.FileBrowser.SetExcludedExtensions();
-            SimpleFileBrowser.FileBrowser.AddQuickLink("Mes parcelles", Directory.GetCurrentDirectory() + "\\" + parcelEditorManager.getForestBaseFolder());
+            SimpleFileBrowser.FileBrowser.AddQuickLink("Mes parcelles", Directory.GetCurrentDirectory() + "/" + parcelEditorManager.getForestBaseFolder());
 
-            SimpleFileBrowser.FileBrowser.ShowSaveDialog((onSaveParcel), (onDialogCancel), SimpleFileBrowser.FileBrowser.PickMode.Files, false, Directory.GetCurrentDirectory() + "\\" + parcelEditorManager.getForestBaseFolder(), null, "Sauver la parcelle", "Sauver");
+            SimpleFileBrowser.FileBrowser.ShowSaveDialog((onSaveParcel), (onDialogCancel), SimpleFileBrowser.FileBrowser.PickMode.Files, false, Directory.GetCurrentDirectory() + "/" + parcelEditorManager.getForestBaseFolder(), null, "Sauver la parcelle", "Sauver");
         }
 
         /// <summary>

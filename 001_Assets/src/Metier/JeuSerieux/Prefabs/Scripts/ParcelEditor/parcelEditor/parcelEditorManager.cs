@@ -106,10 +106,10 @@ namespace CYVARO.MisaRia.ParcelEditor {
         //Distance minimum between tree for random plantation
         float _distMinForPlantation;
 
-        static string _groundBaseFolder = "Data\\GroundTextures";
+        static string _groundBaseFolder = "Data/GroundTextures";
         static string _dataBaseFolder = "Data";
-        static string _forestBaseFolder = "Data\\Plots";
-        static string _recentBaseFolder = "Data\\RecentJS";
+        static string _forestBaseFolder = "Data/Plots";
+        static string _recentBaseFolder = "Data/RecentJS";
 
         public enum INPUT_MAP_TYPE {
             ELEVATION,
@@ -217,7 +217,7 @@ namespace CYVARO.MisaRia.ParcelEditor {
         /// </summary>
         public void closeParcelEditor() {
             Directory.CreateDirectory(_recentBaseFolder);
-            EdenParcelManager.Save(_recentBaseFolder + "\\lastVersion");
+            EdenParcelManager.Save(_recentBaseFolder + "/lastVersion");
             Application.Quit();
         }
 
@@ -271,19 +271,19 @@ namespace CYVARO.MisaRia.ParcelEditor {
             _popNbSeed = nbSeed;
             switch (rege) {
                 case 0:
-                    _popRegenerationMode = EdenTypeTools.REGENERATION_MODE.NONE;
+                    _popRegenerationMode = EdenTypeTools.REGENERATION_MODE.None;
                     break;
                 case 1:
-                    _popRegenerationMode = EdenTypeTools.REGENERATION_MODE.UNIFORM;
+                    _popRegenerationMode = EdenTypeTools.REGENERATION_MODE.Uniform;
                     break;
                 case 2:
-                    _popRegenerationMode = EdenTypeTools.REGENERATION_MODE.WEIGHTED;
+                    _popRegenerationMode = EdenTypeTools.REGENERATION_MODE.Weighted;
                     break;
                 case 3:
-                    _popRegenerationMode = EdenTypeTools.REGENERATION_MODE.PROPORTIONAL;
+                    _popRegenerationMode = EdenTypeTools.REGENERATION_MODE.Proportional;
                     break;
                 default:
-                    _popRegenerationMode = EdenTypeTools.REGENERATION_MODE.WEIGHTED;
+                    _popRegenerationMode = EdenTypeTools.REGENERATION_MODE.Weighted;
                     break;
             }
         }
@@ -299,7 +299,7 @@ namespace CYVARO.MisaRia.ParcelEditor {
             if (_mapName == ""){
                 _mapName = "Default";
             }
-            _folderMap = getGroundBaseFolder() + "\\" + _mapName;
+            _folderMap = getGroundBaseFolder() + "/" + _mapName;
             Directory.CreateDirectory(_folderMap);
             
             //Create default image for all unset map type
@@ -316,7 +316,7 @@ namespace CYVARO.MisaRia.ParcelEditor {
 
             //For each map, create the image in defined map folder or copy it if he exists
             foreach (KeyValuePair<INPUT_MAP_TYPE, string> map in _imagesPath) {
-                string path = _folderMap +"\\"+ _inputMapName[map.Key];
+                string path = _folderMap +"/"+ _inputMapName[map.Key];
                 string pathRef = map.Value.ToString();
                 if (pathRef == "") {
                     File.WriteAllBytes(path, blackPicData);
@@ -336,16 +336,16 @@ namespace CYVARO.MisaRia.ParcelEditor {
             
             int regeMode = 0;
             switch (_popRegenerationMode) {
-                case EdenTypeTools.REGENERATION_MODE.NONE:
+                case EdenTypeTools.REGENERATION_MODE.None:
                     regeMode = EdenInterface.RegenerationModeNone();
                     break;
-                case EdenTypeTools.REGENERATION_MODE.UNIFORM:
+                case EdenTypeTools.REGENERATION_MODE.Uniform:
                     regeMode = EdenInterface.RegenerationModeUniform();
                     break;
-                case EdenTypeTools.REGENERATION_MODE.WEIGHTED:
+                case EdenTypeTools.REGENERATION_MODE.Weighted:
                     regeMode = EdenInterface.RegenerationModeWeighted();
                     break;
-                case EdenTypeTools.REGENERATION_MODE.PROPORTIONAL:
+                case EdenTypeTools.REGENERATION_MODE.Proportional:
                     regeMode = EdenInterface.RegenerationModeProportional();
                     break;
                 default:
@@ -378,7 +378,7 @@ namespace CYVARO.MisaRia.ParcelEditor {
                 EdenInterface.TreeSpeciesSetMicroHabitatProb(element, _popMicroHab / 100.0f);
             }
 
-            EdenParcelManager.Save(_recentBaseFolder + "\\working");
+            EdenParcelManager.Save(_recentBaseFolder + "/working");
 
             _shouldUpdateAdvancePopup = true;
             _currentAdvanceUpdate = 0;
@@ -396,7 +396,7 @@ namespace CYVARO.MisaRia.ParcelEditor {
             if (_mapName == "") {
                 _mapName = "Default";
             }
-            _folderMap = getGroundBaseFolder() + "\\" + _mapName;
+            _folderMap = getGroundBaseFolder() + "/" + _mapName;
             Directory.CreateDirectory(_folderMap);
 
             //Create default image for all unset map type
@@ -413,7 +413,7 @@ namespace CYVARO.MisaRia.ParcelEditor {
             
             //For each map, create the image in defined map folder or copy it if he exists
             foreach (KeyValuePair<INPUT_MAP_TYPE, string> map in _imagesPath) {
-                string path = _folderMap + "\\" + _inputMapName[map.Key];
+                string path = _folderMap + "/" + _inputMapName[map.Key];
                 string pathRef = map.Value.ToString();
                 if(pathRef == "") {
                     File.WriteAllBytes(path, blackPicData);
@@ -433,16 +433,16 @@ namespace CYVARO.MisaRia.ParcelEditor {
 
             int regeMode = 0;
             switch (_popRegenerationMode) {
-                case EdenTypeTools.REGENERATION_MODE.NONE:
+                case EdenTypeTools.REGENERATION_MODE.None:
                     regeMode = EdenInterface.RegenerationModeNone();
                     break;
-                case EdenTypeTools.REGENERATION_MODE.UNIFORM:
+                case EdenTypeTools.REGENERATION_MODE.Uniform:
                     regeMode = EdenInterface.RegenerationModeUniform();
                     break;
-                case EdenTypeTools.REGENERATION_MODE.WEIGHTED:
+                case EdenTypeTools.REGENERATION_MODE.Weighted:
                     regeMode = EdenInterface.RegenerationModeWeighted();
                     break;
-                case EdenTypeTools.REGENERATION_MODE.PROPORTIONAL:
+                case EdenTypeTools.REGENERATION_MODE.Proportional:
                     regeMode = EdenInterface.RegenerationModeProportional();
                     break;
                 default:
@@ -468,7 +468,7 @@ namespace CYVARO.MisaRia.ParcelEditor {
                 EdenInterface.TreeSpeciesSetMicroHabitatProb(element, _popMicroHab / 100.0f);
             }
 
-            EdenParcelManager.Save(_recentBaseFolder + "\\working");
+            EdenParcelManager.Save(_recentBaseFolder + "/working");
 
             _shouldUpdateAdvancePopup = false;
             refreshParcel(true);
@@ -486,7 +486,7 @@ namespace CYVARO.MisaRia.ParcelEditor {
                 }
             }
 
-            EdenParcelManager.Save(_recentBaseFolder + "\\working");
+            EdenParcelManager.Save(_recentBaseFolder + "/working");
 
             _shouldUpdateAdvancePopup = true;
             _currentAdvanceUpdate = 0;
@@ -499,7 +499,7 @@ namespace CYVARO.MisaRia.ParcelEditor {
         /// <param name="fileName">Path of imported file</param>
         public void importTrees(string fileName) {
             EdenParcelManager.ImportTrees(fileName);
-            EdenParcelManager.Save(_recentBaseFolder + "\\working");
+            EdenParcelManager.Save(_recentBaseFolder + "/working");
             
             _shouldUpdateAdvancePopup = false;
             refreshParcel(true);
@@ -568,7 +568,7 @@ namespace CYVARO.MisaRia.ParcelEditor {
             if (_folderMap.StartsWith('/') || _folderMap.StartsWith('\\')) {
                 _folderMap = _folderMap.RemoveFromBegin(1);
             }
-            _mapName = _folderMap.RemoveFromBegin(_folderMap.LastIndexOf('\\') + 1);
+            _mapName = _folderMap.RemoveFromBegin(_folderMap.LastIndexOf('/') + 1);
             searchImagesRefInFolder();
         }
 
@@ -692,8 +692,8 @@ namespace CYVARO.MisaRia.ParcelEditor {
             }
 
             foreach(INPUT_MAP_TYPE map in _inputMapName.Keys) {
-                if (File.Exists(Directory.GetCurrentDirectory() + "\\" + _folderMap + "\\" + _inputMapName[map])) {
-                    _imagesPath[map] = _folderMap + "\\" + _inputMapName[map];
+                if (File.Exists(Directory.GetCurrentDirectory() + "/" + _folderMap + "/" + _inputMapName[map])) {
+                    _imagesPath[map] = _folderMap + "/" + _inputMapName[map];
                 }
             }
         }
@@ -1134,9 +1134,9 @@ namespace CYVARO.MisaRia.ParcelEditor {
 
         void refreshParcel(bool forceReload = true) {
             Directory.CreateDirectory(_recentBaseFolder);
-            EdenParcelManager.Save(_recentBaseFolder + "\\working");
+            EdenParcelManager.Save(_recentBaseFolder + "/working");
             if (forceReload) {
-                loadParcel(_recentBaseFolder + "\\working");
+                loadParcel(_recentBaseFolder + "/working");
             }
             else {
                 partialUpdateParcel();
@@ -1362,10 +1362,10 @@ namespace CYVARO.MisaRia.ParcelEditor {
             byte[] fileContent = await ParcelRequester.DownloadFile(ParcelEditorSession.Token, downloadParcel.File.Url);
 
             //Put content in temporary file
-            string tmpFolder = _recentBaseFolder + "\\online";
+            string tmpFolder = _recentBaseFolder + "/online";
             Directory.CreateDirectory(tmpFolder);
 
-            string newZipFile = tmpFolder + "\\" + downloadParcel.File.FileName;
+            string newZipFile = tmpFolder + "/" + downloadParcel.File.FileName;
             if (File.Exists(newZipFile)) {
                 File.Delete(newZipFile);
             }
@@ -1384,10 +1384,10 @@ namespace CYVARO.MisaRia.ParcelEditor {
         /// <returns></returns>
         async UniTask saveParcelOnline(int id, string nameParcel) {
             //Step1 : Faire save du plot (un buffer de sauvegarde) avec en specifiant le path avec le nom de la parcel comme nom de fichier
-            string tmpFolder = _recentBaseFolder + "\\online\\tmp";
+            string tmpFolder = _recentBaseFolder + "/online/tmp";
             Directory.CreateDirectory(tmpFolder);
 
-            EdenParcelManager.Save(tmpFolder + "\\" + nameParcel);
+            EdenParcelManager.Save(tmpFolder + "/" + nameParcel);
 
             Parcel parcelInfo = default(Parcel);
             parcelInfo.Name = nameParcel;
@@ -1396,8 +1396,8 @@ namespace CYVARO.MisaRia.ParcelEditor {
             parcelInfo.SettlementAge = EdenParcelManager.Date();
             parcelInfo.Density =(int)EdenParcelManager.BasalAreaPerHa();
 
-            string tmpPathToZIP = _recentBaseFolder + "\\online\\tmp";
-            string newZipFile = _recentBaseFolder + "\\online\\" + nameParcel + ".zip";
+            string tmpPathToZIP = _recentBaseFolder + "/online/tmp";
+            string newZipFile = _recentBaseFolder + "/online/" + nameParcel + ".zip";
             if (File.Exists(newZipFile)) {
                 File.Delete(newZipFile);
             }

@@ -111,7 +111,7 @@ namespace CYVARO.MisaRia.ParcelEditor
         }
         public void showInspector(InfoSubType type, bool toShow=true)
         {
-            showMainMenu((int)MenuPanel.INSPCTOR, toShow);
+            showMainMenu((int)MenuPanel.INFOS, toShow);
             foreach (var pair in _inspectorMenuPanels){
                 if((int)pair.Key == (int)type)
                 {

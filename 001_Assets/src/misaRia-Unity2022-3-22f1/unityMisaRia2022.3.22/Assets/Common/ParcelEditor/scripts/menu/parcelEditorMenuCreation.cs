@@ -125,8 +125,8 @@ namespace CYVARO.MisaRia.ParcelEditor
         public void onClickFolderMap()
         {
             FileBrowser.SetFilters(false);
-            FileBrowser.AddQuickLink("Grounds",Directory.GetCurrentDirectory()+ "\\" + parcelEditorManager.getGroundBaseFolder(),null);
-            FileBrowser.ShowLoadDialog( onLoadFolderMaps, onDialogCancel, FileBrowser.PickMode.Folders, false, Directory.GetCurrentDirectory() + "\\" + parcelEditorManager.getGroundBaseFolder(), null, "Choisir dossier", "Choisir" );
+            FileBrowser.AddQuickLink("Grounds",Directory.GetCurrentDirectory()+ "/" + parcelEditorManager.getGroundBaseFolder(),null);
+            FileBrowser.ShowLoadDialog( onLoadFolderMaps, onDialogCancel, FileBrowser.PickMode.Folders, false, Directory.GetCurrentDirectory() + "/" + parcelEditorManager.getGroundBaseFolder(), null, "Choisir dossier", "Choisir" );
         }
         private void onLoadFolderMaps(string[] paths)
         {
@@ -143,8 +143,8 @@ namespace CYVARO.MisaRia.ParcelEditor
 
             FileBrowser.SetDefaultFilter(".png");
             FileBrowser.SetExcludedExtensions( System.Array.Empty<string>() );
-            FileBrowser.AddQuickLink("Datas",Directory.GetCurrentDirectory()+ "\\" + parcelEditorManager.getDataBaseFolder(),null);
-            FileBrowser.ShowLoadDialog( onLoadImage, onDialogCancel, FileBrowser.PickMode.Files, false, Directory.GetCurrentDirectory() + "\\" + parcelEditorManager.getDataBaseFolder(), null, "Charger image", "Charger" );
+            FileBrowser.AddQuickLink("Datas",Directory.GetCurrentDirectory()+ "/" + parcelEditorManager.getDataBaseFolder(),null);
+            FileBrowser.ShowLoadDialog( onLoadImage, onDialogCancel, FileBrowser.PickMode.Files, false, Directory.GetCurrentDirectory() + "/" + parcelEditorManager.getDataBaseFolder(), null, "Charger image", "Charger" );
         }
         private void onLoadImage(string[] paths)
         {
@@ -224,8 +224,8 @@ namespace CYVARO.MisaRia.ParcelEditor
 
             FileBrowser.SetDefaultFilter(".trees");
             FileBrowser.SetExcludedExtensions( System.Array.Empty<string>() );
-            FileBrowser.AddQuickLink("Datas",Directory.GetCurrentDirectory()+ "\\" + parcelEditorManager.getDataBaseFolder(),null);
-            FileBrowser.ShowLoadDialog( onLoadTrees, onDialogCancel, FileBrowser.PickMode.Files, false, Directory.GetCurrentDirectory() + "\\" + parcelEditorManager.getDataBaseFolder(), null, "Charger arbres", "Charger" );
+            FileBrowser.AddQuickLink("Datas",Directory.GetCurrentDirectory()+ "/" + parcelEditorManager.getDataBaseFolder(),null);
+            FileBrowser.ShowLoadDialog( onLoadTrees, onDialogCancel, FileBrowser.PickMode.Files, false, Directory.GetCurrentDirectory() + "/" + parcelEditorManager.getDataBaseFolder(), null, "Charger arbres", "Charger" );
         }
 
         public void onDropMapType(int value)
@@ -306,7 +306,7 @@ namespace CYVARO.MisaRia.ParcelEditor
                 byte[] bytes = File.ReadAllBytes(path);
                 Texture2D tex = new Texture2D(1,1);
                 tex.LoadImage(bytes);  
-                if(map == parcelEditorManager.INPUT_MAP_TYPE.Beigbeder)
+                if(map == parcelEditorManager.INPUT_MAP_TYPE.ELEVATION)
                 {
                     var parcelSize= float.Parse(_inputFieldParcelCelSize.text);
                     updateSizeTerrain((int)(tex.width * parcelSize) , (int)(tex.height * parcelSize));
@@ -327,12 +327,12 @@ namespace CYVARO.MisaRia.ParcelEditor
 
         private void updateFromGroundIni()
         {
-            if(File.Exists(parcelEditorManager.getInstance().getFolderMaps() +"\\ground.ini"))
+            if(File.Exists(parcelEditorManager.getInstance().getFolderMaps() +"/ground.ini"))
             {
                 float min = 0f;
                 float max = 1.8f;
                 float water = 0.5f;
-                var lines = File.ReadAllLines(parcelEditorManager.getInstance().getFolderMaps() +"\\ground.ini");
+                var lines = File.ReadAllLines(parcelEditorManager.getInstance().getFolderMaps() +"/ground.ini");
                 foreach (var line in lines)
                 {
                     var values = line.Split('|');
@@ -364,7 +364,7 @@ namespace CYVARO.MisaRia.ParcelEditor
             mapContents += "HMIN" + "|"+ _inputFieldParcelHeightMin.text +"\n"; 
             mapContents += "HMAX" + "|"+ _inputFieldParcelHeightMax.text +"\n"; 
             mapContents += "WATER" + "|"+ _inputFieldParcelHeightWater.text +"\n";
-            File.WriteAllText(parcelEditorManager.getInstance().getFolderMaps() +"\\ground.ini", mapContents);
+            File.WriteAllText(parcelEditorManager.getInstance().getFolderMaps() +"/ground.ini", mapContents);
         }
     }
 
