@@ -15,6 +15,7 @@ namespace MisaRia.Player
             EngineLoop.RegisterScene("ParcelUploader", TestScenes.BuildParcelUploader);
             EngineLoop.RegisterScene("ScenarioEditor", ScenarioEditorScene.Build);
             EngineLoop.RegisterScene("Simulator", SimulatorScene.Build);
+            EngineLoop.RegisterScene("ParcelEditor", ParcelEditorScene.Build);
         }
     }
 }

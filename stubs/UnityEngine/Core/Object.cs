@@ -235,6 +235,10 @@ namespace UnityEngine
                     return value;
                 case Delegate _:
                     return value;
+                case Events.UnityEventBase unityEvent:
+                    var eventCopy = (Events.UnityEventBase)Activator.CreateInstance(value.GetType());
+                    unityEvent.CopyListenersTo(eventCopy, o => map.TryGetValue(o, out var mappedTarget) ? mappedTarget : o);
+                    return eventCopy;
                 case Array array:
                     var arrayCopy = Array.CreateInstance(array.GetType().GetElementType(), array.Length);
                     for (int i = 0; i < array.Length; i++)

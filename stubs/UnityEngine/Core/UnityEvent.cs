@@ -22,6 +22,19 @@ namespace UnityEngine.Events
 
         public void RemoveAllListeners() => _listeners.Clear();
 
+        /// <summary>
+        /// Gives a copy of this event its listeners, as Instantiate copies persistent listeners: one on an object
+        /// of the copied hierarchy calls that object's copy.
+        /// </summary>
+        internal void CopyListenersTo(UnityEventBase copy, Func<Object, Object> map)
+        {
+            foreach (var listener in _listeners)
+            {
+                var target = listener.Target is Object o ? map(o) : listener.Target;
+                copy.Add(ReferenceEquals(target, listener.Target) ? listener : Delegate.CreateDelegate(listener.GetType(), target, listener.Method));
+            }
+        }
+
         protected void Call(Action<Delegate> call)
         {
             foreach (var listener in _listeners.ToArray())
