@@ -322,7 +322,7 @@ namespace CYVARO.MisaRia.ParcelEditor
             _subVegTypeText.text = type;
 
             EdenParcelManager.LocationCenter(u, v, out float posX, out float posY, out float posZ);
-            _subVegPositionText.text = posX.ToString("F2") + "m | " + posZ.ToString("F2") + "m";
+            _subVegPositionText.text = posX.ToString("F2") + "m | " + posY.ToString("F2") + "m";
         }
 
         private void desactivateSubInfo()

@@ -275,7 +275,10 @@ namespace CYVARO.MisaRia.ParcelEditor
             List<TreeSpecies> lst = new List<TreeSpecies>();
             for(int i = 0; i < _speciesToggle.Count; i++)
             {
-                lst.Add((TreeSpecies)i);
+                if (_speciesToggle[i].isOn)
+                {
+                    lst.Add((TreeSpecies)i);
+                }
             }
             parcelEditorManager.getInstance().plantTree(lst, int.Parse(_inputFieldPlantTreeAgeMin.text), int.Parse(_inputFieldPlantTreeAgeMax.text));
         }

@@ -147,6 +147,7 @@ namespace CYVARO.MisaRia.ParcelEditor {
                 _inputMapName.Add(map, "");
             }
             _mapName = "";
+            _folderMap = getGroundBaseFolder() + "/Default";
             initInputMapName();
 
             _parcelHeight = 100;
@@ -1274,7 +1275,7 @@ namespace CYVARO.MisaRia.ParcelEditor {
                 bool comparaisonFilterTestValidatedTreeAlreadyPlanted = false;
 
                 for (int c = createdTreeU.Count, c2 = 0; c2 < c; c2++) {
-                    if (Vector2.Distance(new Vector2(alreadyTreeU[t], alreadyTreeV[t]), new Vector2((float)createdTreeU[c2], (float)createdTreeV[c2]))
+                    if (Vector2.Distance(new Vector2(alreadyTreeU[t], alreadyTreeV[t]), new Vector2((float)createdTreeU[c2], (float)createdTreeV[c2])) * 0.5f
                         < _distMinForPlantation) {
                         
                         comparaisonFilterTestValidatedTreeAlreadyPlanted = true;
@@ -1373,7 +1374,7 @@ namespace CYVARO.MisaRia.ParcelEditor {
             ZipFile.ExtractToDirectory(newZipFile, tmpFolder + "//tmp", true);
 
             //Step5 : Charger la dernier version local cote serveur (Load Plot du file extraction Recup le path de extraction)
-            loadParcel(tmpFolder +"//tmp//"+ downloadParcel.File.FileName.Replace(".zip",""));
+            loadParcel(tmpFolder +"//tmp//"+ downloadParcel.File.FileName.Replace(".zip",".json"));
         }
 
         /// <summary>
@@ -1385,9 +1386,12 @@ namespace CYVARO.MisaRia.ParcelEditor {
         async UniTask saveParcelOnline(int id, string nameParcel) {
             //Step1 : Faire save du plot (un buffer de sauvegarde) avec en specifiant le path avec le nom de la parcel comme nom de fichier
             string tmpFolder = _recentBaseFolder + "/online/tmp";
+            if (Directory.Exists(tmpFolder)) {
+                Directory.Delete(tmpFolder, true);
+            }
             Directory.CreateDirectory(tmpFolder);
 
-            EdenParcelManager.Save(tmpFolder + "/" + nameParcel);
+            EdenParcelManager.Save(tmpFolder + "/" + nameParcel + ".json");
 
             Parcel parcelInfo = default(Parcel);
             parcelInfo.Name = nameParcel;

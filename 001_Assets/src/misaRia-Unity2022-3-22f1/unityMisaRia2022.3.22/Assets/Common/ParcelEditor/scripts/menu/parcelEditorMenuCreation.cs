@@ -364,6 +364,7 @@ namespace CYVARO.MisaRia.ParcelEditor
             mapContents += "HMIN" + "|"+ _inputFieldParcelHeightMin.text +"\n"; 
             mapContents += "HMAX" + "|"+ _inputFieldParcelHeightMax.text +"\n"; 
             mapContents += "WATER" + "|"+ _inputFieldParcelHeightWater.text +"\n";
+            Directory.CreateDirectory(parcelEditorManager.getInstance().getFolderMaps());
             File.WriteAllText(parcelEditorManager.getInstance().getFolderMaps() +"/ground.ini", mapContents);
         }
     }
