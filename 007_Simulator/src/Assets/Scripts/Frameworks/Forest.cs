@@ -41,8 +41,7 @@ namespace BrivaTec.MisaRia.Simulator.Eden
 
         public static IntPtr getEdenShrub(uint u, uint v)
         {
-            EdenParcelManager.PositionLocation(u, v, out var nu, out var nv);
-            return getEntity(EdenParcelManager.ShrubGroup(), nu, nv);
+            return getEntity(EdenParcelManager.ShrubGroup(), u, v);
         }
     }
     
