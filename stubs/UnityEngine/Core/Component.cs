@@ -99,25 +99,6 @@ namespace UnityEngine
             return EngineLoop.StartCoroutine(this, routine);
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null)
-            {
-                routine.Stop();
-            }
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (var c in _coroutines.ToArray())
-            {
-                if (c.Routine == routine)
-                {
-                    c.Stop();
-                }
-            }
-        }
-
         public void StopAllCoroutines()
         {
             foreach (var c in _coroutines.ToArray())
@@ -127,9 +108,5 @@ namespace UnityEngine
         }
 
         public void Invoke(string methodName, float time) => EngineLoop.ScheduleInvoke(this, methodName, time, -1f);
-
-        public void CancelInvoke() => EngineLoop.CancelInvoke(this, null);
-
-        public void CancelInvoke(string methodName) => EngineLoop.CancelInvoke(this, methodName);
     }
 }

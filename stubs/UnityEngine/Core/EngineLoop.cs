@@ -43,12 +43,8 @@ namespace UnityEngine
 
         public static bool HasQuit { get; private set; }
 
-        public static string PendingScene => _pendingScene;
-
         /// <summary>Registers the builder of a scene, called by SceneManager.LoadScene.</summary>
         public static void RegisterScene(string name, Action build) => _scenes[name] = build;
-
-        public static bool HasScene(string name) => _scenes.ContainsKey(name);
 
         /// <summary>A template outside every scene root, never active, that Instantiate copies; it goes with its scene.</summary>
         public static GameObject NewPrefab(string name)
@@ -354,9 +350,6 @@ namespace UnityEngine
         internal static void ScheduleInvoke(MonoBehaviour target, string method, float delay, float repeat)
             => _invokes.Add((target, method, Time.time + delay));
 
-        internal static void CancelInvoke(MonoBehaviour target, string method)
-            => _invokes.RemoveAll(i => i.target == target && (method == null || i.method == method));
-
         #endregion
 
         #region Coroutines
@@ -397,7 +390,7 @@ namespace UnityEngine
                 Debug.LogError($"Scene '{name}' couldn't be loaded because it has not been added to the build settings.");
                 return;
             }
-            foreach (var root in Roots().Where(r => !r._dontDestroy).ToArray())
+            foreach (var root in Roots())
             {
                 DestroyNow(root);
             }

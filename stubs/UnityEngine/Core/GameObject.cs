@@ -10,7 +10,6 @@ namespace UnityEngine
     {
         internal readonly List<Component> _components = new List<Component>();
         internal bool _activeSelf = true;
-        internal bool _dontDestroy;
         internal Scene _scene;
         internal bool _isPrefab;
 

@@ -58,15 +58,6 @@ namespace UnityEngine
 
         public static void DestroyImmediate(Object obj) => EngineLoop.DestroyNow(obj);
 
-        public static void DontDestroyOnLoad(Object target)
-        {
-            var go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go != null)
-            {
-                go.transform.root.gameObject._dontDestroy = true;
-            }
-        }
-
         public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false);
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
@@ -158,8 +149,6 @@ namespace UnityEngine
                 map[st] = ct;
                 var crt = (RectTransform)ct;
                 crt.sizeDelta = srt.sizeDelta;
-                crt.anchorMin = srt.anchorMin;
-                crt.anchorMax = srt.anchorMax;
                 crt.pivot = srt.pivot;
                 crt.anchoredPosition = srt.anchoredPosition;
             }

@@ -3,25 +3,20 @@ namespace UnityEngine
 {
     public static class Time
     {
-        private static float _unscaledDelta = EngineLoop.FrameStep;
-
-        public static float timeScale { get; set; } = 1f;
+        private static float _delta = EngineLoop.FrameStep;
 
         public static float time { get; private set; }
 
-        public static float unscaledTime { get; private set; }
+        public static float deltaTime => _delta;
 
-        public static float deltaTime => _unscaledDelta * timeScale;
-
-        public static float unscaledDeltaTime => _unscaledDelta;
+        public static float unscaledDeltaTime => _delta;
 
         public static int frameCount { get; private set; }
 
         internal static void Advance(float step)
         {
-            _unscaledDelta = step;
-            time += step * timeScale;
-            unscaledTime += step;
+            _delta = step;
+            time += step;
             frameCount++;
         }
     }

@@ -1,22 +1,10 @@
-// Stand-in for UnityEngine.Resources: the assets of a Resources folder are the ones the host
-// registers under their path (a scene builder adds the prefabs that a Resources folder would hold).
-using System.Collections.Generic;
-using System.Linq;
+// Stand-in for UnityEngine.Resources: no Resources folder ships, so a folder holds no asset.
 
 namespace UnityEngine
 {
     public static class Resources
     {
-        private static readonly List<(string path, Object asset)> _assets = new List<(string, Object)>();
-
-        /// <summary>Puts an asset at a path of the Resources folders, e.g. "Branches/Oak/3".</summary>
-        public static void Register(string path, Object asset) => _assets.Add((path.Trim('/'), asset));
-
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            string folder = path.Trim('/') + "/";
-            return _assets.Where(a => a.path.StartsWith(folder) && a.asset is T).Select(a => (T)a.asset).ToArray();
-        }
+        public static T[] LoadAll<T>(string path) where T : Object => new T[0];
 
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.FindObjectsOfType<T>(true);
     }
@@ -29,8 +17,7 @@ namespace UnityEngine
     public enum CursorLockMode
     {
         None,
-        Locked,
-        Confined
+        Locked
     }
 
     public static class Cursor

@@ -91,19 +91,6 @@ namespace UnityEngine
             }
         }
 
-        public float[,] GetHeights(int xBase, int yBase, int width, int height)
-        {
-            var result = new float[height, width];
-            for (int z = 0; z < height; z++)
-            {
-                for (int x = 0; x < width; x++)
-                {
-                    result[z, x] = _heights[yBase + z, xBase + x];
-                }
-            }
-            return result;
-        }
-
         // Bilinear height at normalized coordinates (clamped to 0..1), in world units above the terrain.
         public float GetInterpolatedHeight(float x, float y)
         {
@@ -174,23 +161,6 @@ namespace UnityEngine
                     }
                 }
             }
-        }
-
-        public float[,,] GetAlphamaps(int x, int y, int width, int height)
-        {
-            var alphamaps = Alphamaps();
-            var result = new float[height, width, alphamapLayers];
-            for (int z = 0; z < height; z++)
-            {
-                for (int i = 0; i < width; i++)
-                {
-                    for (int layer = 0; layer < alphamapLayers; layer++)
-                    {
-                        result[z, i, layer] = alphamaps[y + z, x + i, layer];
-                    }
-                }
-            }
-            return result;
         }
 
         private static int ClosestPowerOfTwo(int value)
