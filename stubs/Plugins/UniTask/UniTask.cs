@@ -30,12 +30,6 @@ namespace Cysharp.Threading.Tasks
         /// <summary>Resumes once that much game time has passed (frames of the loop, not wall-clock).</summary>
         public static UniTask Delay(int millisecondsDelay) => UniTaskLoop.After(millisecondsDelay / 1000f);
 
-        public static SwitchToMainThreadAwaitable SwitchToMainThread() => default;
-
-        public static UniTask WhenAll(params UniTask[] tasks) => new UniTask(Task.WhenAll(tasks.Select(t => t.AsTask())));
-
-        public static UniTask<T[]> WhenAll<T>(params UniTask<T>[] tasks) => new UniTask<T[]>(Task.WhenAll(tasks.Select(t => t.AsTask())));
-
         internal static void LogFault(Task task)
         {
             task?.ContinueWith(t => Debug.LogException(t.Exception.InnerException),
@@ -94,23 +88,6 @@ namespace Cysharp.Threading.Tasks
         }
     }
 
-    public readonly struct SwitchToMainThreadAwaitable
-    {
-        public Awaiter GetAwaiter() => default;
-
-        public readonly struct Awaiter : ICriticalNotifyCompletion
-        {
-            public bool IsCompleted => UniTaskLoop.IsMainThread;
-
-            public void GetResult()
-            {
-            }
-
-            public void OnCompleted(Action continuation) => UniTaskLoop.Post(continuation);
-
-            public void UnsafeOnCompleted(Action continuation) => UniTaskLoop.Post(continuation);
-        }
-    }
 }
 
 namespace Cysharp.Threading.Tasks.CompilerServices

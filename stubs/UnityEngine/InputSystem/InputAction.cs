@@ -1,6 +1,6 @@
 // Stand-in for the Input System's InputAction and InputActionReference: bindings to keyboard and
 // mouse controls, and 1D/2D composites, as a scene's action asset sets them. Before Update the frame
-// loop updates the enabled actions and raises started, performed and canceled as their value changes.
+// loop updates the enabled actions and raises performed when an actuated value changes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,7 +13,6 @@ namespace UnityEngine.InputSystem
         private static readonly List<InputAction> _enabled = new List<InputAction>();
         private readonly List<Func<Vector2>> _bindings = new List<Func<Vector2>>();
         private bool _isVector;
-        private bool _inProgress;
         private Vector2 _value;
 
         /// <summary>An action that is disabled until Enable, with an optional binding path ("&lt;Keyboard&gt;/escape").</summary>
@@ -26,20 +25,9 @@ namespace UnityEngine.InputSystem
             }
         }
 
-        internal enum Phase
-        {
-            Started,
-            Performed,
-            Canceled
-        }
-
         public string name { get; }
 
-        public event Action<CallbackContext> started;
-
         public event Action<CallbackContext> performed;
-
-        public event Action<CallbackContext> canceled;
 
         /// <summary>Binds a control: "&lt;Keyboard&gt;/w", "&lt;Keyboard&gt;/ctrl", "&lt;Mouse&gt;/rightButton", "&lt;Mouse&gt;/scroll", "&lt;Mouse&gt;/position", "&lt;Mouse&gt;/delta".</summary>
         public void AddBinding(string path)
@@ -83,11 +71,6 @@ namespace UnityEngine.InputSystem
             if (_enabled.Remove(this))
             {
                 _value = Vector2.zero;
-                if (_inProgress)
-                {
-                    _inProgress = false;
-                    Raise(canceled, Phase.Canceled);
-                }
             }
         }
 
@@ -141,29 +124,17 @@ namespace UnityEngine.InputSystem
             }
             bool changed = value != _value;
             _value = value;
-            bool actuated = value != Vector2.zero;
-            if (actuated && !_inProgress)
+            if (value != Vector2.zero && changed)
             {
-                _inProgress = true;
-                Raise(started, Phase.Started);
-                Raise(performed, Phase.Performed);
-            }
-            else if (!actuated && _inProgress)
-            {
-                _inProgress = false;
-                Raise(canceled, Phase.Canceled);
-            }
-            else if (actuated && changed)
-            {
-                Raise(performed, Phase.Performed);
+                Raise();
             }
         }
 
-        private void Raise(Action<CallbackContext> handlers, Phase phase)
+        private void Raise()
         {
             try
             {
-                handlers?.Invoke(new CallbackContext(this, phase));
+                performed?.Invoke(new CallbackContext());
             }
             catch (Exception e)
             {
@@ -173,23 +144,8 @@ namespace UnityEngine.InputSystem
 
         public readonly struct CallbackContext
         {
-            private readonly Phase _phase;
-
-            internal CallbackContext(InputAction action, Phase phase)
-            {
-                this.action = action;
-                _phase = phase;
-            }
-
-            public InputAction action { get; }
-
-            public bool started => _phase == Phase.Started;
-
-            public bool performed => _phase == Phase.Performed;
-
-            public bool canceled => _phase == Phase.Canceled;
-
-            public TValue ReadValue<TValue>() where TValue : struct => action.ReadValue<TValue>();
+            /// <summary>Contexts are delivered to performed handlers only.</summary>
+            public bool performed => true;
         }
 
         public readonly struct CompositeSyntax

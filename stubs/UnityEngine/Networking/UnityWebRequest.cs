@@ -52,8 +52,6 @@ namespace UnityEngine.Networking
 
         public string error { get; private set; }
 
-        public long responseCode { get; private set; }
-
         public static UnityWebRequest Get(string uri)
             => new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerBuffer() };
 
@@ -121,7 +119,6 @@ namespace UnityEngine.Networking
             while (_responses.TryDequeue(out var response))
             {
                 var request = response.request;
-                request.responseCode = response.code;
                 request.result = response.result;
                 request.error = response.error;
                 if (request.downloadHandler != null)
