@@ -23,8 +23,8 @@ namespace UnityEngine.Networking
         }
 
         private static readonly HttpClient _client = new HttpClient();
-        private static readonly ConcurrentQueue<(UnityWebRequest request, long code, byte[] data, Result result, string error)> _responses
-            = new ConcurrentQueue<(UnityWebRequest, long, byte[], Result, string)>();
+        private static readonly ConcurrentQueue<(UnityWebRequest request, byte[] data, Result result, string error)> _responses
+            = new ConcurrentQueue<(UnityWebRequest, byte[], Result, string)>();
         private readonly Dictionary<string, string> _headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private readonly CancellationTokenSource _abort = new CancellationTokenSource();
         private UnityWebRequestAsyncOperation _operation;
@@ -103,13 +103,13 @@ namespace UnityEngine.Networking
                 var data = await response.Content.ReadAsByteArrayAsync(token);
                 int code = (int)response.StatusCode;
                 _responses.Enqueue(code >= 400
-                    ? (this, code, data, Result.ProtocolError, $"HTTP/1.1 {code} {response.ReasonPhrase}")
-                    : (this, code, data, Result.Success, null));
+                    ? (this, data, Result.ProtocolError, $"HTTP/1.1 {code} {response.ReasonPhrase}")
+                    : (this, data, Result.Success, null));
             }
             catch (Exception)
             {
                 string text = token.IsCancellationRequested ? "Request aborted" : "Cannot connect to destination host";
-                _responses.Enqueue((this, 0, Array.Empty<byte>(), Result.ConnectionError, text));
+                _responses.Enqueue((this, Array.Empty<byte>(), Result.ConnectionError, text));
             }
         }
 
