@@ -55,7 +55,6 @@ namespace MisaRia.Tests
         [Fact]
         public void OfflineANewGameOnAListedScenarioPlaysItWithItsPlot()
         {
-            CurrentSession.Scenario = null;
             using var player = new TestPlayer("LoginMenu");
             player.Run($"click {Login}OfflineButton");
             Assert.Contains("UserNameText [text: \"Hors-ligne\"]", player.Run($"show {Main}"));

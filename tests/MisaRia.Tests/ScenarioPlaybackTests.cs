@@ -34,7 +34,6 @@ namespace MisaRia.Tests
         [Fact]
         public void IntroPopUpsShowInOrderAndTheScenarioPanelListsTheActivitiesWithTheirStates()
         {
-            ClearSession();
             using var player = new TestPlayer("Simulator");
 
             var seen = new List<string>();
@@ -67,7 +66,6 @@ namespace MisaRia.Tests
         [Fact]
         public void AnInformationShowsItsPopUpAndAQuestionnaireAsksEachQuestionAndKeepsTheAnswersInTheSave()
         {
-            ClearSession();
             using var player = new TestPlayer("LoginMenu");
             NewGame(player, "Quiz", Activity("Information"), Activity("Questionnaire"));
             player.Run($"click {PopUps}Information/Next");
@@ -106,7 +104,6 @@ namespace MisaRia.Tests
         [Fact]
         public void AnInstructionRestrictsTheToolsAndEachTaskIsValidatedWhenTheUserDoesIt()
         {
-            ClearSession();
             using var player = new TestPlayer("TestNewEden");
             var scenario = JObject.Parse(File.ReadAllText("Data/Scenarios/Default.json"));
             var instruction = scenario["Activities"].First(a => (string)a["Type"] == "Instruction");
@@ -174,7 +171,6 @@ namespace MisaRia.Tests
         [Fact]
         public void AnEventCutsTheTreesAndShrubsThatItsRulesSayAndUpdatesTheForest()
         {
-            ClearSession();
             using var player = new TestPlayer("LoginMenu");
             NewGame(player, "Tempete", Activity("Event"));
             var ruled = Object.FindObjectOfType<TreeManager>().TreeList.Select(t => t.TreeData).Where(t => t.DiameterAt130 >= 0.3f && t.DiameterAt130 <= 2f && t.Height <= 60f && t.Age <= 300).Select(t => t.Id).ToList();
@@ -201,7 +197,6 @@ namespace MisaRia.Tests
         [Fact]
         public void TheStepIsSavedAndTheMainMenuResumesASaveAtItsStepUntilTheEnd()
         {
-            ClearSession();
             using var player = new TestPlayer("LoginMenu");
             var instruction = Activity("Instruction");
             instruction["Tasks"] = JArray.Parse("[{ 'Type': 'Mark', 'MarkType': 'Cut', 'Zones': ['Flat'], 'MarkValidation': 'AverageDiameter', 'Stems': 0, 'BasalArea': 0.0, 'TotalVolume': 0.0, 'AverageDiameter': 0.3 }]");
@@ -350,13 +345,5 @@ namespace MisaRia.Tests
         /// <summary>The texts that `show` prints under a path, in order.</summary>
         private static List<string> Texts(TestPlayer player, string path)
             => Regex.Matches(player.Run("show " + path), "\\[text: \"(.*?)\"\\]").Select(m => m.Groups[1].Value).ToList();
-
-        private static void ClearSession()
-        {
-            CurrentSession.Token = null;
-            CurrentSession.UserInformation = null;
-            CurrentSession.Scenario = null;
-            CurrentSession.Save = null;
-        }
     }
 }

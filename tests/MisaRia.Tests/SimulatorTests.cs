@@ -21,7 +21,6 @@ namespace MisaRia.Tests
         [Fact]
         public void WithNoSessionTheDefaultPlotIsLoadedAndItsFiguresShown()
         {
-            ClearSession();
             using var player = new TestPlayer("Simulator");
 
             Assert.Contains("[Warning] No scenario data in the current session. Getting default scenario data.", player.Logs);
@@ -67,7 +66,6 @@ namespace MisaRia.Tests
         [Fact]
         public void WithThePlotFileMissingTheSceneLogsItsErrorAndRunsOn()
         {
-            ClearSession();
             using var player = new TestPlayer("TestNewEden");
             File.Delete(Path.Combine("Data", "Plots", "Mountain.json"));
 
@@ -80,13 +78,5 @@ namespace MisaRia.Tests
         }
 
         private static string Text(string name, string text) => $"{name} [text: \"{text}\"]";
-
-        private static void ClearSession()
-        {
-            CurrentSession.Token = null;
-            CurrentSession.UserInformation = null;
-            CurrentSession.Scenario = null;
-            CurrentSession.Save = null;
-        }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using BrivaTec.MisaRia.Simulator.Session;
 using MisaRia.Player;
 using Xunit;
 
@@ -11,7 +12,7 @@ namespace MisaRia.Tests
     /// <summary>
     /// Runs a scene through the Player, as a user would, in a copy of the repository's run-time
     /// folders (Data, MisaRia_Data, Splash.jpg) so that what a test writes stays out of the repository.
-    /// The settings point at the test LMS; what the program prints is kept in Logs.
+    /// The settings point at the test LMS; the Simulator's session starts empty; what the program prints is kept in Logs.
     /// </summary>
     public sealed class TestPlayer : IDisposable
     {
@@ -39,6 +40,10 @@ namespace MisaRia.Tests
                     $"{{ \"LmsUrl\": \"{TestLms.Url}\", \"LoginUrl\": \"{TestLms.Url}/api/v2-login.php\", \"SignInTimeoutSeconds\": {signInTimeoutSeconds} }}");
             }
             Console.SetOut(new LineCapture(Logs));
+            CurrentSession.Token = null;
+            CurrentSession.UserInformation = null;
+            CurrentSession.Scenario = null;
+            CurrentSession.Save = null;
             _host.Start(scene);
         }
 

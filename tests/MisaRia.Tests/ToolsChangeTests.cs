@@ -214,10 +214,6 @@ namespace MisaRia.Tests
 
         private static TestPlayer Start()
         {
-            CurrentSession.Token = null;
-            CurrentSession.UserInformation = null;
-            CurrentSession.Scenario = null;
-            CurrentSession.Save = null;
             var player = new TestPlayer("Simulator");
             foreach (var popUp in new[] { "Information/Next", "Information/Next", "Information/Next", "Notification/Understood" })
             {

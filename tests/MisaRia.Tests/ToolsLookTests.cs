@@ -230,7 +230,6 @@ namespace MisaRia.Tests
         [Fact]
         public void AToolThatTheScenarioDisablesCannotBeChosenAndEscapeCancelsTheCurrentOne()
         {
-            ClearSession();
             using var player = new TestPlayer("TestNewEden");
             var scenario = Path.Combine("Data", "Scenarios", "Default.json");
             File.WriteAllText(scenario, File.ReadAllText(scenario).Replace("\"LineMeasure\",", ""));
@@ -254,7 +253,6 @@ namespace MisaRia.Tests
 
         private static TestPlayer Simulator()
         {
-            ClearSession();
             var player = new TestPlayer("Simulator");
             CloseIntroduction(player);
             return player;
@@ -282,13 +280,5 @@ namespace MisaRia.Tests
         }
 
         private static string F(float value) => value.ToString("0.###", CultureInfo.InvariantCulture);
-
-        private static void ClearSession()
-        {
-            CurrentSession.Token = null;
-            CurrentSession.UserInformation = null;
-            CurrentSession.Scenario = null;
-            CurrentSession.Save = null;
-        }
     }
 }
