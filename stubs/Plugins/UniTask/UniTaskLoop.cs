@@ -1,9 +1,8 @@
-// Stand-in for UniTask's player-loop runner: the steps that Yield, Delay and SwitchToMainThread
+// Stand-in for UniTask's player-loop runner: the steps that Yield and Delay
 // wait on run each frame before Update, on the main thread.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine;
 
@@ -13,14 +12,11 @@ namespace Cysharp.Threading.Tasks
     {
         private static readonly ConcurrentQueue<Func<bool>> _added = new ConcurrentQueue<Func<bool>>();
         private static readonly List<Func<bool>> _steps = new List<Func<bool>>();
-        private static int _mainThreadId;
 
         static UniTaskLoop()
         {
             EngineLoop.PreUpdate += Run;
         }
-
-        public static bool IsMainThread => Thread.CurrentThread.ManagedThreadId == _mainThreadId;
 
         /// <summary>Completes at the next run of the loop; the host waits for it.</summary>
         public static UniTask NextFrame()
@@ -71,7 +67,6 @@ namespace Cysharp.Threading.Tasks
 
         private static void Run()
         {
-            _mainThreadId = Thread.CurrentThread.ManagedThreadId;
             for (int count = _added.Count; count > 0 && _added.TryDequeue(out var step); count--)
             {
                 _steps.Add(step);

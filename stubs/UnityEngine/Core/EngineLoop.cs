@@ -38,9 +38,6 @@ namespace UnityEngine
         /// <summary>Raised each frame after FixedUpdate and before Update, for the packages' own player-loop steps.</summary>
         public static event Action PreUpdate;
 
-        /// <summary>Raised once the application has agreed to quit.</summary>
-        public static event Action Quitting;
-
         public static bool HasQuit { get; private set; }
 
         /// <summary>Registers the builder of a scene, called by SceneManager.LoadScene.</summary>
@@ -501,7 +498,6 @@ namespace UnityEngine
                 Send(b, "OnApplicationQuit");
             }
             HasQuit = true;
-            Quitting?.Invoke();
             return true;
         }
 
