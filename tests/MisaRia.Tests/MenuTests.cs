@@ -118,6 +118,10 @@ namespace MisaRia.Tests
                 uploader.Run("click Canvas/ParcelUploader/ConnectButton");
                 TestLms.SignIn(uploader);
                 uploader.Run("click Canvas/ParcelUploader/UploadButton");
+                for (int wait = 0; wait < 100 && !uploader.Run("show Canvas").Contains(": Colline"); wait++)
+                {
+                    uploader.Run("wait 0.1");
+                }
             }
             using (var editor = new TestPlayer("ScenarioEditor"))
             {

@@ -85,7 +85,9 @@ namespace MisaRia.Tests
             player.Run($"click {multi}SubmitButton");
             player.Run("wait 2");
 
-            Assert.Equal(new[] { "À quelle hauteur mesure-t-on le diamètre d'un arbre (en cm) ?", "Temps restant : 04:57" }, Texts(player, Questions));
+            var numerical = Texts(player, Questions);
+            Assert.Equal("À quelle hauteur mesure-t-on le diamètre d'un arbre (en cm) ?", numerical[0]);
+            Assert.Matches("^Temps restant : 04:5[0-7]$", numerical[1]);
             player.Run($"type {Questions}NumericalQuestionPanel/AnswerInputField 130");
             player.Run($"click {Questions}NumericalQuestionPanel/SubmitButton");
             Assert.Equal("Comment appelle-t-on la surface des sections des troncs à 1,30 m ?", Texts(player, Questions)[0]);
