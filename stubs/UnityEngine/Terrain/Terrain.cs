@@ -94,29 +94,28 @@ namespace UnityEngine
         // Bilinear height at normalized coordinates (clamped to 0..1), in world units above the terrain.
         public float GetInterpolatedHeight(float x, float y)
         {
-            int last = heightmapResolution - 1;
-            float fx = Mathf.Clamp01(x) * last;
-            float fz = Mathf.Clamp01(y) * last;
-            int x0 = Math.Min((int)fx, last - 1);
-            int z0 = Math.Min((int)fz, last - 1);
-            float tx = fx - x0;
-            float tz = fz - z0;
+            var (x0, z0, tx, tz) = Cell(x, y);
             float bottom = _heights[z0, x0] + (_heights[z0, x0 + 1] - _heights[z0, x0]) * tx;
             float top = _heights[z0 + 1, x0] + (_heights[z0 + 1, x0 + 1] - _heights[z0 + 1, x0]) * tx;
             return (bottom + (top - bottom) * tz) * _size.y;
         }
 
-        // The surface normal at normalized coordinates: the sample normals (from the slopes to the
-        // neighbouring samples) interpolated bilinearly.
-        public Vector3 GetInterpolatedNormal(float x, float y)
+        // The sample cell holding normalized coordinates (clamped to 0..1), and the position inside it.
+        private (int x0, int z0, float tx, float tz) Cell(float x, float y)
         {
             int last = heightmapResolution - 1;
             float fx = Mathf.Clamp01(x) * last;
             float fz = Mathf.Clamp01(y) * last;
             int x0 = Math.Min((int)fx, last - 1);
             int z0 = Math.Min((int)fz, last - 1);
-            float tx = fx - x0;
-            float tz = fz - z0;
+            return (x0, z0, fx - x0, fz - z0);
+        }
+
+        // The surface normal at normalized coordinates: the sample normals (from the slopes to the
+        // neighbouring samples) interpolated bilinearly.
+        public Vector3 GetInterpolatedNormal(float x, float y)
+        {
+            var (x0, z0, tx, tz) = Cell(x, y);
             var bottom = Vector3.LerpUnclamped(SampleNormal(x0, z0), SampleNormal(x0 + 1, z0), tx);
             var top = Vector3.LerpUnclamped(SampleNormal(x0, z0 + 1), SampleNormal(x0 + 1, z0 + 1), tx);
             return Vector3.LerpUnclamped(bottom, top, tz).normalized;
