@@ -108,23 +108,12 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        [SerializeField] private float _minValue;
         [SerializeField] private float _maxValue = 1f;
         [SerializeField] private bool _wholeNumbers;
         [SerializeField] private float _value;
 
         [field: SerializeField]
         public UnityEvent<float> onValueChanged { get; set; } = new UnityEvent<float>();
-
-        public float minValue
-        {
-            get => _minValue;
-            set
-            {
-                _minValue = value;
-                Set(_value, true);
-            }
-        }
 
         public float maxValue
         {
@@ -146,7 +135,7 @@ namespace UnityEngine.UI
             }
         }
 
-        /// <summary>The value, kept within minValue..maxValue and rounded when wholeNumbers.</summary>
+        /// <summary>The value, kept within 0..maxValue and rounded when wholeNumbers.</summary>
         public float value
         {
             get => _value;
@@ -157,7 +146,7 @@ namespace UnityEngine.UI
 
         private void Set(float input, bool notify)
         {
-            float clamped = Mathf.Clamp(input, _minValue, _maxValue);
+            float clamped = Mathf.Clamp(input, 0f, _maxValue);
             if (_wholeNumbers)
             {
                 clamped = Mathf.Round(clamped);
