@@ -193,6 +193,7 @@ namespace MisaRia.Player
             var single = Add<SingleTreePlantInteraction>(Interaction.PlantSingle);
             var groundInteractions = new Dictionary<Interaction, IGroundInteraction>
             {
+                [Interaction.Select] = (SingleSelectInteraction)forestInteractions[Interaction.Select],
                 [Interaction.MarkZone] = SceneBuilder.Set(zone, ("_markType", MarkType.Cut), ("_circularArea", Area(zone))),
                 [Interaction.PlantSingle] = SceneBuilder.Set(single, ("_treePrefabs", Previews(Saplings(), single))),
                 [Interaction.EquipmentCreation] = SceneBuilder.Set(equipment, ("_equipmentPrefabs", Previews(Equipments(), equipment)), ("_circularArea", Area(equipment))),

@@ -24,6 +24,7 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
 		{
 			Instance = this;
 			_currentForestInteraction = _forestInteractionDictionary[Interaction.Select];
+			_groundInteractionDictionary.TryGetValue(Interaction.Select, out _currentGroundInteraction);
 			_cancelInteractionAction.action.performed += CancelInteraction;
 		}
 
