@@ -193,7 +193,6 @@ namespace MisaRia.Player
             var single = Add<SingleTreePlantInteraction>(Interaction.PlantSingle);
             var groundInteractions = new Dictionary<Interaction, IGroundInteraction>
             {
-                [Interaction.Select] = (SingleSelectInteraction)forestInteractions[Interaction.Select],
                 [Interaction.MarkZone] = SceneBuilder.Set(zone, ("_markType", MarkType.Cut), ("_circularArea", Area(zone))),
                 [Interaction.PlantSingle] = SceneBuilder.Set(single, ("_treePrefabs", Previews(Saplings(), single))),
                 [Interaction.EquipmentCreation] = SceneBuilder.Set(equipment, ("_equipmentPrefabs", Previews(Equipments(), equipment)), ("_circularArea", Area(equipment))),
@@ -315,7 +314,6 @@ namespace MisaRia.Player
                 ("_interactionToggles", Enum.GetValues(typeof(Interaction)).Cast<Interaction>().ToDictionary(i => i, i => Toggle(i.ToString(), bar, i == Interaction.Select, group))),
                 ("_actionSubPanels", new Dictionary<Interaction, ActionSubPanel>
                 {
-                    [Interaction.Select] = ActionSubPanel.SelectionInformation, [Interaction.MultipleSelect] = ActionSubPanel.SelectionInformation,
                     [Interaction.EquipmentCreation] = ActionSubPanel.EquipmentCreation, [Interaction.AreaCreation] = ActionSubPanel.AreaCreation,
                     [Interaction.PlantSingle] = ActionSubPanel.SinglePlant, [Interaction.PlantLine] = ActionSubPanel.LinePlant, [Interaction.PlantArea] = ActionSubPanel.AreaPlant,
                     [Interaction.MarkZone] = ActionSubPanel.ZoneMarking, [Interaction.MeasureCircle] = ActionSubPanel.CircleMeasure

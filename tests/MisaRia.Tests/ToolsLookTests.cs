@@ -54,10 +54,6 @@ namespace MisaRia.Tests
             player.Run(Point(spruce));
             Assert.Empty(d.HighlightStack);
             Assert.StartsWith("not found", player.Run($"show {Menu}"));
-            player.Run(Point(spruce));
-            player.Run(Point(spruce.transform.position + Vector3.left * 2f));
-            Assert.Empty(d.HighlightStack);
-            Assert.StartsWith("not found", player.Run($"show {Menu}"));
 
             player.Run("key LeftArrow 20");
             player.Run(Point(maple));
@@ -277,9 +273,11 @@ namespace MisaRia.Tests
         private static float Flat(Vector3 v) => new Vector2(v.x, v.z).magnitude;
 
         /// <summary>A click on the tree's trunk at breast height.</summary>
-        private static string Point(Tree tree) => Point(tree.transform.position + Vector3.up * 1.3f);
-
-        private static string Point(Vector3 p) => string.Format(CultureInfo.InvariantCulture, "point {0} {1} {2}", p.x, p.y, p.z);
+        private static string Point(Tree tree)
+        {
+            var p = tree.transform.position + Vector3.up * 1.3f;
+            return string.Format(CultureInfo.InvariantCulture, "point {0} {1} {2}", p.x, p.y, p.z);
+        }
 
         private static string F(float value) => value.ToString("0.###", CultureInfo.InvariantCulture);
     }

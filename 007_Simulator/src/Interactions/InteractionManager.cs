@@ -24,7 +24,6 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
 		{
 			Instance = this;
 			_currentForestInteraction = _forestInteractionDictionary[Interaction.Select];
-			_groundInteractionDictionary.TryGetValue(Interaction.Select, out _currentGroundInteraction);
 			_cancelInteractionAction.action.performed += CancelInteraction;
 		}
 

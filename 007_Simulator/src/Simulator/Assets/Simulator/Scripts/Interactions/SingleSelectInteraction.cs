@@ -10,7 +10,7 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
     /// <summary>
     /// Selection simple d'un element de la foret.
     /// </summary>
-    public class SingleSelectInteraction : MonoBehaviour, IForestInteraction, IGroundInteraction
+    public class SingleSelectInteraction : MonoBehaviour, IForestInteraction
     {
         [SerializeField] private SelectionInformationMenu _selectionInformationMenu;
         [SerializeField] private TreeBrgManager _treeBrgManager;
@@ -63,11 +63,6 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
 
             _selectedForestEntityData = forestEntity.Data;
             _selectionInformationMenu.ShowInfo(_selectedForestEntityData);
-        }
-
-        public void Interact(Vector3 position)
-        {
-            Deselect();
         }
 
         public void SecondaryInteract(IForestEntity forestEntity)
