@@ -81,7 +81,15 @@ namespace MisaRia.Player
                     Mouse(Number(words[1]), Number(words[2]), words.Skip(3).ToArray());
                     break;
                 case "file":
-                    SimpleFileBrowser.FileBrowser.Answer(words.Length > 1 && words[1] == "cancel" ? null : Rest(line, 1));
+                    try
+                    {
+                        SimpleFileBrowser.FileBrowser.Answer(words.Length > 1 && words[1] == "cancel" ? null : Rest(line, 1));
+                    }
+                    catch (Exception e)
+                    {
+                        // As in Unity, what the dialog's callback throws is logged and the program runs on
+                        UnityEngine.Debug.LogException(e);
+                    }
                     break;
                 case "wait":
                     RunFrames(Mathf.CeilToInt(Number(words[1]) / EngineLoop.FrameStep));

@@ -4,7 +4,7 @@ namespace MisaRia.Player
 {
     /// <summary>
     /// The start that stands in for the Unity player: `Player [Scene]` loads that scene (Splash by
-    /// default), then runs the typed commands read from standard input, one a line, until its end.
+    /// default), then runs the typed commands read from standard input, one a line, and quits at its end.
     /// </summary>
     public static class Program
     {
@@ -20,6 +20,10 @@ namespace MisaRia.Player
                 {
                     Console.Out.WriteLine(output);
                 }
+            }
+            if (!host.HasQuit)
+            {
+                host.Execute("quit");
             }
             return 0;
         }

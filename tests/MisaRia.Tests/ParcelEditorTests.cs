@@ -106,6 +106,16 @@ namespace MisaRia.Tests
             TestLms.SignIn(player);
             Assert.Contains("StatusText [text: \"Utilisateur : Camille Martin.\"]", player.Run("show Canvas/LoginPanel"));
 
+            // Signing out, then in again
+            player.Run("click Canvas/LoginPanel/ConnectButton");
+            string panel = player.Run("show Canvas/LoginPanel");
+            Assert.Contains("StatusText [text: \"Aucun utilisateur connecté.\"]", panel);
+            Assert.Contains("[text: \"Se connecter\"]", panel);
+            Assert.Contains("LoadButton [button: not interactable]", panel);
+            player.Run("click Canvas/LoginPanel/ConnectButton");
+            TestLms.SignIn(player);
+            Assert.Contains("StatusText [text: \"Utilisateur : Camille Martin.\"]", player.Run("show Canvas/LoginPanel"));
+
             Run(player, "click Canvas/LoginPanel/LoadButton", $"click {Menu}Toggles/File");
             Assert.Equal("not found: Canvas/LoginPanel", player.Run("show Canvas/LoginPanel"));
             Assert.Contains("Edition [toggle: off, not interactable]", player.Run($"show {Menu}Toggles"));

@@ -95,9 +95,7 @@ namespace MisaRia.Tests
         {
             using var player = Offline();
             File.Delete("Data/Scenarios/Default.json");
-            Run(player, $"click {List}CreateScenarioButton", $"type {Parameters}TitleField Premier", $"click {Edition}SaveScenarioButton");
-            Assert.True(File.Exists("Data/Scenarios/Premier.json"));
-            Run(player, $"type {Parameters}TitleField Second", $"click {Edition}SaveScenarioButton");
+            Run(player, $"click {List}CreateScenarioButton", $"type {Parameters}TitleField Second", $"click {Edition}SaveScenarioButton");
             Assert.Equal(new[] { "Second.json" }, Directory.GetFiles("Data/Scenarios").Select(Path.GetFileName));
 
             File.WriteAllText("Data/Scenarios/Incomplet.json", "{ \"Title\": \"Incomplet\" }");
@@ -351,6 +349,11 @@ namespace MisaRia.Tests
             Assert.True(card > 0, cards);
             Assert.Matches("IdOrFileText \\[text: \"ID : [0-9]+\"\\]", cards.Substring(card));
             Assert.Contains("SkillsText [text: \"1 compétence\"]", cards.Substring(card));
+
+            // Quitting removes the resources downloaded from the LMS
+            Assert.NotEmpty(Directory.GetDirectories("Data/Resources"));
+            Run(player, "quit", Yes);
+            Assert.Empty(Directory.GetDirectories("Data/Resources"));
         }
     }
 }

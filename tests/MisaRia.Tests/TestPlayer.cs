@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using BrivaTec.MisaRia.Simulator.Session;
 using MisaRia.Player;
 using Xunit;
@@ -12,7 +13,7 @@ namespace MisaRia.Tests
     /// <summary>
     /// Runs a scene through the Player, as a user would, in a copy of the repository's run-time
     /// folders (Data, MisaRia_Data, Splash.jpg) so that what a test writes stays out of the repository.
-    /// The settings point at the test LMS; the Simulator's session starts empty; what the program prints is kept in Logs.
+    /// The settings point at the test LMS; the Simulator's session and the quit handlers start empty; what the program prints is kept in Logs.
     /// </summary>
     public sealed class TestPlayer : IDisposable
     {
@@ -44,6 +45,7 @@ namespace MisaRia.Tests
             CurrentSession.UserInformation = null;
             CurrentSession.Scenario = null;
             CurrentSession.Save = null;
+            typeof(UnityEngine.Application).GetField("wantsToQuit", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             _host.Start(scene);
         }
 

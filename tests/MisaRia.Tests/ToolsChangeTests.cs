@@ -81,6 +81,11 @@ namespace MisaRia.Tests
             var region = Trees().Where(t => EdenInterface.EntityMark(t.Pointer) == EdenInterface.MarkTypeFull()).ToList();
             Assert.All(inside, t => Assert.Contains(t, region));
             Assert.All(region, t => Assert.InRange(Distance(t.Position, 12f, 15f), 0f, 5.5f));
+
+            // The confirmed marks stay when another tool is chosen: updating by 0 years cuts those trees.
+            player.Run("click Canvas/ActionMenu/Select");
+            player.Run("click Canvas/Timeline/CutTreesButton");
+            Assert.DoesNotContain(Group(EdenParcelManager.TreeGroup()), t => inside.Any(i => i.Id == EdenInterface.NodeId(t)));
         }
 
         [Fact]

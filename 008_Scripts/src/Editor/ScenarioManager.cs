@@ -250,15 +250,8 @@ namespace BrivaTec.MisaRia.ScenarioEditor
             }
             else
             {
-                string previousFileName = scenario.FileName;
                 scenario.FileName = Regex.Replace(scenario.Title, "[^a-zA-Z0-9]", "") + ".json";
                 await File.WriteAllTextAsync(Path.Combine(GetFullDirectoryPath(), scenario.FileName), ScenarioSerializer.Serialize(scenario));
-
-                // A renamed scenario leaves no copy under its former name
-                if (previousFileName != scenario.FileName)
-                {
-                    File.Delete(Path.Combine(GetFullDirectoryPath(), previousFileName));
-                }
             }
         }
 

@@ -382,6 +382,7 @@ namespace UnityEngine
         public static void LoadSceneNow(string name)
         {
             SynchronizationContext.SetSynchronizationContext(_context);
+            HasQuit = false;
             if (!_scenes.TryGetValue(name, out var build))
             {
                 Debug.LogError($"Scene '{name}' couldn't be loaded because it has not been added to the build settings.");
@@ -496,6 +497,11 @@ namespace UnityEngine
             foreach (var b in _behaviours.ToArray())
             {
                 Send(b, "OnApplicationQuit");
+            }
+            // As the player does when it quits, every live object is destroyed
+            foreach (var root in Roots())
+            {
+                DestroyNow(root);
             }
             HasQuit = true;
             return true;

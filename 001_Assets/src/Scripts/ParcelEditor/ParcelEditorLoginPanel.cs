@@ -52,7 +52,10 @@ namespace CYVARO.MisaRia.ParcelEditor
             _loadButton.interactable = true;
         }
 
-        private void TryDisconnect() { }
+        private void TryDisconnect()
+        {
+            Disconnect();
+        }
 
         private void Disconnect()
         {

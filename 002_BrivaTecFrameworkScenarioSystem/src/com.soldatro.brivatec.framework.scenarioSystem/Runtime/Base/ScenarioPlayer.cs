@@ -78,7 +78,11 @@ namespace BrivaTec.Framework.ScenarioSystem
                 step.OnStepValidate.AddListener(() => ValidateStep(step));
             }
 
-            step.OnStepStart?.Invoke();
+            // A BaseScenarioStep raises its OnStepStart itself
+            if (step is not BaseScenarioStep)
+            {
+                step.OnStepStart?.Invoke();
+            }
             step.StartStep();
         }
 

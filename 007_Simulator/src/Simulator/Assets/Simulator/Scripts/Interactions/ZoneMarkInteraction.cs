@@ -86,6 +86,9 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
                 SelectTrees = MarkTrees,
                 SelectSubVegetation = MarkSubVegetation
             }, false);
+
+            // The confirmed marks stay: a later cancel has nothing to undo
+            _markedTrees.Clear();
         }
 
         public void Interact(Vector3 position)
