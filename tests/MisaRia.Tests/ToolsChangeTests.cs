@@ -122,14 +122,22 @@ namespace MisaRia.Tests
             Assert.All(oaks, p => Assert.InRange(Math.Abs((p.x - 5f) / step - Mathf.Round((p.x - 5f) / step)), 0f, 0.02f));
             Assert.DoesNotContain(oaks, p => Distance(p, 10.07f, 14.8f) < 0.5f);
 
-            // An area of 20 m by 10 m with 50 oaks, over the map's edge: a grid of 2 m, the places off the map refused.
+            // A row of 5 places 14 to 17 m from the beech at (65, 55), under its crown's box but out of its crown: none refused.
             player.Run("click Canvas/ActionMenu/PlantArea");
+            foreach (var (field, value) in new[] { ("RectWidthInputField", 10), ("RectHeightInputField", 1), ("TreeCountInputField", 5) })
+            {
+                player.Run($"type {Action}/AreaPlant/{field} {value}");
+            }
+            player.Run("point 74 440 67.5");
+            var area = Object.FindObjectOfType<AreaTreePlantInteraction>();
+            Assert.Equal((5, 0), (area.ValidTreeCount, area.InvalidTreeCount));
+
+            // An area of 20 m by 10 m with 50 oaks, over the map's edge: a grid of 2 m, the places off the map refused.
             foreach (var (field, value) in new[] { ("RectWidthInputField", 20), ("RectHeightInputField", 10), ("TreeCountInputField", 50) })
             {
                 player.Run($"type {Action}/AreaPlant/{field} {value}");
             }
             player.Run("point 95 440 50");
-            var area = Object.FindObjectOfType<AreaTreePlantInteraction>();
             Assert.Contains($" {area.ValidTreeCount} plants seront plantés", player.Run($"show {Action}/AreaPlant/ValidTreeCountText"));
             Assert.Equal(50, area.ValidTreeCount + area.InvalidTreeCount);
             player.Run($"click {Action}/AreaPlant/ValidateButton");
@@ -137,6 +145,24 @@ namespace MisaRia.Tests
             Assert.Equal(area.ValidTreeCount, grid.Count);
             Assert.InRange(grid.Count, 1, 40);
             Assert.All(grid, p => Assert.True(p.x + 85f < 100f && Math.Abs(p.x - 2f * Mathf.Round(p.x / 2f)) < 0.3f && Math.Abs(p.z - 2f * Mathf.Round(p.z / 2f)) < 0.3f, $"{p}"));
+
+            // A cross of branches of 12 m (five squares of 8 m) with 20 oaks, on a grid of 4 m.
+            player.Run("click Canvas/ActionMenu/Select");
+            player.Run("click Canvas/ActionMenu/PlantArea");
+            player.Run($"choose {Action}/AreaPlant/ShapeDropdown 2");
+            player.Run($"type {Action}/AreaPlant/CrossLengthInputField 12");
+            player.Run($"type {Action}/AreaPlant/TreeCountInputField 20");
+            player.Run("point 60 440 60");
+            Assert.Contains($" {area.ValidTreeCount} plants seront plantés", player.Run($"show {Action}/AreaPlant/ValidTreeCountText"));
+            Assert.Equal(20, area.ValidTreeCount + area.InvalidTreeCount);
+            Assert.InRange(area.ValidTreeCount, 1, 19);
+            int edenTreeCount = Group(EdenParcelManager.TreeGroup()).Count();
+            player.Run($"click {Action}/AreaPlant/ValidateButton");
+            var cross = saplings[TreeSpecies.Oak].Skip(valid + grid.Count).Select(s => s.transform.position - new Vector3(48.012f, 0f, 48.012f)).ToList();
+            Assert.Equal(area.ValidTreeCount, cross.Count);
+            Assert.Equal(edenTreeCount + cross.Count, Group(EdenParcelManager.TreeGroup()).Count());
+            Assert.All(cross, p => Assert.True(Math.Min(p.x, p.z) > -0.25f && Math.Max(p.x, p.z) < 24.23f && (Math.Abs(p.x - 11.988f) < 4.24f || Math.Abs(p.z - 11.988f) < 4.24f)
+                && Math.Abs(p.x - 3.996f * Mathf.Round(p.x / 3.996f)) < 0.3f && Math.Abs(p.z - 3.996f * Mathf.Round(p.z / 3.996f)) < 0.3f, $"{p}"));
         }
 
         [Fact]

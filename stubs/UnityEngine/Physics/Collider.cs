@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine's colliders: shapes in their transform's space that the Physics
-// queries test (rays are tested in the collider's local space; capsules and meshes by their box).
+// queries test (rays are tested in the collider's local space, capsules and meshes by their box;
+// overlaps test capsules by their segment and radius, the other shapes by their world box).
 using System;
 
 namespace UnityEngine
@@ -28,6 +29,12 @@ namespace UnityEngine
                 return world;
             }
         }
+
+        /// <summary>The square of the distance from the shape to a point (0 inside): by the world box, but for capsules.</summary>
+        internal virtual float SqrDistance(Vector3 point) => bounds.SqrDistance(point);
+
+        /// <summary>Whether the two shapes meet: two boxes by their world boxes, a capsule by its segment.</summary>
+        internal virtual bool Touches(Collider other) => other is CapsuleCollider ? other.Touches(this) : bounds.Intersects(other.bounds);
 
         /// <summary>Whether the shape's bounding sphere comes within that distance of the point (a quick first test).</summary>
         internal bool IsNear(Vector3 point, float distance)
@@ -128,6 +135,51 @@ namespace UnityEngine
                 return new Bounds(center, size);
             }
         }
+
+        /// <summary>The capsule in world space: the segment between the centres of its two ends, and its radius.</summary>
+        private (Vector3 from, Vector3 to, float radius) Segment()
+        {
+            var scale = transform.lossyScale;
+            float worldRadius = radius * Math.Max(Math.Abs(scale[(direction + 1) % 3]), Math.Abs(scale[(direction + 2) % 3]));
+            var axis = Vector3.zero;
+            axis[direction] = 1f;
+            var half = transform.TransformDirection(axis).normalized * Math.Max(0f, height * Math.Abs(scale[direction]) * 0.5f - worldRadius);
+            var middle = transform.TransformPoint(center);
+            return (middle - half, middle + half, worldRadius);
+        }
+
+        internal override float SqrDistance(Vector3 point)
+        {
+            var (from, to, worldRadius) = Segment();
+            var line = to - from;
+            float along = line.sqrMagnitude > 0f ? Mathf.Clamp01(Vector3.Dot(point - from, line) / line.sqrMagnitude) : 0f;
+            float gap = Math.Max(0f, (point - (from + line * along)).magnitude - worldRadius);
+            return gap * gap;
+        }
+
+        /// <summary>The other shape's distance to the segment, least where the segment comes nearest (it is convex along it), against the radius.</summary>
+        internal override bool Touches(Collider other)
+        {
+            var (from, to, worldRadius) = Segment();
+            var otherBox = other.bounds;
+            Func<Vector3, float> sqrDistance = other is CapsuleCollider capsule ? capsule.SqrDistance : otherBox.SqrDistance;
+            float low = 0f;
+            float high = 1f;
+            for (int i = 0; i < 24; i++)
+            {
+                float a = low + (high - low) / 3f;
+                float b = high - (high - low) / 3f;
+                if (sqrDistance(Vector3.Lerp(from, to, a)) < sqrDistance(Vector3.Lerp(from, to, b)))
+                {
+                    high = b;
+                }
+                else
+                {
+                    low = a;
+                }
+            }
+            return sqrDistance(Vector3.Lerp(from, to, (low + high) * 0.5f)) <= worldRadius * worldRadius;
+        }
     }
 
     public class MeshCollider : Collider
@@ -141,7 +193,7 @@ namespace UnityEngine
 
     }
 
-    /// <summary>The surface of a terrain's heights: a ray is walked along until it goes under it.</summary>
+    /// <summary>The surface of a terrain's heights: a ray is walked along until it goes from above it to under it.</summary>
     public class TerrainCollider : Collider
     {
         private const float Step = 0.25f;
@@ -157,33 +209,33 @@ namespace UnityEngine
             }
         }
 
-        private float HeightAt(Vector3 world, out Vector3 normal)
-        {
-            var origin = transform.position;
-            var size = terrainData.size;
-            float u = (world.x - origin.x) / size.x;
-            float v = (world.z - origin.z) / size.z;
-            normal = terrainData.GetInterpolatedNormal(u, v);
-            return origin.y + terrainData.GetInterpolatedHeight(u, v);
-        }
-
         internal override bool Raycast(Ray ray, float maxDistance, out RaycastHit hit)
         {
             hit = default;
-            if (terrainData == null || !bounds.IntersectRay(ray, out float start))
+            var box = bounds;
+            if (terrainData == null || !box.IntersectRay(ray, out float start))
             {
                 return false;
             }
-            float end = Math.Min(maxDistance, start + bounds.size.magnitude);
+            var origin = transform.position;
+            var size = terrainData.size;
+            float HeightAt(Vector3 world) => origin.y + terrainData.GetInterpolatedHeight((world.x - origin.x) / size.x, (world.z - origin.z) / size.z);
+            float end = Math.Min(maxDistance, start + box.size.magnitude);
             float previous = start;
+            bool above = ray.origin.y > HeightAt(ray.origin);
             for (float t = start; t <= end; t += Step)
             {
                 var point = ray.GetPoint(t);
-                if (!bounds.Contains(point) && t > start)
+                if (!box.Contains(point) && t > start)
                 {
                     return false;
                 }
-                if (point.y <= HeightAt(point, out _))
+                // As Unity's, the surface is met from above only: a ray under the ground goes through it
+                if (point.y > HeightAt(point))
+                {
+                    above = true;
+                }
+                else if (above)
                 {
                     float low = previous;
                     float high = t;
@@ -191,7 +243,7 @@ namespace UnityEngine
                     {
                         float middle = (low + high) * 0.5f;
                         var p = ray.GetPoint(middle);
-                        if (p.y <= HeightAt(p, out _))
+                        if (p.y <= HeightAt(p))
                         {
                             high = middle;
                         }
@@ -201,8 +253,8 @@ namespace UnityEngine
                         }
                     }
                     var surface = ray.GetPoint(high);
-                    surface.y = HeightAt(surface, out var normal);
-                    hit = new RaycastHit(this, surface, normal, high);
+                    surface.y = HeightAt(surface);
+                    hit = new RaycastHit(this, surface, terrainData.GetInterpolatedNormal((surface.x - origin.x) / size.x, (surface.z - origin.z) / size.z), high);
                     return high <= maxDistance;
                 }
                 previous = t;

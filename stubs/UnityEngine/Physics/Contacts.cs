@@ -1,5 +1,5 @@
 // Stand-in for the contact messages of Unity's physics step: after FixedUpdate, colliders whose
-// world boxes overlap get OnTriggerEnter/Stay/Exit (one of them a trigger, one with a Rigidbody or
+// shapes overlap (Collider.Touches) get OnTriggerEnter/Stay/Exit (one of them a trigger, one with a Rigidbody or
 // CharacterController) or OnCollisionEnter (neither a trigger, one with a non-kinematic Rigidbody),
 // sent to the behaviours of both objects and of the Rigidbody that each belongs to; layers that the
 // project's collision matrix keeps apart never touch.
@@ -31,7 +31,7 @@ namespace UnityEngine
             {
                 var box = a.bounds;
                 float reach = box.extents.magnitude;
-                foreach (var b in colliders.Where(b => b.gameObject != a.gameObject && b.IsNear(box.center, reach) && Meets(a, b) && Meets(b, a) && box.Intersects(b.bounds)))
+                foreach (var b in colliders.Where(b => b.gameObject != a.gameObject && b.IsNear(box.center, reach) && Meets(a, b) && Meets(b, a) && a.Touches(b)))
                 {
                     var pair = a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a);
                     if (!touching.Add(pair))

@@ -44,7 +44,7 @@ namespace UnityEngine
             int count = 0;
             foreach (var collider in Colliders(layerMask))
             {
-                if (count < results.Length && collider.IsNear(position, radius) && collider.bounds.SqrDistance(position) <= radius * radius)
+                if (count < results.Length && collider.IsNear(position, radius) && collider.SqrDistance(position) <= radius * radius)
                 {
                     results[count++] = collider;
                 }

@@ -349,7 +349,33 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
         
         private void PlaceOnCross(float distanceBetweenTrees)
         {
-            
+            float squareSide = _crossBranchLength * .666f;
+            Vector3 topLeftCornerPosition = _center - new Vector3(squareSide * 1.5f, 0, squareSide * 1.5f);
+
+            // The rows of the middle squares run across the three of them, the others across the middle one only
+            bool IsMiddleRow(int row) => row * distanceBetweenTrees >= squareSide && row * distanceBetweenTrees < 2 * squareSide;
+
+            float distance = 0;
+            int currentRow = 0;
+            for (int i = 0; i < _treeCount; i++)
+            {
+                _saplings[i].gameObject.SetActive(true);
+                while (squareSide > 0 && distance >= (IsMiddleRow(currentRow) ? 3 : 1) * squareSide)
+                {
+                    distance -= (IsMiddleRow(currentRow) ? 3 : 1) * squareSide;
+                    currentRow++;
+                }
+
+                Vector3 position =
+                    new Vector3((IsMiddleRow(currentRow) ? 0 : squareSide) + distance, 0, currentRow * distanceBetweenTrees) + topLeftCornerPosition;
+                position.y = _terrain.SampleHeight(position);
+
+                Vector3 offset = new Vector3(Random.Range(-RANDOM_OFFSET, RANDOM_OFFSET), 0, Random.Range(-RANDOM_OFFSET, RANDOM_OFFSET));
+                position += offset;
+
+                _saplings[i].transform.position = position;
+                distance += distanceBetweenTrees;
+            }
         }
         #endregion
 
