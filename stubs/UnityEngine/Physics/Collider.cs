@@ -209,29 +209,35 @@ namespace UnityEngine
             }
         }
 
+        private float HeightAt(Vector3 world, out Vector3 normal)
+        {
+            var origin = transform.position;
+            var size = terrainData.size;
+            float u = (world.x - origin.x) / size.x;
+            float v = (world.z - origin.z) / size.z;
+            normal = terrainData.GetInterpolatedNormal(u, v);
+            return origin.y + terrainData.GetInterpolatedHeight(u, v);
+        }
+
         internal override bool Raycast(Ray ray, float maxDistance, out RaycastHit hit)
         {
             hit = default;
-            var box = bounds;
-            if (terrainData == null || !box.IntersectRay(ray, out float start))
+            if (terrainData == null || !bounds.IntersectRay(ray, out float start))
             {
                 return false;
             }
-            var origin = transform.position;
-            var size = terrainData.size;
-            float HeightAt(Vector3 world) => origin.y + terrainData.GetInterpolatedHeight((world.x - origin.x) / size.x, (world.z - origin.z) / size.z);
-            float end = Math.Min(maxDistance, start + box.size.magnitude);
+            float end = Math.Min(maxDistance, start + bounds.size.magnitude);
             float previous = start;
-            bool above = ray.origin.y > HeightAt(ray.origin);
+            bool above = ray.origin.y > HeightAt(ray.origin, out _);
             for (float t = start; t <= end; t += Step)
             {
                 var point = ray.GetPoint(t);
-                if (!box.Contains(point) && t > start)
+                if (!bounds.Contains(point) && t > start)
                 {
                     return false;
                 }
                 // As Unity's, the surface is met from above only: a ray under the ground goes through it
-                if (point.y > HeightAt(point))
+                if (point.y > HeightAt(point, out _))
                 {
                     above = true;
                 }
@@ -243,7 +249,7 @@ namespace UnityEngine
                     {
                         float middle = (low + high) * 0.5f;
                         var p = ray.GetPoint(middle);
-                        if (p.y <= HeightAt(p))
+                        if (p.y <= HeightAt(p, out _))
                         {
                             high = middle;
                         }
@@ -253,8 +259,8 @@ namespace UnityEngine
                         }
                     }
                     var surface = ray.GetPoint(high);
-                    surface.y = HeightAt(surface);
-                    hit = new RaycastHit(this, surface, terrainData.GetInterpolatedNormal((surface.x - origin.x) / size.x, (surface.z - origin.z) / size.z), high);
+                    surface.y = HeightAt(surface, out var normal);
+                    hit = new RaycastHit(this, surface, normal, high);
                     return high <= maxDistance;
                 }
                 previous = t;
