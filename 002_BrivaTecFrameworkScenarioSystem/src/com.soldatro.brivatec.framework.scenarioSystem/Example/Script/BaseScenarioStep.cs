@@ -64,7 +64,6 @@ namespace BrivaTec.Framework.ScenarioSystem
 
         public virtual void StartStep()
         {
-            OnStepStart?.Invoke();
             if (StepValidator != null)
             {
                 StepValidator.OnValidate += () =>

@@ -78,11 +78,7 @@ namespace BrivaTec.Framework.ScenarioSystem
                 step.OnStepValidate.AddListener(() => ValidateStep(step));
             }
 
-            // A BaseScenarioStep raises its OnStepStart itself
-            if (step is not BaseScenarioStep)
-            {
-                step.OnStepStart?.Invoke();
-            }
+            step.OnStepStart?.Invoke();
             step.StartStep();
         }
 
