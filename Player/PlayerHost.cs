@@ -44,63 +44,71 @@ namespace MisaRia.Player
                 return "";
             }
             _workerThreads = EngineLoop.BusyWorkerThreads();
-            switch (words[0])
+            try
             {
-                case "show":
-                    return ScreenText.Show(words.Length > 1 ? Rest(line, 1) : null);
-                case "click":
-                    Interact(Rest(line, 1), o => ScreenText.Click(o));
-                    break;
-                case "double":
-                    Interact(Rest(line, 1), o =>
-                    {
-                        ScreenText.Click(o);
-                        EngineLoop.Frame();
-                        ScreenText.Click(o);
-                    });
-                    break;
-                case "type":
-                    Interact(words[1], o => ScreenText.Type(o, Rest(line, 2)));
-                    break;
-                case "choose":
-                    Interact(words[1], o => ScreenText.Choose(o, words[2]));
-                    break;
-                case "key":
-                    HoldKey(words[1], words.Length > 2 ? int.Parse(words[2]) : 1);
-                    break;
-                case "point":
-                    var camera = Camera.main;
-                    if (camera == null)
-                    {
-                        return "no main camera";
-                    }
-                    var screenPoint = camera.WorldToScreenPoint(new Vector3(Number(words[1]), Number(words[2]), Number(words[3])));
-                    Mouse(screenPoint.x, screenPoint.y, words.Skip(4).ToArray());
-                    break;
-                case "mouse":
-                    Mouse(Number(words[1]), Number(words[2]), words.Skip(3).ToArray());
-                    break;
-                case "file":
-                    try
-                    {
-                        SimpleFileBrowser.FileBrowser.Answer(words.Length > 1 && words[1] == "cancel" ? null : Rest(line, 1));
-                    }
-                    catch (Exception e)
-                    {
-                        // As in Unity, what the dialog's callback throws is logged and the program runs on
-                        UnityEngine.Debug.LogException(e);
-                    }
-                    break;
-                case "wait":
-                    RunFrames(Mathf.CeilToInt(Number(words[1]) / EngineLoop.FrameStep));
-                    break;
-                case "scene":
-                    return SceneManager.GetActiveScene().name;
-                case "quit":
-                    Application.Quit();
-                    break;
-                default:
-                    return $"unknown command: {words[0]}";
+                switch (words[0])
+                {
+                    case "show":
+                        return ScreenText.Show(words.Length > 1 ? Rest(line, 1) : null);
+                    case "click":
+                        Interact(Rest(line, 1), o => ScreenText.Click(o));
+                        break;
+                    case "double":
+                        Interact(Rest(line, 1), o =>
+                        {
+                            ScreenText.Click(o);
+                            EngineLoop.Frame();
+                            ScreenText.Click(o);
+                        });
+                        break;
+                    case "type":
+                        Interact(words[1], o => ScreenText.Type(o, Rest(line, 2)));
+                        break;
+                    case "choose":
+                        Interact(words[1], o => ScreenText.Choose(o, words[2]));
+                        break;
+                    case "key":
+                        HoldKey(words[1], words.Length > 2 ? int.Parse(words[2]) : 1);
+                        break;
+                    case "point":
+                        var camera = Camera.main;
+                        if (camera == null)
+                        {
+                            return "no main camera";
+                        }
+                        var screenPoint = camera.WorldToScreenPoint(new Vector3(Number(words[1]), Number(words[2]), Number(words[3])));
+                        Mouse(screenPoint.x, screenPoint.y, words.Skip(4).ToArray());
+                        break;
+                    case "mouse":
+                        Mouse(Number(words[1]), Number(words[2]), words.Skip(3).ToArray());
+                        break;
+                    case "file":
+                        try
+                        {
+                            SimpleFileBrowser.FileBrowser.Answer(words.Length > 1 && words[1] == "cancel" ? null : Rest(line, 1));
+                        }
+                        catch (Exception e)
+                        {
+                            // As in Unity, what the dialog's callback throws is logged and the program runs on
+                            UnityEngine.Debug.LogException(e);
+                        }
+                        break;
+                    case "wait":
+                        RunFrames(Mathf.CeilToInt(Number(words[1]) / EngineLoop.FrameStep));
+                        break;
+                    case "scene":
+                        return SceneManager.GetActiveScene().name;
+                    case "quit":
+                        Application.Quit();
+                        break;
+                    default:
+                        return $"unknown command: {words[0]}";
+                }
+            }
+            catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException)
+            {
+                // A command typed without the arguments that it reads is refused, and the Player runs on
+                return $"{words[0]}: missing or wrong argument";
             }
             Settle();
             return "";

@@ -12,6 +12,8 @@ namespace MisaRia.Tests
             Assert.Contains("SplashImage [raw image: texture 64x36", player.Run("show Canvas"));
             Assert.Contains(player.Logs, l => l.StartsWith("[Log] [SV-1] Splash loaded from: "));
 
+            // A command typed without its argument is refused, and the splash goes on
+            Assert.Equal("wait: missing or wrong argument", player.Run("wait"));
             player.Run("wait 1.2");
             player.Run("key Space");
             player.Run("wait 1");
