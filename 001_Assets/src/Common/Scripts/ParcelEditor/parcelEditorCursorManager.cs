@@ -129,7 +129,7 @@ namespace CYVARO.MisaRia.ParcelEditor
                     Vector3 pos = _startLinePos;
                     pos.y = 0;
                     _cursorLine.transform.LookAt(pos);
-                    _cursorLine.transform.localScale = new Vector3(1, 1, Vector3.Distance(pos, this.transform.position));
+                    _cursorLine.transform.localScale = new Vector3(1, 1, Vector3.Distance(pos, _rootCursor.position));
                 }
                 else
                 {
