@@ -569,7 +569,7 @@ namespace CYVARO.MisaRia.ParcelEditor {
             if (_folderMap.StartsWith('/') || _folderMap.StartsWith('\\')) {
                 _folderMap = _folderMap.RemoveFromBegin(1);
             }
-            _mapName = _folderMap.RemoveFromBegin(_folderMap.LastIndexOf('/') + 1);
+            _mapName = _folderMap.RemoveFromBegin(_folderMap.LastIndexOfAny(new[] { '/', '\\' }) + 1);
             searchImagesRefInFolder();
         }
 
