@@ -264,7 +264,7 @@ namespace CYVARO.MisaRia.ParcelEditor
 
         public void checkNbYears()
         {
-            if (int.Parse(_inputFieldPlantTreeAgeMin.text) < 0)
+            if (!int.TryParse(_inputFieldPlantTreeAgeMin.text, out int ageMin) || ageMin < 0)
             {
                 _inputFieldPlantTreeAgeMin.SetTextWithoutNotify("0");
             }
@@ -280,7 +280,7 @@ namespace CYVARO.MisaRia.ParcelEditor
                     lst.Add((TreeSpecies)i);
                 }
             }
-            parcelEditorManager.getInstance().plantTree(lst, int.Parse(_inputFieldPlantTreeAgeMin.text), int.Parse(_inputFieldPlantTreeAgeMax.text));
+            parcelEditorManager.getInstance().plantTree(lst, int.TryParse(_inputFieldPlantTreeAgeMin.text, out int ageMin) ? ageMin : 0, int.TryParse(_inputFieldPlantTreeAgeMax.text, out int ageMax) ? ageMax : 0);
         }
 
         public void updateBeaconValues(string tag, string content)
@@ -423,19 +423,19 @@ namespace CYVARO.MisaRia.ParcelEditor
             EdenInterface.TreeSpeciesSetFeatureProb(species, _sliderSpeciesSingularity.value);
             EdenInterface.TreeSpeciesSetMicroHabitatProb(species, _sliderSpeciesMicroHabitat.value);
 
-            int ageMin = int.Parse(_inputSpeciesLifeMin.text);
+            int.TryParse(_inputSpeciesLifeMin.text, out int ageMin);
             if (ageMin < 0)
             {
                 ageMin = 0;
             }
-            int ageMax = int.Parse(_inputSpeciesLifeMax.text);
+            int.TryParse(_inputSpeciesLifeMax.text, out int ageMax);
             if (ageMax < ageMin)
             {
                 ageMax = ageMin;
             }
             EdenInterface.TreeSpeciesSetLiftime(species, ageMin, ageMax);
 
-            float regenWeight = float.Parse(_inputSpeciesRegenWeight.text);
+            float.TryParse(_inputSpeciesRegenWeight.text, out float regenWeight);
             if (regenWeight < 0f)
             {
                 regenWeight = 0f;
@@ -449,34 +449,34 @@ namespace CYVARO.MisaRia.ParcelEditor
             bool sciaphilic = _toggleSpeciesSciaphilic.isOn;
             EdenInterface.TreeSpeciesSetSciaphilic(species, sciaphilic);
 
-            float templateDiameter = float.Parse(_inputSpeciesTemplateDiameter.text);
+            float.TryParse(_inputSpeciesTemplateDiameter.text, out float templateDiameter);
             if (templateDiameter < 0.01f)
             {
                 templateDiameter = 0.01f;
             }
-            float templateHeight = float.Parse(_inputSpeciesTemplateHeight.text);
+            float.TryParse(_inputSpeciesTemplateHeight.text, out float templateHeight);
             if (templateHeight < 0.01f)
             {
                 templateHeight = 0.01f;
             }
             EdenInterface.TreeSpeciesSetTemplate(species, templateDiameter, templateHeight);
 
-            float branchingDensity = float.Parse(_inputSpeciesBranchDensity.text);
+            float.TryParse(_inputSpeciesBranchDensity.text, out float branchingDensity);
             if (branchingDensity < 0f)
             {
                 branchingDensity = 0f;
             }
-            float branchingLife = float.Parse(_inputSpeciesBranchLife.text);
+            float.TryParse(_inputSpeciesBranchLife.text, out float branchingLife);
             if (branchingLife < 0f)
             {
                 branchingLife = 0f;
             }
-            float branchingAngle = float.Parse(_inputSpeciesBranchAngle.text);
+            float.TryParse(_inputSpeciesBranchAngle.text, out float branchingAngle);
             if (branchingAngle < 0f)
             {
                 branchingAngle = 0f;
             }
-            float branchingEffacement = float.Parse(_inputSpeciesBranchAffaissement.text);
+            float.TryParse(_inputSpeciesBranchAffaissement.text, out float branchingEffacement);
             if (branchingEffacement < 0f)
             {
                 branchingEffacement = 0f;
@@ -487,7 +487,7 @@ namespace CYVARO.MisaRia.ParcelEditor
             }
             EdenInterface.TreeSpeciesSetBranching(species, branchingDensity, branchingLife, branchingAngle, branchingEffacement);
 
-            float landFloorWetland = float.Parse(_inputSpeciesFloorA.text);
+            float.TryParse(_inputSpeciesFloorA.text, out float landFloorWetland);
             if (landFloorWetland < 0f)
             {
                 landFloorWetland = 0f;
@@ -496,7 +496,7 @@ namespace CYVARO.MisaRia.ParcelEditor
             {
                 landFloorWetland = 1f;
             }
-            float landFloorLowland = float.Parse(_inputSpeciesFloorB.text);
+            float.TryParse(_inputSpeciesFloorB.text, out float landFloorLowland);
             if (landFloorLowland < 0f)
             {
                 landFloorLowland = 0f;
@@ -505,7 +505,7 @@ namespace CYVARO.MisaRia.ParcelEditor
             {
                 landFloorLowland = 1f;
             }
-            float landFloorMountain = float.Parse(_inputSpeciesFloorC.text);
+            float.TryParse(_inputSpeciesFloorC.text, out float landFloorMountain);
             if (landFloorMountain < 0f)
             {
                 landFloorMountain = 0f;
@@ -522,13 +522,13 @@ namespace CYVARO.MisaRia.ParcelEditor
             float speed = 0;
             for (int i = 0; i < 5; i++)
             {
-                age = int.Parse(_inputSpeciesGrowthAge[i].text);
+                int.TryParse(_inputSpeciesGrowthAge[i].text, out age);
                 if(age < oldAge)
                 {
                     age = oldAge;
                 }
                 oldAge = age;
-                speed = float.Parse(_inputSpeciesGrowthSpeed[i].text);
+                float.TryParse(_inputSpeciesGrowthSpeed[i].text, out speed);
                 if (speed < 0)
                 {
                     speed = 0;
@@ -536,32 +536,32 @@ namespace CYVARO.MisaRia.ParcelEditor
                 EdenInterface.TreeSpeciesSetHeightGrowth(species, i, age, speed);
             }
 
-            float minMag = float.Parse(_inputSpeciesShapeMinMag.text);
+            float.TryParse(_inputSpeciesShapeMinMag.text, out float minMag);
             if (minMag < 0f)
             {
                 minMag = 0f;
             }
-            float maxMag = float.Parse(_inputSpeciesShapeMaxMag.text);
+            float.TryParse(_inputSpeciesShapeMaxMag.text, out float maxMag);
             if (maxMag < minMag)
             {
                 maxMag = minMag;
             }
-            float minF1 = float.Parse(_inputSpeciesShapeMinF1.text);
+            float.TryParse(_inputSpeciesShapeMinF1.text, out float minF1);
             if (minF1 < 0f)
             {
                 minF1 = 0f;
             }
-            float maxF1 = float.Parse(_inputSpeciesShapeMaxF1.text);
+            float.TryParse(_inputSpeciesShapeMaxF1.text, out float maxF1);
             if (maxF1 < minF1)
             {
                 maxF1 = minF1;
             }
-            float minF2 = float.Parse(_inputSpeciesShapeMinF2.text);
+            float.TryParse(_inputSpeciesShapeMinF2.text, out float minF2);
             if (minF2 < 0f)
             {
                 minF2 = 0f;
             }
-            float maxF2 = float.Parse(_inputSpeciesShapeMaxF2.text);
+            float.TryParse(_inputSpeciesShapeMaxF2.text, out float maxF2);
             if (maxF2 < minF2)
             {
                 maxF2 = minF2;
