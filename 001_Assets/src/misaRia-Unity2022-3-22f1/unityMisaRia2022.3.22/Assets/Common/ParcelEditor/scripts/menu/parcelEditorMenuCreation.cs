@@ -301,6 +301,7 @@ namespace CYVARO.MisaRia.ParcelEditor
         private void applyTexture(parcelEditorManager.INPUT_MAP_TYPE map)
         {
             var path = parcelEditorManager.getInstance().getImageRefPath(map);
+            Destroy(_imageRef.texture);
             if(path != "")
             {
                 byte[] bytes = File.ReadAllBytes(path);
