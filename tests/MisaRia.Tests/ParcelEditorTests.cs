@@ -147,6 +147,12 @@ namespace MisaRia.Tests
             Assert.Equal(0f, terrain.SampleHeight(new Vector3(0.25f, 0f, 50f)), 1);
             Assert.Equal(199f / 255f * 20f, terrain.SampleHeight(new Vector3(99.75f, 0f, 50f)), 1);
             Assert.Equal(2f, GameObject.Find("Water").transform.position.y);
+
+            // A folder given with Windows separators names its own ground folder
+            Run(player, $"click {Creation}FolderMapButton", "file Data\\GroundTextures\\Plateau");
+            Generate(player, null);
+            Assert.Contains("TextFolderMap [text: \"Data/GroundTextures/Plateau\"]", player.Run($"show {Creation}"));
+            Assert.True(File.Exists("Data/GroundTextures/Plateau/elevation.png"));
         }
 
         [Fact]
@@ -276,6 +282,10 @@ namespace MisaRia.Tests
             Assert.All(Selected(), c => Assert.InRange(Math.Pow(c.u - 100.0, 2) + Math.Pow(c.v - 100.0, 2), 0, 16));
             player.Run($"choose {Edition}SelectionType 3");
             Point(player, (90, 100), "down");
+            Point(player, (110, 100), "down");
+            EdenParcelManager.LocationCenter(90, 100, out float x, out float z, out _);
+            var shapes = GameObject.Find("Cursor/Shapes").transform;
+            Assert.Equal(Vector3.Distance(new Vector3(x, 0f, z), shapes.position), shapes.Find("Line").localScale.z, 3);
             Point(player, (110, 100), "up");
             Assert.Equal(Enumerable.Range(90, 21).Select(u => ((uint)u, 100u)), Selected());
         }
@@ -355,6 +365,10 @@ namespace MisaRia.Tests
             Assert.True(EdenInterface.TreeSpeciesLiftime(oak, out lower, out int upper));
             Assert.Equal((150, 150), (lower, upper));
             Assert.Equal("oak", Name(oak));
+            Run(player, $"type {Edition}InputSpeciesLifeMin ", $"type {Edition}InputSpeciesLifeMax 90", $"click {Edition}UpdateSpeciesButton");
+            Assert.True(EdenInterface.TreeSpeciesLiftime(oak, out lower, out upper));
+            Assert.Equal((0, 90), (lower, upper));
+            Assert.Contains("InputSpeciesLifeMin [input: \"0\"]", player.Run($"show {Edition}"));
 
             Run(player, $"type {Edition}InputFieldNbYears 20", $"click {Edition}UpdateYearButton");
             Assert.Matches("Progression \\[text: \"\\d+ années sur 20\"\\]", player.Run($"show {Menu}AdvancePopup"));
