@@ -83,6 +83,33 @@ namespace MisaRia.Tests
         }
 
         [Fact]
+        public void AReleasedInteractionIsNoLongerHeldNorFollowsTheHand()
+        {
+            using var player = new TestPlayer("LoginMenu", withRunFiles: false);
+            var (lever, hand) = Interaction<MoveToRotateInteraction>(lever =>
+            {
+                lever.EndPosition = Vector3.forward;
+                lever.EndRotation = Quaternion.Euler(90, 0, 0);
+            });
+            var wrapper = (XrInteractableWrapper)lever.InteractableFrameworkWrapper;
+            wrapper.Grab(hand, false);
+            wrapper.Release(hand);
+            Assert.False(lever.IsInHand);
+
+            // Disabled while held, then released and enabled again, the lever stays where the hand left it.
+            wrapper.Grab(hand, false);
+            hand.position = Vector3.forward * 0.5f;
+            Frames(1);
+            lever.enabled = false;
+            wrapper.Release(hand);
+            lever.enabled = true;
+            hand.position = Vector3.forward;
+            Frames(1);
+            Assert.Equal(45f, lever.transform.eulerAngles.x, 1);
+            Assert.False(lever.IsInHand);
+        }
+
+        [Fact]
         public void CorePartMovesTheCamerasAndActsOnObjects()
         {
             using var player = new TestPlayer("LoginMenu");

@@ -55,6 +55,7 @@ namespace BrivaTec.Framework.Interaction.OpenXR
         public override void OnDetachedFromHand(Transform hand)
         {
             _hand = null;
+            IsInHand = false;
             OnClickEnd?.Invoke(_lerpValue);
         }
 

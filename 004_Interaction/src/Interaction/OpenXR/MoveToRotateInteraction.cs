@@ -66,10 +66,11 @@ namespace BrivaTec.Framework.Interaction.OpenXR
 
         public override void OnDetachedFromHand(Transform hand)
         {
+            _hand = null;
+            IsInHand = false;
             if (!enabled)
                 return;
 
-            _hand = null;
             OnClickEnd?.Invoke(_lerpValue);
         }
 

@@ -85,6 +85,7 @@ namespace BrivaTec.Framework.Interaction.OpenXR
         public override void OnDetachedFromHand(Transform hand)
         {
             _hand = null;
+            IsInHand = false;
             OnClickEnd?.Invoke(_pumpCount);
         }
 

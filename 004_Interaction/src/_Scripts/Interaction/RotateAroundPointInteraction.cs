@@ -192,11 +192,12 @@ namespace BrivaTec.Framework.Interaction
 
         public override void OnDetachedFromHand(Transform hand)
         {
+            _hand = null;
+            IsInHand = false;
             if (!enabled)
                 return;
 
 
-            _hand = null;
             switch (_rotationReturnUnit)
             {
                 case RotationReturnUnit.Degree:

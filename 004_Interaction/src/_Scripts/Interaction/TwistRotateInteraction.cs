@@ -114,12 +114,13 @@ namespace BrivaTec.Framework.Interaction
 
         public override void OnDetachedFromHand(Transform hand)
         {
+            _hand = null;
+            IsInHand = false;
             if (!enabled)
                 return;
 
 
             TotalAngle += _rotationAngleSinceAttachToHand;
-            _hand = null;
             if (!_isAutoRotateThresholdPassed)
             {
                 EndInteraction();

@@ -67,6 +67,7 @@ namespace BrivaTec.Framework.Interaction.OpenXR
 
         public virtual void OnDetachedFromHand(Transform hand)
         {
+            IsInHand = false;
             if (enabled)
                 OnClickEnd?.Invoke(hand);
         }

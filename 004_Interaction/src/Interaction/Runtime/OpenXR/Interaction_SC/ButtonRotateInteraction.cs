@@ -101,12 +101,12 @@ namespace BrivaTec.Framework.Interaction.OpenXR
 
         public override void OnDetachedFromHand(Transform hand)
         {
+            _handTransform = null;
+            IsInHand = false;
             if (!enabled)
                 return;
 
             OnClickEnd?.Invoke(_lerpValue);
-
-            _handTransform = null;
         }
 
         void DrawVectors()

@@ -56,9 +56,9 @@ namespace BrivaTec.Framework.Interaction.OpenXR
 
         public override void OnDetachedFromHand(Transform hand)
         {
+            _hand = null;
             if (enabled)
             {
-                _hand = null;
                 OnClickEnd?.Invoke(_lerpValue);
             }
         }

@@ -61,6 +61,7 @@ namespace BrivaTec.Framework.Interaction.OpenXR
 
         public override void OnDetachedFromHand(Transform hand)
         {
+            IsInHand = false;
             if (enabled)
             {
                 OnClickEnd?.Invoke((float)TouchedColliderIndex);
