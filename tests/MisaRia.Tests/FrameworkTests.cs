@@ -110,6 +110,89 @@ namespace MisaRia.Tests
         }
 
         [Fact]
+        public void InvertingAnInteractionUnderARotatedParentSwapsTheWorldRotations()
+        {
+            using var player = new TestPlayer("LoginMenu", withRunFiles: false);
+            var (lever, _) = Interaction<MoveToRotateInteraction>(lever => lever.transform.parent.rotation = Quaternion.Euler(0, 90, 0));
+            lever.GenerateInteractionHelperObjects();
+            lever._endTransform.localRotation = Quaternion.Euler(30, 0, 0);
+            Quaternion start = lever._startTransform.rotation, end = lever._endTransform.rotation;
+
+            lever.InvertInteraction();
+            Assert.True(Quaternion.Angle(end, lever._startTransform.rotation) < 0.1f);
+            Assert.True(Quaternion.Angle(start, lever._endTransform.rotation) < 0.1f);
+        }
+
+        [Fact]
+        public void AnObjectTurnedTheWrongWayInItsTargetIsNotPlacedThere()
+        {
+            using var player = new TestPlayer("LoginMenu", withRunFiles: false);
+            var (log, hand) = Interaction<GrabAndPlaceInteraction>(log =>
+            {
+                log.gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.2f;
+                log.gameObject.AddComponent<Rigidbody>().isKinematic = true;
+                var support = Object("Support", null, new Vector3(0, 0, 5)).AddComponent<BoxCollider>();
+                support.isTrigger = true;
+                log.Set("_targetColliderList", new List<Collider> { support }).Set("_checkDirection", true)
+                    .Set("_directionChecks", new Dictionary<int, List<GrabAndPlaceInteraction.DirectionCheck>> { [0] = new List<GrabAndPlaceInteraction.DirectionCheck> { new GrabAndPlaceInteraction.DirectionCheck { ObjectAxe = Axe.Up, ColliderAxe = Axe.Up, DotProductThreshold = 0.5f } } });
+            });
+
+            ((XrInteractableWrapper)log.InteractableFrameworkWrapper).Grab(hand, true);
+            hand.position = new Vector3(0, 0, 5);
+            Frames(2);
+            Assert.Equal(0, log.TouchedColliderIndex);
+            hand.rotation = Quaternion.Euler(180, 0, 0);
+            Frames(2);
+            Assert.Equal(-1, log.TouchedColliderIndex);
+        }
+
+        [Fact]
+        public void ASlowTwistTurnsTheObjectByTheAngleItReports()
+        {
+            using var player = new TestPlayer("LoginMenu", withRunFiles: false);
+            var (tap, hand) = Interaction<TwistRotateInteraction>(tap => tap.LocalRotationAxis = Vector3.forward);
+            float reported = 0;
+            tap.OnClickEnd = new UnityObjectEvent();
+            tap.OnClickEnd.AddListener(v => reported = System.Convert.ToSingle(v));
+            var wrapper = (XrInteractableWrapper)tap.InteractableFrameworkWrapper;
+            wrapper.Grab(hand, false);
+            for (int i = 1; i <= 20; i++)
+            {
+                hand.rotation = Quaternion.Euler(0, 0, 0.5f * i);
+                Frames(1);
+            }
+            wrapper.Release(hand);
+            Assert.True(reported > 5);
+            Assert.Equal(reported, tap.transform.localEulerAngles.z, 1);
+
+            // A turn of no duration is done at its first frame.
+            var rotator = EvlatiaTween.InstantiateTween(tap.transform, 90, Vector3.forward, 0);
+            bool completed = false;
+            rotator.OnComplete = () => completed = true;
+            rotator.Play();
+            Frames(1);
+            Assert.True(completed);
+            Assert.Equal(reported + 90, tap.transform.localEulerAngles.z, 1);
+        }
+
+        [Fact]
+        public void AJoystickUnderARotatedParentTiltsTowardTheHandFromItsRestPose()
+        {
+            using var player = new TestPlayer("LoginMenu", withRunFiles: false);
+            var (stick, hand) = Interaction<JoystickInteraction>(stick =>
+            {
+                stick.transform.parent.rotation = Quaternion.Euler(0, 90, 0);
+                stick.transform.localRotation = Quaternion.Euler(0, 90, 0);
+                stick.Set("_maxRotationAngle", 30f).Set("_joystickUpAxis", Axe.Up).Set("_joystickRightAxis", Axe.Right).Set("_joystickForwardAxis", Axe.Forward);
+            });
+
+            hand.position = new Vector3(0, 1, -Mathf.Tan(15 * Mathf.Deg2Rad));
+            ((XrInteractableWrapper)stick.InteractableFrameworkWrapper).Grab(hand, false);
+            Frames(1);
+            Assert.True(Quaternion.Angle(Quaternion.AngleAxis(15, Vector3.left) * Quaternion.Euler(0, 180, 0), stick.transform.rotation) < 0.1f);
+        }
+
+        [Fact]
         public void CorePartMovesTheCamerasAndActsOnObjects()
         {
             using var player = new TestPlayer("LoginMenu");
@@ -146,8 +229,8 @@ namespace MisaRia.Tests
             var (crank, hand) = Interaction<RotateAroundPointInteraction>(crank => crank.Set("_centerPoint", crank.transform.parent)
                 .Set("_rotationAxe", Axe.Z).Set("_centerPointUpAxe", Axe.Y).Set("_centerPointRightAxe", Axe.X).MaxAngle = 90);
 
-            var values = Drive(crank, hand, new[] { 30f, 60f, 120f, 45f }.Select(a => new Vector3(Mathf.Cos(a * Mathf.Deg2Rad), Mathf.Sin(a * Mathf.Deg2Rad), 0)));
-            Assert.Equal(new[] { 30, 60, 90, 45 }, values.Select(Mathf.RoundToInt));
+            var values = Drive(crank, hand, new[] { 30f, 60f, 120f, 45f, 120f, 240f, 350f, 10f }.Select(a => new Vector3(Mathf.Cos(a * Mathf.Deg2Rad), Mathf.Sin(a * Mathf.Deg2Rad), 0)));
+            Assert.Equal(new[] { 30, 60, 90, 45, 90, 90, 90, 90 }, values.Select(Mathf.RoundToInt));
         }
 
         [Fact]
@@ -181,6 +264,11 @@ namespace MisaRia.Tests
             hand.position = new Vector3(2, 0, 10);
             Frames(2);
             Assert.Equal(1, log.TouchedColliderIndex);
+
+            // Leaving that part, the object touches no target any more.
+            hand.position = new Vector3(2, 0, 20);
+            Frames(2);
+            Assert.Equal(-1, log.TouchedColliderIndex);
         }
 
         /// <summary>One VR interaction under a parent, with its events and XR wrapper, and a hand at the origin.</summary>

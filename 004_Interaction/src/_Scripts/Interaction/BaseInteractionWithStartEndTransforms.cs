@@ -120,7 +120,7 @@ namespace BrivaTec.Framework.Interaction
         public void InvertInteraction()
         {
             Vector3 tempPosition = new Vector3(_startTransform.position.x, _startTransform.position.y, _startTransform.position.z);
-            Vector3 tempRotation = new Vector3(_startTransform.localEulerAngles.x, _startTransform.localEulerAngles.y, _startTransform.localEulerAngles.z);
+            Vector3 tempRotation = new Vector3(_startTransform.eulerAngles.x, _startTransform.eulerAngles.y, _startTransform.eulerAngles.z);
             _startTransform.position = new Vector3(_endTransform.position.x, _endTransform.position.y, _endTransform.position.z);
             _startTransform.eulerAngles = new Vector3(_endTransform.eulerAngles.x, _endTransform.eulerAngles.y, _endTransform.eulerAngles.z);
             _endTransform.position = tempPosition;

@@ -88,11 +88,14 @@ namespace BrivaTec.Framework.Interaction
                 float angle = Mathf.Atan2(diff2d.y, diff2d.x) * Mathf.Rad2Deg;
                 if (_inverseAngle) angle *= -1;
                 float storedAngle = _add360ToAngle && angle < 0 ? angle + 360 : angle;
-                float newTotalRotation = (_turnCount + (_previousAngle - storedAngle > 300 ? 1 : _previousAngle - storedAngle < -300 ? -1 : 0)) * 360 + storedAngle;
+                float newTurnCount = _turnCount + (_previousAngle - storedAngle > 300 ? 1 : _previousAngle - storedAngle < -300 ? -1 : 0);
+                float newTotalRotation = newTurnCount * 360 + storedAngle;
 
                 if (newTotalRotation < MinAngle)
                 {
                     TotalRotation = MinAngle;
+                    _turnCount = newTurnCount;
+                    _previousAngle = storedAngle;
                     switch (_rotationReturnUnit)
                     {
                         case RotationReturnUnit.Degree:
@@ -112,6 +115,8 @@ namespace BrivaTec.Framework.Interaction
                 if (newTotalRotation > MaxAngle)
                 {
                     TotalRotation = MaxAngle;
+                    _turnCount = newTurnCount;
+                    _previousAngle = storedAngle;
                     switch (_rotationReturnUnit)
                     {
                         case RotationReturnUnit.Degree:

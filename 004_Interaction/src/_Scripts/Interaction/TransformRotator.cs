@@ -34,7 +34,7 @@ namespace BrivaTec.Framework.Interaction
         /// </summary>
         public float ElapsedDirectionalPercentage()
         {
-            return _duration > 0 ? Mathf.Clamp01(_elapsedTime / _duration) : 1;
+            return _duration > 0 ? Mathf.Clamp01(_elapsedTime / _duration) : _elapsedTime > 0 ? 1 : 0;
         }
 
         private void Update()

@@ -46,13 +46,13 @@ namespace BrivaTec.Framework.Interaction
             {
                 float angle = Vector3.SignedAngle(_previousHandUp, _hand.up, _hand.forward) * (InverseAngle ? -1 : 1);
 
-                _previousHandUp = _hand.up;
-                _rotationAngleSinceAttachToHand += angle;
                 if (Mathf.Abs(angle) < _deadzone)
                 {
                     //skip frame, reduces flickering
                     return;
                 }
+                _previousHandUp = _hand.up;
+                _rotationAngleSinceAttachToHand += angle;
 
                 if (_autoRotate)
                 {

@@ -112,6 +112,7 @@ namespace BrivaTec.Framework.Interaction.OpenXR
                         SetHighlight(false, true);
                     }
                     _isPlacementValid = false;
+                    TouchedColliderIndex = -1;
                 }
 
                 OnClickStay?.Invoke((float)TouchedColliderIndex);
@@ -120,7 +121,8 @@ namespace BrivaTec.Framework.Interaction.OpenXR
 
         public void OnTriggerExit(Collider other)
         {
-            if (_targetColliderList.Contains(other) && TouchedColliderIndex == _targetColliderList.IndexOf(other))
+            Collider target = _targetColliderList.Contains(other) || !other.transform.parent ? other : other.transform.parent.GetComponent<Collider>();
+            if (_targetColliderList.Contains(target) && TouchedColliderIndex == _targetColliderList.IndexOf(target))
             {
                 if (_isAttachedToHand && _isPlacementValid)
                 {

@@ -15,6 +15,7 @@ namespace BrivaTec.Framework.Interaction.OpenXR
         private Vector3 _originalJoystickUpDirection;
         private Vector3 _originalJoystickRightDirection;
         private Vector3 _originalJoystickForwardDirection;
+        private Quaternion _originalJoystickRotation;
 
         Transform _hand;
 
@@ -25,6 +26,7 @@ namespace BrivaTec.Framework.Interaction.OpenXR
             _originalJoystickUpDirection = GetDirection(_joystickUpAxis);
             _originalJoystickRightDirection = GetDirection(_joystickRightAxis);
             _originalJoystickForwardDirection = GetDirection(_joystickForwardAxis);
+            _originalJoystickRotation = _targetTransform.rotation;
         }
 
         Vector3 GetDirection(Axe axe)
@@ -87,7 +89,7 @@ namespace BrivaTec.Framework.Interaction.OpenXR
             }
 
 
-            _targetTransform.localRotation = Quaternion.AngleAxis((_inverseVerticalAngle? -1 : 1) *upAngle, _originalJoystickRightDirection) * Quaternion.AngleAxis((_inverseHorizontalAngle ? - 1 : 1) * rightAngle, _originalJoystickForwardDirection);
+            _targetTransform.rotation = Quaternion.AngleAxis((_inverseVerticalAngle? -1 : 1) *upAngle, _originalJoystickRightDirection) * Quaternion.AngleAxis((_inverseHorizontalAngle ? - 1 : 1) * rightAngle, _originalJoystickForwardDirection) * _originalJoystickRotation;
 
             _interactionOutput.x = rightAngle / _maxRotationAngle;
             _interactionOutput.y = upAngle / _maxRotationAngle;

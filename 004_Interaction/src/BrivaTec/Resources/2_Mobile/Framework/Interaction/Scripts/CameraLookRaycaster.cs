@@ -62,7 +62,10 @@ public class CameraLookRaycaster : MonoBehaviour
                 _cursor.SetActive(false);
                 return;
             }
-            _lastValidatedCollider = null;
+            if (hit.collider != _lastValidatedCollider)
+            {
+                _lastValidatedCollider = null;
+            }
 
             //This resets the look time
             if (hit.collider != _lastLookedAtCollider)
