@@ -7,6 +7,8 @@ using BrivaTec.Framework.Interaction.OpenXR;
 using BrivaTec.Framework.ScenarioSystem;
 using BrivaTec.Framework.ScenarioSystem.TaskList;
 using MisaRia.Example;
+using OfficeOpenXml;
+using TMPro;
 using UnityEngine;
 using Xunit;
 using static MisaRia.Example.ExampleScene;
@@ -43,6 +45,59 @@ namespace MisaRia.Tests
             UnityEngine.Object.FindObjectOfType<TaskListExcelGenerator>().GenerateExcel();
             var tasks = new ExcelTaskListDataProvider(Application.streamingAssetsPath + "/Scenarios/Visite.xlsx").TaskDataDictionary;
             Assert.Equal(new[] { "Observer la zone marquée", "Écouter la consigne", "Se rendre dans la zone", "" }, new[] { "ShowZone", "#Listen", "GoToZone", "Return" }.Select(id => tasks[id].text));
+
+            // The task before the current one is shown again after the first step; a task list without the previous and next tasks plays its steps too.
+            var taskList = UnityEngine.Object.FindObjectOfType<TaskList>();
+            var previous = taskList.transform.Find("TachePrecedente");
+            Assert.True(previous.gameObject.activeSelf);
+            Assert.Equal("Observer la zone marquée", previous.GetComponentInChildren<TMP_Text>().text);
+            taskList.Set("_previousTask", null).Set("_nextTask", null);
+            UnityEngine.Object.FindObjectOfType<ScenarioPlayer>().PlayStep(2);
+            Assert.DoesNotContain(player.Logs, l => l.StartsWith("[Exception]"));
+
+            // A row whose icon is not in the Images folder still gives its task.
+            string path = Application.streamingAssetsPath + "/Scenarios/Visite.xlsx";
+            using (var package = new ExcelPackage(new FileInfo(path)))
+            {
+                package.Workbook.Worksheets["Sheet1"].Cells[1, 5].Value = "Icone.png";
+                package.Save();
+            }
+            Assert.Equal("Observer la zone marquée", new ExcelTaskListDataProvider(path).TaskDataDictionary["ShowZone"].text);
+        }
+
+        [Fact]
+        public void AStepThatValidatesAsItStartsIsPlayedToItsEnd()
+        {
+            using var player = new TestPlayer("LoginMenu", withRunFiles: false);
+            ScenarioPlayer scenario = null;
+            AudioSource instructions = null;
+            GameObject zone = null;
+            Load("ScenarioSystem", () =>
+            {
+                Object("MeshHighlighter").AddComponent<MeshHighlighter>()
+                    .Set("_materialDictionary", new Dictionary<string, List<Material>> { ["HighlightGreen"] = new List<Material> { new Material { name = "HighlightGreen" } } });
+                zone = Box("Zone", null, Vector3.zero);
+                instructions = Object("Consigne").AddComponent<AudioSource>();
+                instructions.clip = AudioClip.Create("Consigne", 4410, 1, 44100, false);
+                var events = instructions.gameObject.AddComponent<AudioSourceEvents>();
+                scenario = Object("ScenarioPlayer").AddComponent<ScenarioPlayer>();
+                scenario.ScenarioStepList.Add(new ActivateObjectsStep { ID = "ShowZone", _objectToActivateList = new List<GameObject> { zone }, StepValidator = new WaitForTimeStepValidator() });
+                scenario.ScenarioStepList.Add(new HighlightObjectsStep { ID = "Review", _objectToHighlightList = new List<GameObject> { zone }, _highlightMaterialID = "HighlightGreen", StepValidator = new AudioSourcePlayEndStepValidator { AudioSource = events } });
+            });
+            instructions.Play();
+            Frames(10);
+
+            // A wait left at zero validates at once; a clip already heard validates the highlight step as it starts, which then ends its highlight.
+            bool finished = false;
+            scenario.OnScenarioFinish.AddListener(() => finished = true);
+            scenario.StartScenario();
+            for (int frame = 0; frame < 100 && !finished; frame++)
+            {
+                Frames(1);
+                System.Threading.Thread.Sleep(10);
+            }
+            Assert.True(finished);
+            Assert.False(MeshHighlighter.Instance.IsObjectSelected(zone.transform));
         }
 
         [Fact]
@@ -99,6 +154,7 @@ namespace MisaRia.Tests
                 "Caisse cinématique : au départ non, une seconde plus tard oui",
                 "Caisse surlignée : oui (HighlightGreen), puis non"
             }, player.Logs);
+
         }
 
         [Fact]

@@ -19,6 +19,8 @@ namespace UnityEngine
 
         public bool isPlaying => clip != null && Time.time < _playEnd;
 
+        public float time => isPlaying ? clip.length - (_playEnd - Time.time) : 0f;
+
         public void Play() => _playEnd = Time.time + (clip != null ? clip.length : 0f);
 
         public void PlayOneShot(AudioClip clip)

@@ -29,11 +29,19 @@ namespace BrivaTec.Framework.ScenarioSystem.TaskList
                         Texture2D myTexture2D = new Texture2D(50, 50);
                         string fileName =
                             Path.GetDirectoryName(filePath) + "/Images/" + table.Cells[i, 5].Text;
-                        myTexture2D.LoadImage(File.ReadAllBytes(fileName));
 
-                        data.icon = Sprite.Create(myTexture2D,
-                            new Rect(0, 0, myTexture2D.width,
-                                myTexture2D.height), new Vector2(0, 0));
+                        if (!File.Exists(fileName))
+                        {
+                            Debug.LogError("Couldn't find media " + fileName);
+                        }
+                        else
+                        {
+                            myTexture2D.LoadImage(File.ReadAllBytes(fileName));
+
+                            data.icon = Sprite.Create(myTexture2D,
+                                new Rect(0, 0, myTexture2D.width,
+                                    myTexture2D.height), new Vector2(0, 0));
+                        }
                     }
 
                     if (string.IsNullOrEmpty(table.Cells[i, 4].Text))

@@ -191,6 +191,7 @@ namespace BrivaTec.Framework.ScenarioSystem.TaskList
                         //Previous task
                         if (_previousTask && stepRef > 0)
                         {
+                            _previousTask.gameObject.SetActive(true);
                             int startCurrentStepRef = stepRef - 1;
                             while (!TaskListDataProvider.TaskDataDictionary.ContainsKey(
                                        stepList[startCurrentStepRef].ID)
@@ -203,7 +204,7 @@ namespace BrivaTec.Framework.ScenarioSystem.TaskList
                                     stepList[startCurrentStepRef].ID].text);
                             }
                         }
-                        else
+                        else if (_previousTask)
                         {
                             _previousTask.gameObject.SetActive(false);
                         }
@@ -211,6 +212,7 @@ namespace BrivaTec.Framework.ScenarioSystem.TaskList
                         //Next task
                         if (_nextTask && stepRef < stepList.Count - 1)
                         {
+                            _nextTask.gameObject.SetActive(true);
                             int stepNumRef = stepRef + 1;
                             while ((!TaskListDataProvider.TaskDataDictionary.ContainsKey(
                                         stepList[stepNumRef].ID) ||
@@ -225,7 +227,7 @@ namespace BrivaTec.Framework.ScenarioSystem.TaskList
                                     TaskListDataProvider.TaskDataDictionary[stepList[stepNumRef].ID].text);
                             }
                         }
-                        else
+                        else if (_nextTask)
                         {
                             _nextTask.gameObject.SetActive(false);
                         }

@@ -30,7 +30,7 @@ namespace BrivaTec.Framework.ScenarioSystem
                 _wasPlaying = true;
                 FinishedPlaying = false;
             }
-            else if (_wasPlaying)
+            else if (_wasPlaying && _audioSource.time == 0)
             {
                 _wasPlaying = false;
                 FinishedPlaying = true;

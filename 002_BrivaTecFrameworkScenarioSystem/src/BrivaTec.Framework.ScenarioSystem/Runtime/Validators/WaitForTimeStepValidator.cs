@@ -23,10 +23,10 @@ namespace BrivaTec.Framework.ScenarioSystem
         public void StartCheck()
         {
             _mainThreadContext = System.Threading.SynchronizationContext.Current;
-            _timer = new System.Timers.Timer(_time * 1000);
+            _timer = new System.Timers.Timer(Mathf.Max(_time * 1000, 1));
             _timer.Elapsed += TimerOnElapsed;
-            _timer.Start();
             _timer.AutoReset = false;
+            _timer.Start();
         }
 
         private void TimerOnElapsed(System.Object sender, ElapsedEventArgs e)

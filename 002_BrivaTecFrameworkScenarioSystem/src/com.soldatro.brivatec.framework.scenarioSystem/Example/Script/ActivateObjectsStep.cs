@@ -53,7 +53,7 @@ namespace BrivaTec.Framework.ScenarioSystem
                     while (parent.parent)
                     {
                         parent = parent.parent;
-                        _objectToActivatePathList[i] = parent.name + "/" + _objectToActivatePathList[i];
+                        _objectToActivatePathList[_objectToActivatePathList.Count - 1] = parent.name + "/" + _objectToActivatePathList[_objectToActivatePathList.Count - 1];
                     }
                 }
             }

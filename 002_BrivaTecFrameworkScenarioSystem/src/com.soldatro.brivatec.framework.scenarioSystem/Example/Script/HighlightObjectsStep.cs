@@ -31,11 +31,11 @@ namespace BrivaTec.Framework.ScenarioSystem
 
         public override void StartStep()
         {
-            base.StartStep();
             HighlightObjects(true);
-            OnStepFinish?.Invoke();
-
             OnStepValidate.AddListener(() => { HighlightObjects(false); });
+
+            base.StartStep();
+            OnStepFinish?.Invoke();
         }
 
 
@@ -61,7 +61,7 @@ namespace BrivaTec.Framework.ScenarioSystem
                     while (parent.parent)
                     {
                         parent = parent.parent;
-                        _objectToHighlightPathList[i] = parent.name + "/" + _objectToHighlightPathList[i];
+                        _objectToHighlightPathList[_objectToHighlightPathList.Count - 1] = parent.name + "/" + _objectToHighlightPathList[_objectToHighlightPathList.Count - 1];
                     }
                 }
             }
