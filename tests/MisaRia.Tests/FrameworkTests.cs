@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using BrivaTec.Framework;
+using BrivaTec.Framework.Core.Cameras;
+using BrivaTec.Framework.Core.ClassExtension;
 using BrivaTec.Framework.Interaction;
 using BrivaTec.Framework.Interaction.OpenXR;
 using BrivaTec.Framework.ScenarioSystem;
@@ -155,6 +157,22 @@ namespace MisaRia.Tests
                 "Caisse surlignée : oui (HighlightGreen), puis non"
             }, player.Logs);
 
+            // Once the free camera is destroyed, its default height key no longer reaches its controller.
+            var character = UnityEngine.Object.FindObjectOfType<FreeCharacterControllerCamera>().Set("_useGravity", true).Set("_defaultHeight", 5f);
+            var controller = character.GetComponent<CharacterController>();
+            UnityEngine.Object.Destroy(character.gameObject);
+            Frames(1);
+            InputState.Set("h", true);
+            Frames(1);
+            InputState.Set("h", false);
+            Assert.Equal(2f, controller.height);
+
+            // The world centre of a 2D collider turns its offset with the object.
+            var sign = Object("Panneau", null, Vector3.right);
+            sign.transform.rotation = Quaternion.Euler(0, 0, 90);
+            var collider = sign.AddComponent<Collider2D>();
+            collider.offset = Vector2.right;
+            Assert.Equal("(1.00, 1.00)", Text(collider.GetColliderWorldCenterPosition()));
         }
 
         [Fact]

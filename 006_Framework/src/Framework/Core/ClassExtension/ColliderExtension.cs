@@ -12,7 +12,7 @@ namespace BrivaTec.Framework.Core.ClassExtension
 		public static Vector2 GetColliderWorldCenterPosition(this Collider2D collider)
 		{
 			Transform tr = collider.GetComponent<Transform>();
-			return (Vector2)tr.TransformPoint(0, 0, 0) + Vector2.Scale(tr.lossyScale, collider.offset);
+			return tr.TransformPoint(collider.offset);
 		}
 
 		static Vector3 RotatePointAroundPivot(Vector3 point, Vector3 pivot, Vector3 angles)

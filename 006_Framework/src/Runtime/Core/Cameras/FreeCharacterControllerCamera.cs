@@ -79,6 +79,7 @@ namespace BrivaTec.Framework.Core.Cameras
             LookInput(_lookInputAction);
 
             _characterController.Move(_moveDirection);
+            _moveDirection = Vector3.zero;
             _cameraTransform.localPosition = _characterController.height * Vector3.up;
         }
 
@@ -109,6 +110,8 @@ namespace BrivaTec.Framework.Core.Cameras
             {
                 _controllerToggleInputAction.action.performed -= ToggleController;
             }
+
+            _defaultHeightInputAction.action.performed -= SetDefaultHeight;
         }
 
         private void SetDefaultHeight(InputAction.CallbackContext action)
