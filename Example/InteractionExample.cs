@@ -208,6 +208,7 @@ namespace MisaRia.Example
         {
             var properties = ScriptableObject.CreateInstance<UniversalProperties>();
             properties.IsKinematic = true;
+            properties.IsConvex = true;
             var creators = new IInteractableCreator[] { new GrabAndPlaceInteractableCreator(), new MoveInteractionInteractableCreator(), new MoveToRotateInteractableCreator(), new PumpInteractableCreator(), new TwistRotateInteractableCreator() };
             for (int i = 0; i < creators.Length; i++)
             {

@@ -33,7 +33,7 @@ namespace BrivaTec.Framework.InteractionSystem.Automation
             interactionTransform.position = objectToInteractTransform.position;
             interactionTransform.eulerAngles = objectToInteractTransform.eulerAngles;
             
-            interactionTransform.parent = _equipmentTransform.transform;
+            interactionTransform.parent = _equipmentTransform;
             objectToInteractTransform.parent = interactionTransform;
 
             _interactableCreator.InitInteractable(_interactableTransform);

@@ -16,7 +16,7 @@ namespace BrivaTec.Framework.InteractionSystem.Automation
                 collider.isTrigger = _universalProperties.IsTrigger;
                 if (collider is MeshCollider mC)
                 {
-                    mC.convex = true;
+                    mC.convex = _universalProperties.IsConvex;
                 }
             }
 
