@@ -122,14 +122,20 @@ namespace MisaRia.Tests
             Assert.All(oaks, p => Assert.InRange(Math.Abs((p.x - 5f) / step - Mathf.Round((p.x - 5f) / step)), 0f, 0.02f));
             Assert.DoesNotContain(oaks, p => Distance(p, 10.07f, 14.8f) < 0.5f);
 
-            // A row of 5 places 14 to 17 m from the beech at (65, 55), under its crown's box but out of its crown: none refused.
+            // A width of 2,5 m is read with its decimal comma, and a cleared field keeps it.
             player.Run("click Canvas/ActionMenu/PlantArea");
+            var area = Object.FindObjectOfType<AreaTreePlantInteraction>();
+            player.Run($"type {Action}/AreaPlant/RectWidthInputField 2,5");
+            player.Run($"type {Action}/AreaPlant/RectWidthInputField");
+            Assert.Equal(2.5f, area.RectWidth);
+            Assert.DoesNotContain(player.Logs, l => l.StartsWith("[Exception]"));
+
+            // A row of 5 places 14 to 17 m from the beech at (65, 55), under its crown's box but out of its crown: none refused.
             foreach (var (field, value) in new[] { ("RectWidthInputField", 10), ("RectHeightInputField", 1), ("TreeCountInputField", 5) })
             {
                 player.Run($"type {Action}/AreaPlant/{field} {value}");
             }
             player.Run("point 74 440 67.5");
-            var area = Object.FindObjectOfType<AreaTreePlantInteraction>();
             Assert.Equal((5, 0), (area.ValidTreeCount, area.InvalidTreeCount));
 
             // An area of 20 m by 10 m with 50 oaks, over the map's edge: a grid of 2 m, the places off the map refused.
@@ -186,6 +192,11 @@ namespace MisaRia.Tests
             player.Run("click Canvas/ActionMenu/AreaCreation");
             player.Run($"type {Action}/AreaCreation/WidthInputField 10");
             player.Run($"type {Action}/AreaCreation/HeightInputField 10");
+            // A cleared field or a lone sign keeps the size.
+            player.Run($"type {Action}/AreaCreation/WidthInputField");
+            player.Run($"type {Action}/AreaCreation/HeightInputField -");
+            Assert.Contains("WidthInputField [input: \"10,00\"]\n  HeightInputField [input: \"10,00\"]", player.Run($"show {Action}/AreaCreation"));
+            Assert.DoesNotContain(player.Logs, l => l.StartsWith("[Exception]"));
             Drag(player, 55f, 55f, 15f, 15f);
             player.Run($"click {Action}/AreaCreation/ValidateButton");
             var first = equipments.Last();

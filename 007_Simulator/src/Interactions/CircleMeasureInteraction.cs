@@ -41,6 +41,10 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
                 return;
             }
             
+            if (_currentTree)
+            {
+                _treeBrgManager.DeHighlight(_currentTree, false);
+            }
             _circularArea.Show(tree.transform.position);
             _treeBrgManager.Highlight(tree, TreeHighlightColorType.MeasureFrom);
             _measureUI.Show();

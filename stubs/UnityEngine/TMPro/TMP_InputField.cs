@@ -36,5 +36,8 @@ namespace TMPro
         }
 
         public void SetTextWithoutNotify(string input) => _text = input ?? "";
+
+        /// <summary>Whether the user is editing the field: the host's typing ends its edit within the gesture, so no frame sees it.</summary>
+        public bool isFocused => false;
     }
 }

@@ -59,7 +59,7 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
         private void ScaleZone()
         {
             float input = _scaleZoneInputAction.action.ReadValue<Vector2>().y * _scaleInputSpeed * Time.deltaTime;
-            if (input == 0) { return; }
+            if (input == 0 || AreaRadius + input <= 0) { return; }
             AreaRadius += input;
         }
 

@@ -146,7 +146,7 @@ namespace BrivaTec.MisaRia.Simulator.Filters
         }
 
         private static float ParseInput(string s, float fallback) =>
-            !string.IsNullOrWhiteSpace(s) ? float.Parse(s.Replace(',', '.'), CultureInfo.InvariantCulture) : fallback;
+            !string.IsNullOrWhiteSpace(s) && float.TryParse(s.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out float value) ? value : fallback;
 
         public void ResetValues()
         {

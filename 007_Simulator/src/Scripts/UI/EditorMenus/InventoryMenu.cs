@@ -85,7 +85,10 @@ namespace BrivaTec.MisaRia.Simulator.UI
 
         public void SetMinimumDiameter(string value)
         {
-            _minimumDiameter = float.Parse(value.Replace(',', '.'), CultureInfo.InvariantCulture);
+            if (float.TryParse(value.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out float minimumDiameter))
+            {
+                _minimumDiameter = minimumDiameter;
+            }
         }
     }
 }

@@ -4,6 +4,7 @@ using BrivaTec.Framework.Core.ClassExtension;
 using BrivaTec.MisaRia.Common.Data;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Serialization;
@@ -249,7 +250,7 @@ namespace BrivaTec.MisaRia.Simulator.UI.Charts
 
 		public void SetGroupSize(string s)
 		{
-			if (string.IsNullOrEmpty(s))
+			if (string.IsNullOrEmpty(s) || !float.TryParse(s.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out float groupSize) || groupSize <= 0)
 			{
 				return;
 			}
@@ -259,13 +260,13 @@ namespace BrivaTec.MisaRia.Simulator.UI.Charts
 				return;
 			}
 
-			_groupSize= float.Parse(s);
+			_groupSize= groupSize;
 			UpdateData();
 		}
 
 		public void SetMaxValue(string s)
 		{
-            if (string.IsNullOrEmpty(s))
+            if (string.IsNullOrEmpty(s) || !float.TryParse(s.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out float maxValue))
             {
                 return;
             }
@@ -275,13 +276,13 @@ namespace BrivaTec.MisaRia.Simulator.UI.Charts
                 return;
             }
 
-            _maxValue = float.Parse(s);
+            _maxValue = maxValue;
 			UpdateData();
         }
 
 		public void SetMinValue(string s)
 		{
-            if (string.IsNullOrEmpty(s))
+            if (string.IsNullOrEmpty(s) || !float.TryParse(s.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out float minValue))
             {
                 return;
             }
@@ -291,7 +292,7 @@ namespace BrivaTec.MisaRia.Simulator.UI.Charts
                 return;
             }
 
-            _minValue = float.Parse(s);
+            _minValue = minValue;
 			UpdateData();
         }
 	}

@@ -98,11 +98,19 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
             _validTreeCountText.SetText(stringBuilder);
             
             _plantInteraction.DistanceBetweenTrees -= _distanceChangeAction.action.ReadValue<Vector2>().y * 0.5f * Time.deltaTime;
-            _distanceBetweenTreesInputField.text = _plantInteraction.DistanceBetweenTrees.ToString("0.00", CultureInfo.InvariantCulture);
+            if (!_distanceBetweenTreesInputField.isFocused)
+            {
+                _distanceBetweenTreesInputField.text = _plantInteraction.DistanceBetweenTrees.ToString("0.00", CultureInfo.InvariantCulture);
+            }
         }
 
-        public void SetDistanceBetweenTrees(string s) =>
-            _plantInteraction.DistanceBetweenTrees = float.Parse(s, CultureInfo.InvariantCulture);
+        public void SetDistanceBetweenTrees(string s)
+        {
+            if (float.TryParse(s.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out float distance))
+            {
+                _plantInteraction.DistanceBetweenTrees = distance;
+            }
+        }
 
         public void Show()
         {

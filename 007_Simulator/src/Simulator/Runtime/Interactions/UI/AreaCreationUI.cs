@@ -28,7 +28,7 @@ namespace BrivaTec.MisaRia.Simulator.Interactions.UI
 
         private static readonly CultureInfo Fr = CultureInfo.GetCultureInfo("fr-FR");
 
-        private static float ParseFr(string s) => float.Parse(s.Replace(',', '.'), CultureInfo.InvariantCulture);
+        private static bool TryParseFr(string s, out float value) => float.TryParse(s.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out value);
 
         private void Awake()
         {
@@ -44,8 +44,10 @@ namespace BrivaTec.MisaRia.Simulator.Interactions.UI
 
         private void SetRotation(string s)
         {
-            float rot = ParseFr(s);
-            SetRotation(rot);
+            if (TryParseFr(s, out float rot))
+            {
+                SetRotation(rot);
+            }
         }
 
         private void SetRotation(float rot)
@@ -63,7 +65,10 @@ namespace BrivaTec.MisaRia.Simulator.Interactions.UI
         private void SetSpacing(string s)
         {
             _spacing = s;
-            _areaInteraction.FenceScaler.Spacing = ParseFr(_spacing);
+            if (TryParseFr(_spacing, out float spacing))
+            {
+                _areaInteraction.FenceScaler.Spacing = spacing;
+            }
         }
         
         public void Show()
@@ -82,7 +87,10 @@ namespace BrivaTec.MisaRia.Simulator.Interactions.UI
             
             _validateButton.interactable = !string.IsNullOrEmpty(_areaWidth) && !string.IsNullOrEmpty(_areaHeight);
 
-            _areaInteraction.FenceScaler.Width = ParseFr(_areaWidth);
+            if (TryParseFr(_areaWidth, out float width))
+            {
+                _areaInteraction.FenceScaler.Width = width;
+            }
         }
 
         private void SetAreaHeight(string s)
@@ -91,16 +99,25 @@ namespace BrivaTec.MisaRia.Simulator.Interactions.UI
 
             _validateButton.interactable = !string.IsNullOrEmpty(_areaWidth) && !string.IsNullOrEmpty(_areaHeight);
 
-            _areaInteraction.FenceScaler.Length = ParseFr(_areaHeight);
+            if (TryParseFr(_areaHeight, out float height))
+            {
+                _areaInteraction.FenceScaler.Length = height;
+            }
         }
 
         private void Update()
         {
-            _widthInputField.text = _areaInteraction.FenceScaler.Width.ToString("0.00", Fr);
-            _heightInputField.text = _areaInteraction.FenceScaler.Length.ToString("0.00", Fr);
+            if (!_widthInputField.isFocused)
+            {
+                _widthInputField.text = _areaInteraction.FenceScaler.Width.ToString("0.00", Fr);
+            }
+            if (!_heightInputField.isFocused)
+            {
+                _heightInputField.text = _areaInteraction.FenceScaler.Length.ToString("0.00", Fr);
+            }
             _cursorTerrainSlopeText.text = _areaInteraction.CursorTerrainSlope.ToString("0.00", Fr)+"°";
 
-            _validateButton.interactable = _areaInteraction.IsSelectedFencePlacementValid;
+            _validateButton.interactable = _areaInteraction.IsSelectedFencePlacementValid && !string.IsNullOrEmpty(_widthInputField.text) && !string.IsNullOrEmpty(_heightInputField.text);
         }
 
         public void OnValidateClick()

@@ -29,7 +29,10 @@ namespace BrivaTec.MisaRia.Simulator.Interactions.UI
 
         private void OnRadiusInputFieldEndEdit(string radius)
         {
-            _createEquipmentInteraction.Radius = float.Parse(radius);
+            if (float.TryParse(radius, out float value))
+            {
+                _createEquipmentInteraction.Radius = value;
+            }
         }
     }
 }

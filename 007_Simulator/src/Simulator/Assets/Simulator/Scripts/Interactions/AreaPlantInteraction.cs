@@ -183,7 +183,7 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
 
         private void Update()
         {
-            if (!UnityEngine.EventSystems.EventSystem.current.IsPointerOverGameObject(0))
+            if (!UnityEngine.EventSystems.EventSystem.current.IsPointerOverGameObject())
             {
                 if (Input.GetMouseButtonUp(0))
                 {

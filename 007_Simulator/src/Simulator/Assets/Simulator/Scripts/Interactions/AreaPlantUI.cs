@@ -116,27 +116,45 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
 
         public void SetTreeCount(string value)
         {
-            _plantInteraction.TreeCount = int.Parse(value, CultureInfo.InvariantCulture);
+            if (int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out int treeCount))
+            {
+                _plantInteraction.TreeCount = treeCount;
+            }
         }
 
         public void SetRectHeight(string value)
         {
-            _plantInteraction.RectHeight = float.Parse(value, CultureInfo.InvariantCulture);
+            if (TryParseFr(value, out float rectHeight))
+            {
+                _plantInteraction.RectHeight = rectHeight;
+            }
         }
 
         public void SetRectWidth(string value)
         {
-            _plantInteraction.RectWidth = float.Parse(value, CultureInfo.InvariantCulture);
+            if (TryParseFr(value, out float rectWidth))
+            {
+                _plantInteraction.RectWidth = rectWidth;
+            }
         }
 
         public void SetRadius(string value)
         {
-            _plantInteraction.Radius = float.Parse(value, CultureInfo.InvariantCulture);
+            if (TryParseFr(value, out float radius))
+            {
+                _plantInteraction.Radius = radius;
+            }
         }
 
         public void SetCrossLength(string value)
         {
-            _plantInteraction.CrossBranchLength = float.Parse(value, CultureInfo.InvariantCulture);
+            if (TryParseFr(value, out float crossLength))
+            {
+                _plantInteraction.CrossBranchLength = crossLength;
+            }
         }
+
+        private static bool TryParseFr(string value, out float result) =>
+            float.TryParse(value.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out result);
     }
 }
