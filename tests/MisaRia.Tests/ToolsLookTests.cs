@@ -97,7 +97,10 @@ namespace MisaRia.Tests
             Assert.Empty(from.TreeData.HighlightStack);
             Assert.Empty(to.TreeData.HighlightStack);
 
+            // A radius typed before a tree is chosen is left for the tree's own.
             player.Run("click Canvas/ActionMenu/MeasureCircle");
+            player.Run($"type {Menu}Action/CircleMeasure/RadiusInputField 8");
+            Assert.DoesNotContain(player.Logs, l => l.StartsWith("[Exception]"));
             var trees = Object.FindObjectOfType<TreeManager>().TreeList;
             foreach (var radius in new[] { 5f, 8f })
             {

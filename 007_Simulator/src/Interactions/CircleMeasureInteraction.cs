@@ -17,6 +17,11 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
             get => _circularArea.AreaRadius;
             set
             {
+                if (!_currentTree)
+                {
+                    return;
+                }
+
                 _treeBrgManager.DeHighlight(_currentTree, false);
                 _circularArea.AreaRadius = value;
                 _treeBrgManager.Highlight(_currentTree, TreeHighlightColorType.MeasureFrom);
