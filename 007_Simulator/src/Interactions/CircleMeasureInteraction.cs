@@ -17,6 +17,11 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
             get => _circularArea.AreaRadius;
             set
             {
+                if (!_currentTree)
+                {
+                    return;
+                }
+
                 _treeBrgManager.DeHighlight(_currentTree, false);
                 _circularArea.AreaRadius = value;
                 _treeBrgManager.Highlight(_currentTree, TreeHighlightColorType.MeasureFrom);
@@ -41,6 +46,10 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
                 return;
             }
             
+            if (_currentTree)
+            {
+                _treeBrgManager.DeHighlight(_currentTree, false);
+            }
             _circularArea.Show(tree.transform.position);
             _treeBrgManager.Highlight(tree, TreeHighlightColorType.MeasureFrom);
             _measureUI.Show();
