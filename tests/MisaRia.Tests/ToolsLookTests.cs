@@ -10,6 +10,7 @@ using BrivaTec.MisaRia.Simulator.Equipments;
 using BrivaTec.MisaRia.Simulator.ForestEntities;
 using BrivaTec.MisaRia.Simulator.Interactions;
 using BrivaTec.MisaRia.Simulator.Session;
+using BrivaTec.MisaRia.Simulator.Shrubs;
 using BrivaTec.MisaRia.Simulator.Trees;
 using BrivaTec.MisaRia.Simulator.UI;
 using BrivaTec.MisaRia.Utilities;
@@ -74,6 +75,16 @@ namespace MisaRia.Tests
             Assert.Contains("HasSapLeakageText\n    Value [text: \"50 %\"]", shown);
             Assert.Empty(d.HighlightStack);
             Assert.All(both, t => Assert.Equal(TreeHighlightColorType.TreeSelect, t.HighlightStack.Peek()));
+
+            // A single tree after several says yes again; several shrubs after the undergrowth show their mean age and height.
+            player.Run("click Canvas/ActionMenu/Select");
+            player.Run(Point(maple));
+            Assert.Contains("HasSapLeakageText\n    Value [text: \"Oui\"]", player.Run($"show {Selection}"));
+            InteractionManager.Instance.Interact(Object.FindObjectsOfType<ForestEntityManager>().First(m => m.name == "SubVegetation").Entities[0]);
+            player.Run("click Canvas/ActionMenu/MultipleSelect");
+            var shrub = Object.FindObjectsOfType<ForestEntityManager>().First(m => m.name == "Shrubs").Entities[0];
+            InteractionManager.Instance.Interact(shrub);
+            Assert.Contains($"AgeText\n    Value [text: \"{((Shrub)shrub).ShrubData.Age.ToString("0 ans")}\"]", player.Run($"show {Selection}"));
         }
 
         [Fact]

@@ -79,6 +79,14 @@ namespace BrivaTec.MisaRia.Simulator.UI
             _flawHeightText.text = treeData.FlawHeight.ToString("0.00 m");
             _forkHeightText.text = treeData.ForkParams is { } forkParams ? forkParams.ForkHeight.ToString("0.00 m") : "N/A";
             _forkHeightText.transform.parent.gameObject.SetActive(treeData.ForkParams is not null);
+            _hasPolyporeText.text = "Oui";
+            _hasPeakCavityText.text = "Oui";
+            _hasTrunkCavityText.text = "Oui";
+            _hasBrogneText.text = "Oui";
+            _hasLoupeText.text = "Oui";
+            _hasSapLeakageText.text = "Oui";
+            _hasDeadBranchesText.text = "Oui";
+            _hasPeeledOffBarkText.text = "Oui";
             _hasPolyporeText.transform.parent.gameObject.SetActive(treeData.HasPolypore);
             _hasPeakCavityText.transform.parent.gameObject.SetActive(treeData.HasPeakCavity);
             _hasTrunkCavityText.transform.parent.gameObject.SetActive(treeData.HasTrunkCavity);
@@ -172,6 +180,10 @@ namespace BrivaTec.MisaRia.Simulator.UI
             _ageText.text = shrubDatas.Average(data => data.Age).ToString("0 ans");
             _heightText.text = shrubDatas.Average(data => data.Height).ToString("0.00 m");
             
+            // Activate age and height texts
+            _ageText.gameObject.SetActive(true);
+            _heightText.gameObject.SetActive(true);
+
             DeactivateTreeTexts();
         }
         
