@@ -61,6 +61,11 @@ namespace MisaRia.Tests
                 "Vous êtes technicien forestier sur une parcelle de montagne d'un hectare.",
                 "Le propriétaire vous demande un état des lieux de la parcelle et un premier martelage."
             }, Texts(player, "Canvas/PrincipalMenu/Menu/Scenario"));
+
+            // Initialized again on a scenario of its information alone, the panel keeps no entry of the former one.
+            CurrentSession.Scenario.Activities.RemoveRange(1, CurrentSession.Scenario.Activities.Count - 1);
+            Object.FindObjectOfType<ScenarioUI>().Initialize();
+            Assert.Equal("Scénario terminé", Texts(player, TopBar)[0]);
         }
 
         [Fact]
@@ -101,6 +106,45 @@ namespace MisaRia.Tests
             Assert.Equal("{\"4\":[\"Hêtre\",\"Chêne\"],\"5\":[\"130\"],\"6\":[\"surface terrière\"]}", save["ScenarioQuestionnaireAnswers"].ToString(Newtonsoft.Json.Formatting.None));
             Assert.Equal(8, (int)save["ScenarioCurrentStep"]);
             Assert.Equal(new[] { "Fin", "Fin du scénario" }, Texts(player, PopUps));
+        }
+
+        [Fact]
+        public void AQuestionThatFollowsOneOfItsKindShowsItsPanelEmptyAndAPausedTimerHolds()
+        {
+            using var player = new TestPlayer("LoginMenu");
+            var questionnaire = Activity("Questionnaire");
+            var questions = (JArray)questionnaire["Questions"];
+            questions.Insert(1, questions[0].DeepClone());
+            questions.Insert(3, questions[2].DeepClone());
+            NewGame(player, "Suite", questionnaire);
+            player.Run($"click {PopUps}Information/Next");
+            player.Run($"click {PopUps}Information/Next");
+            player.Run($"click {PopUps}Notification/Understood");
+
+            var timer = DependencyService.GetService<QuestionPanelManager>();
+            timer.PauseTimer();
+            player.Run("wait 2");
+            Assert.Equal("Temps restant : 04:59", Texts(player, Questions).Last());
+            timer.ResumeTimer();
+
+            const string multi = Questions + "MultiAnswerQuestionPanel/";
+            player.Run($"click {multi}AnswerElementParent/AnswerElement(Clone)[0]/SelectedToggle");
+            player.Run($"click {multi}SubmitButton");
+            Assert.Equal("Quelles essences sont des feuillus ?", Texts(player, Questions)[0]);
+            Assert.Contains("SubmitButton [button: not interactable]", player.Run($"show {multi}SubmitButton"));
+            player.Run($"click {multi}AnswerElementParent/AnswerElement(Clone)[1]/SelectedToggle");
+            player.Run($"click {multi}SubmitButton");
+
+            const string numerical = Questions + "NumericalQuestionPanel/";
+            player.Run($"type {numerical}AnswerInputField 130");
+            player.Run($"click {numerical}SubmitButton");
+            Assert.Contains("AnswerInputField [input: \"\"]", player.Run($"show {numerical}"));
+            Assert.Contains("SubmitButton [button: not interactable]", player.Run($"show {numerical}SubmitButton"));
+            player.Run($"type {numerical}AnswerInputField 120");
+            player.Run($"click {numerical}SubmitButton");
+
+            Assert.Equal("{\"3\":[\"Hêtre\"],\"4\":[\"Chêne\"],\"5\":[\"130\"],\"6\":[\"120\"]}",
+                JObject.FromObject(CurrentSession.Save.ScenarioQuestionnaireAnswers).ToString(Newtonsoft.Json.Formatting.None));
         }
 
         [Fact]

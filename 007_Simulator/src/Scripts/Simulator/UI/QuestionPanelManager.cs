@@ -89,6 +89,11 @@ namespace BrivaTec.MisaRia.Simulator.UI
 		/// </summary>
 		private void UpdateTimer()
 		{
+			if (!_isTimerRunning)
+			{
+				return;
+			}
+
 			_timerSeconds -= Time.deltaTime;
 
 			if (_timerSeconds > 0)

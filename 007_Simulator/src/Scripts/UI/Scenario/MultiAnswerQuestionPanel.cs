@@ -43,6 +43,7 @@ namespace BrivaTec.MisaRia.Simulator.UI
             _statementText.text = question.Statement;
 
             ClearAnswers();
+            _submitButton.interactable = false;
 
             foreach (var answer in question.Answers)
             {
@@ -104,10 +105,10 @@ namespace BrivaTec.MisaRia.Simulator.UI
 
             Session.CurrentSession.Save.ScenarioQuestionnaireAnswers[_scenarioStepIndex] = answers;
             
-            _onSubmit.Invoke();
             _cameraManager.AllowControl(true, this);
 
             gameObject.SetActive(false);
+            _onSubmit.Invoke();
         }
 
         public void Minimize()

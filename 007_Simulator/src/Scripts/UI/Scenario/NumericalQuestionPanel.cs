@@ -38,6 +38,7 @@ namespace BrivaTec.MisaRia.Simulator.UI
             _scenarioStepIndex = scenarioStepIndex;
 
             _statementText.text = question.Statement;
+            _answerInputField.text = "";
 
             _onSubmit = onSubmit;
 
@@ -63,10 +64,10 @@ namespace BrivaTec.MisaRia.Simulator.UI
                 _answerInputField.text,
             };
 
-            _onSubmit.Invoke();
             _cameraManager.AllowControl(true, this);
 
             gameObject.SetActive(false);
+            _onSubmit.Invoke();
 
         }
 

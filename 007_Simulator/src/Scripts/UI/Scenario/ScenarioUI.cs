@@ -37,6 +37,8 @@ namespace BrivaTec.MisaRia.Simulator.UI
             _jobSituationText.text = scenario.Introduction.JobSituation;
 
             _scenarioActivityUIParent.DestroyAllChildren();
+            _activityUIs.Clear();
+            _activityContentUIs.Clear();
 
             var currentStepIndex = 2;
 
