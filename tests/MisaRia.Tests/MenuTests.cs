@@ -1,11 +1,19 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using BrivaTec.Framework.Core;
+using BrivaTec.MisaRia.Common.Lms;
+using BrivaTec.MisaRia.Common.Utilities;
 using BrivaTec.MisaRia.Simulator.Eden;
 using BrivaTec.MisaRia.Simulator.Equipments;
 using BrivaTec.MisaRia.Simulator.Trees;
 using BrivaTec.MisaRia.Simulator.Session;
+using BrivaTec.MisaRia.Simulator.UI;
+using Cysharp.Threading.Tasks;
+using TMPro;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -106,6 +114,56 @@ namespace MisaRia.Tests
             Assert.Equal(1, DependencyService.GetService<IMarker>().TotalMarkingInfo.MarkedEntitiesCount);
             Assert.Equal(InternalEquipmentType.Watchtower, Assert.Single(DependencyService.GetService<ForestEquipmentManager>().ForestEquipments).Type);
             Assert.Single(DependencyService.GetService<TreePlantManager>().PlantedSaplings.Values.SelectMany(s => s));
+        }
+
+        [Fact]
+        public void OnlineTheSavesListedAreThoseOfTheLastChosenScenario()
+        {
+            using var player = new TestPlayer("LoginMenu");
+            SignIn(player, TestLms.Email, TestLms.Password);
+            bool uploaded = false;
+            async UniTaskVoid Upload()
+            {
+                var scenario = ScenarioSerializer.Deserialize(File.ReadAllText("Data/Scenarios/Default.json"));
+                scenario.Title = "En ligne";
+                scenario.Id = await ScenarioRequester.CreateScenario(CurrentSession.Token);
+                await ScenarioRequester.UpdateScenario(CurrentSession.Token, ScenarioSerializer.Serialize(scenario), scenario);
+                using var zip = new MemoryStream();
+                using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+                using (var writer = new StreamWriter(archive.CreateEntry("Save.json").Open()))
+                {
+                    writer.Write("{ \"Name\": \"Partie en ligne\" }");
+                }
+                await UserRequester.UploadSave(CurrentSession.Token, zip.ToArray(), "Partie.zip", FileNature.Manual, scenario.Id);
+                uploaded = true;
+            }
+            Upload().Forget();
+            for (int wait = 0; wait < 100 && !uploaded; wait++)
+            {
+                player.Run("wait 0.1");
+            }
+            SceneManager.LoadScene("MainMenu");
+            player.Run("wait 0.1");
+
+            // The online scenario is chosen, then the local one before the online saves have come.
+            var toggles = Object.FindObjectsOfType<ScenarioToggle>().Select(t => t.GetComponent<Toggle>()).ToList();
+            var online = toggles.Last(t => t.GetComponentsInChildren<TMP_Text>().Any(x => x.text == "En ligne"));
+            online.isOn = true;
+            toggles.First(t => t.GetComponentsInChildren<TMP_Text>().Any(x => x.text == "Scénario par défaut")).isOn = true;
+            Assert.DoesNotContain("Partie en ligne", SavesAfter(player, 20));
+            online.isOn = true;
+            Assert.Contains("NameText [text: \"Partie en ligne\"]", SavesAfter(player, 100));
+        }
+
+        /// <summary>The saves list once it shows the online save, or after that many waits.</summary>
+        private static string SavesAfter(TestPlayer player, int waits)
+        {
+            for (int wait = 0; wait < waits && !player.Run($"show {Main}SaveListUI").Contains("Partie en ligne"); wait++)
+            {
+                player.Run("wait 0.1");
+                System.Threading.Thread.Sleep(10);
+            }
+            return player.Run($"show {Main}SaveListUI");
         }
 
         [Fact]

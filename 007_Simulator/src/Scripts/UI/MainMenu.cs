@@ -79,6 +79,11 @@ namespace BrivaTec.MisaRia.Simulator.UI
                 ? SaveManager.ReadLocalSaves(scenario.FileName)
                 : await SaveManager.ReadOnlineSaves(scenario.Id);
 
+            if (scenario != _selectedScenario)
+            {
+                return;
+            }
+
             foreach (Save save in saves)
             {
                 _saveListUI.AddToggle(save, SelectSave, (doubleClickedSave) => LoadSave(doubleClickedSave).Forget());
