@@ -54,6 +54,7 @@ namespace BrivaTec.MisaRia.Simulator.UI
             if (result.NewVersionAvailable)
             {
                 _statusText.text = $"Une nouvelle version de MisaRia est disponible : {result.LatestVersion}.";
+                await UniTask.Delay(3000);
             }
 
             SceneManager.LoadScene(_mainMenuSceneName);

@@ -99,7 +99,7 @@ namespace BrivaTec.MisaRia.Simulator.UI
                 if (subPanelKey == subPanel)
                     panelData.Toggle.interactable = value;
                 
-                if (!value)
+                if (subPanelKey == subPanel && !value)
                 {
                     if (panelData.Toggle == null || (panelData.Toggle != null && panelData.Toggle.isOn))
                     {
