@@ -116,6 +116,7 @@ namespace MisaRia.Tests
             var questions = (JArray)questionnaire["Questions"];
             questions.Insert(1, questions[0].DeepClone());
             questions.Insert(3, questions[2].DeepClone());
+            questions.Insert(5, questions[4].DeepClone());
             NewGame(player, "Suite", questionnaire);
             player.Run($"click {PopUps}Information/Next");
             player.Run($"click {PopUps}Information/Next");
@@ -143,7 +144,15 @@ namespace MisaRia.Tests
             player.Run($"type {numerical}AnswerInputField 120");
             player.Run($"click {numerical}SubmitButton");
 
-            Assert.Equal("{\"3\":[\"Hêtre\"],\"4\":[\"Chêne\"],\"5\":[\"130\"],\"6\":[\"120\"]}",
+            const string free = Questions + "FreeQuestionPanel/";
+            player.Run($"type {free}AnswerInputField Surface terrière");
+            player.Run($"click {free}SubmitButton");
+            Assert.Contains("AnswerInputField [input: \"\"]", player.Run($"show {free}"));
+            Assert.Contains("SubmitButton [button: not interactable]", player.Run($"show {free}SubmitButton"));
+            player.Run($"type {free}AnswerInputField G");
+            player.Run($"click {free}SubmitButton");
+
+            Assert.Equal("{\"3\":[\"Hêtre\"],\"4\":[\"Chêne\"],\"5\":[\"130\"],\"6\":[\"120\"],\"7\":[\"Surface terrière\"],\"8\":[\"G\"]}",
                 JObject.FromObject(CurrentSession.Save.ScenarioQuestionnaireAnswers).ToString(Newtonsoft.Json.Formatting.None));
         }
 

@@ -42,6 +42,7 @@ namespace BrivaTec.MisaRia.Simulator.UI
             _scenarioStepIndex = scenarioStepIndex;
 
             _statementText.text = question.Statement;
+            _answerInputField.text = "";
 
             _onSubmit = onSubmit;
 
@@ -67,10 +68,10 @@ namespace BrivaTec.MisaRia.Simulator.UI
                 _answerInputField.text,
             };
 
-            _onSubmit.Invoke();
             Minimize();
             
             gameObject.SetActive(false);
+            _onSubmit.Invoke();
 
         }
 
