@@ -1,4 +1,5 @@
 using System;
+using BrivaTec.Framework.LearningManagementSystemConnection;
 using BrivaTec.MisaRia.Common.Lms;
 using BrivaTec.MisaRia.Simulator.Session;
 using Cysharp.Threading.Tasks;
@@ -77,6 +78,23 @@ namespace MisaRia.Tests
             GetUnknownParcel().Forget();
             player.Run("wait 0.2");
             Assert.Contains("404", error);
+        }
+
+        [Fact]
+        public void AParcelMeasuredInQuartersIsRead()
+        {
+            using var player = SignedInTester();
+            ParcelSizeUnit? unit = null;
+            async UniTaskVoid ReadParcel()
+            {
+                int id = await ParcelRequester.CreateParcel(CurrentSession.Token);
+                await Requester.SendRequest(RequestMethod.PATCH, "/api/v1/parcels/" + id, CurrentSession.Token, new RequestFormLine("parcel[size_unit]", "quartz"));
+                unit = (await ParcelRequester.GetParcel(CurrentSession.Token, id)).SizeUnit;
+            }
+
+            ReadParcel().Forget();
+            player.Run("wait 0.2");
+            Assert.Equal(ParcelSizeUnit.Quart, unit);
         }
     }
 }

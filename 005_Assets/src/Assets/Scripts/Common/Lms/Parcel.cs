@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using System;
+using System.Runtime.Serialization;
 
 namespace BrivaTec.MisaRia.Common.Lms
 {
@@ -33,5 +34,5 @@ namespace BrivaTec.MisaRia.Common.Lms
         [JsonProperty("created_at")] public DateTime CreationDate;
     }
     
-    public enum ParcelSizeUnit { [JsonProperty("hectare")] Hectare, [JsonProperty("quartz")] Quart }
+    public enum ParcelSizeUnit { [EnumMember(Value = "hectare")] Hectare, [EnumMember(Value = "quartz")] Quart }
 }
