@@ -65,17 +65,17 @@ namespace BrivaTec.MisaRia.Common.Utilities
         private bool HasAnyValueChanged()
         {
             Rect rect = _rectTransform.rect;
-            int currentFrameHash = (int)(
-                rect.width
-                + rect.height
-                + _gridLayoutGroup.cellSize.x
-                + _gridLayoutGroup.cellSize.y
-                + _gridLayoutGroup.padding.left
-                + _gridLayoutGroup.padding.top
-                + _gridLayoutGroup.padding.right
-                + _gridLayoutGroup.padding.bottom
-                + _gridLayoutGroup.spacing.x
-                + _gridLayoutGroup.spacing.y);
+            int currentFrameHash = (
+                rect.width,
+                rect.height,
+                _gridLayoutGroup.cellSize.x,
+                _gridLayoutGroup.cellSize.y,
+                _gridLayoutGroup.padding.left,
+                _gridLayoutGroup.padding.top,
+                _gridLayoutGroup.padding.right,
+                _gridLayoutGroup.padding.bottom,
+                _gridLayoutGroup.spacing.x,
+                _gridLayoutGroup.spacing.y).GetHashCode();
 
             if (_previousFrameHash == currentFrameHash)
             {

@@ -44,7 +44,7 @@ namespace BrivaTec.MisaRia.Common.Utilities
         {
             if (_refreshInUpdate)
             {
-                Refresh(0f);
+                Refresh(_scrollSnapValue);
             }
         }
 
