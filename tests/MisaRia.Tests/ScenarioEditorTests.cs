@@ -123,6 +123,19 @@ namespace MisaRia.Tests
         }
 
         [Fact]
+        public void LocalScenariosWhoseTitlesGiveTheSameFileNameKeepTheirOwnFiles()
+        {
+            using var player = Offline();
+            Run(player, $"click {List}CreateScenarioButton", $"type {Parameters}TitleField Coupe", $"type {Parameters}DescriptionField Première",
+                $"click {Edition}SaveScenarioButton", $"click {Edition}BackButton", Yes,
+                $"click {List}CreateScenarioButton", $"type {Parameters}TitleField Coupe !", $"click {Edition}SaveScenarioButton",
+                $"click {Edition}SaveScenarioButton");
+            Assert.Equal("Première", ReadFile("Coupe.json").Description);
+            Assert.Equal("Coupe !", ReadFile("Coupe2.json").Title);
+            Assert.Equal(3, Directory.GetFiles("Data/Scenarios").Length);
+        }
+
+        [Fact]
         public void ParametersAreWrittenIntoTheSavedScenario()
         {
             using var player = Offline();
@@ -261,6 +274,30 @@ namespace MisaRia.Tests
         }
 
         [Fact]
+        public void AReopenedEventActivityShowsAndKeepsItsOwnSpeciesCuts()
+        {
+            using var player = Offline();
+            string open = $"click {Activities}AddActivityButton";
+            Run(player, $"click {List}CreateScenarioButton", $"click {Edition}ActivityPanelToggle", $"choose {Activities}ActivityTypeDropdown 3",
+                open, $"click {Event}UseCutForAllTreesToggle", $"choose {Event}TreeSpeciesDropdown 2", $"click {Event}AddTreeCutToggle",
+                $"choose {Event}TreeSpeciesDropdown 8", $"click {Event}AddTreeCutToggle",
+                $"click {Event}UseCutForAllShrubsToggle", $"choose {Event}ShrubSpeciesDropdown 1", $"click {Event}AddShrubCutToggle",
+                $"click {Event}BackButton",
+                open, $"type {Event}AgeRangeYField 99", $"click {Event}BackButton",
+                $"click {Activities}ActivityCardParent/ActivityCard/Toggle", $"click {Activities}OpenActivityButton");
+            Assert.Contains("AddShrubCutToggle [toggle: on]", player.Run($"show {Event}"));
+
+            Run(player, $"click {Event}BackButton", $"click {Activities}ActivityCardParent/ActivityCard[1]/Toggle", $"click {Activities}OpenActivityButton",
+                $"click {Event}BackButton", $"click {Activities}ActivityCardParent/ActivityCard/Toggle", $"click {Activities}OpenActivityButton");
+            Assert.Contains("AddTreeCutToggle [toggle: on]", player.Run($"show {Event}"));
+
+            Run(player, $"click {Event}BackButton", $"click {Edition}SaveScenarioButton");
+            var activities = ReadFile("Nouveau.json").Activities;
+            Assert.Equal(1f, Assert.IsType<EventActivity>(activities[0]).CutForAllTrees.AgeRange.y);
+            Assert.Equal(99f, Assert.IsType<EventActivity>(activities[1]).CutForAllTrees.AgeRange.y);
+        }
+
+        [Fact]
         public void ActivitiesOpenReorderAndRemove()
         {
             using var player = Offline();
@@ -318,6 +355,29 @@ namespace MisaRia.Tests
             Run(player, $"click {Edition}ResourcePanelToggle", $"click {Resources}ResourceCardParent/ResourceCard/Toggle",
                 $"click {Resources}DeleteLocalResourceButton", Yes);
             Assert.False(Directory.Exists("Data/Resources/NewResource"));
+        }
+
+        [Fact]
+        public void ResourcesAreReadFromLocalFoldersAndAnUnsavedAttachedFileIsDiscarded()
+        {
+            using var player = Offline();
+            File.WriteAllText("guide.txt", "Guide de martelage");
+            foreach (var (folder, json) in new[] { ("Locale", "{ \"Title\": \"Locale\", \"Author\": \"Admin\" }"), ("12", "{ \"Title\": \"En ligne\", \"Author\": \"Admin\" }"), ("Casse", "{ pas du json") })
+            {
+                Directory.CreateDirectory("Data/Resources/" + folder);
+                File.WriteAllText($"Data/Resources/{folder}/Resource.json", json);
+            }
+            Run(player, $"click {List}CreateScenarioButton", $"click {Edition}ResourcePanelToggle", $"click {Resources}RefreshResourcesButton");
+            string cards = player.Run($"show {Resources}ResourceCardParent");
+            Assert.Contains("TitleText [text: \"Locale\"]", cards);
+            Assert.DoesNotContain("En ligne", cards);
+            Assert.Contains(player.Logs, l => l.StartsWith("[Warning] The file '") && l.EndsWith("Resource.json' is not a valid resource json file."));
+
+            Run(player, $"click {Resources}ResourceCardParent/ResourceCard/Toggle", $"click {Resources}AttachedFileButton", "file guide.txt",
+                $"click {Resources}UnselectResourcesButton", Yes, $"click {Resources}ResourceCardParent/ResourceCard/Toggle");
+            Assert.DoesNotContain("AttachedFileObject", player.Run($"show {Resources}"));
+            Run(player, $"click {Resources}SaveResourceButton");
+            Assert.False(File.Exists("Data/Resources/Locale/guide.txt"));
         }
 
         [Fact]

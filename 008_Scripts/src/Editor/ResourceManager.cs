@@ -89,6 +89,12 @@ namespace BrivaTec.MisaRia.ScenarioEditor
 
             foreach (var subdirectoryPath in subdirectoryPaths)
             {
+                // Online resources are downloaded in folders named with their id
+                if (int.TryParse(Path.GetFileName(subdirectoryPath), out _))
+                {
+                    continue;
+                }
+
                 string resourceFilePath = null;
                 string attachedFilePath = null;
 
@@ -110,7 +116,16 @@ namespace BrivaTec.MisaRia.ScenarioEditor
                 {
                     string jsonData = File.ReadAllText(resourceFilePath);
 
-                    Resource localResource = JsonConvert.DeserializeObject<Resource>(jsonData);
+                    Resource localResource;
+
+                    try
+                    {
+                        localResource = JsonConvert.DeserializeObject<Resource>(jsonData);
+                    }
+                    catch (JsonException)
+                    {
+                        localResource = null;
+                    }
 
                     if (localResource == null)
                     {
@@ -237,7 +252,7 @@ namespace BrivaTec.MisaRia.ScenarioEditor
             // If connected, publish the resource
             if (CurrentSession.IsConnected())
             {
-				var entryResources = await ResourceRequester.GetResourceList(CurrentSession.Token);
+				var entryResources = await ResourceRequester.GetResourceList(CurrentSession.Token) ?? new List<Common.Lms.Resource>();
 
 				List<int> userOnlineResourceIds = new List<int>();
 				foreach (var entryResource in entryResources)

@@ -219,7 +219,7 @@ namespace BrivaTec.MisaRia.ScenarioEditor
             {
                 List<int> userOnlineScenarioIds = new List<int>();
 
-                var entryScenarios = await ScenarioRequester.GetScenarioList(CurrentSession.Token);
+                var entryScenarios = await ScenarioRequester.GetScenarioList(CurrentSession.Token) ?? new List<Common.Lms.Scenario>();
 
                 foreach (var entryScenario in entryScenarios)
                 {
@@ -250,7 +250,18 @@ namespace BrivaTec.MisaRia.ScenarioEditor
             }
             else
             {
-                scenario.FileName = Regex.Replace(scenario.Title, "[^a-zA-Z0-9]", "") + ".json";
+                // Avoid file name collisions with the other local scenarios
+                string baseFileName = Regex.Replace(scenario.Title, "[^a-zA-Z0-9]", "");
+                string fileName = baseFileName + ".json";
+                int increment = 2;
+
+                while (fileName != scenario.FileName && ContainsFileName(fileName))
+                {
+                    fileName = string.Format("{0}{1}.json", baseFileName, increment);
+                    increment++;
+                }
+
+                scenario.FileName = fileName;
                 await File.WriteAllTextAsync(Path.Combine(GetFullDirectoryPath(), scenario.FileName), ScenarioSerializer.Serialize(scenario));
             }
         }

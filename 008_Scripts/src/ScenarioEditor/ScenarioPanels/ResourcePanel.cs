@@ -108,6 +108,11 @@ namespace BrivaTec.MisaRia.ScenarioEditor.ScenarioPanels
         private bool _isSelectedResourceSaved;
         
         /// <summary>
+        /// Le chemin du fichier choisi pour la ressource pédagogique sélectionnée, pas encore sauvegardé.
+        /// </summary>
+        private string _selectedAttachedFilePath;
+        
+        /// <summary>
         /// Appelé pour supprimer les ressources téléchargées à la fermeture de l'appli.
         /// </summary>
         private void OnDestroy()
@@ -264,6 +269,7 @@ namespace BrivaTec.MisaRia.ScenarioEditor.ScenarioPanels
             }
             
             _isSelectedResourceSaved = true;
+            _selectedAttachedFilePath = null;
             
             RefreshButtons();
         }
@@ -338,6 +344,11 @@ namespace BrivaTec.MisaRia.ScenarioEditor.ScenarioPanels
         private void WriteSelectedResource()
         {
             _selectedResource.Title = _titleField.text;
+            if (!_selectedAttachedFilePath.IsNullOrEmpty())
+            {
+                _selectedResource.AttachedFilePath = _selectedAttachedFilePath;
+                _selectedAttachedFilePath = null;
+            }
         }
         
         /// <summary>
@@ -433,8 +444,8 @@ namespace BrivaTec.MisaRia.ScenarioEditor.ScenarioPanels
                 return;
             }
 
-            _selectedResource.AttachedFilePath = Path.GetFullPath(filePaths[0]);
-            _attachedFileField.text = _selectedResource.AttachedFilePath;
+            _selectedAttachedFilePath = Path.GetFullPath(filePaths[0]);
+            _attachedFileField.text = _selectedAttachedFilePath;
             _attachedFileObject.SetActive(true);
         }
         

@@ -128,7 +128,8 @@ namespace BrivaTec.MisaRia.ScenarioEditor.ScenarioPanels
             _useCutForAllTreesToggle.SetIsOnWithoutNotify(_activity.UseCutForAllTrees);
             if (_activity.CutForEachTree.Count > 0)
             {
-                _treeSpeciesDropdown.SetEnumValue(_activity.CutForEachTree.First().Key);
+                _treeSpeciesDropdown.SetValueWithoutNotify((int)_activity.CutForEachTree.First().Key);
+                _addTreeCutToggle.SetIsOnWithoutNotify(true);
             }
             else
             {
@@ -161,7 +162,8 @@ namespace BrivaTec.MisaRia.ScenarioEditor.ScenarioPanels
             _useCutForAllShrubsToggle.SetIsOnWithoutNotify(_activity.UseCutForAllShrubs);
             if (_activity.CutForEachShrub.Count > 0)
             {
-                _shrubSpeciesDropdown.SetEnumValue(_activity.CutForEachShrub.First().Key);
+                _shrubSpeciesDropdown.SetValueWithoutNotify((int)_activity.CutForEachShrub.First().Key);
+                _addShrubCutToggle.SetIsOnWithoutNotify(true);
             }
             else
             {
