@@ -120,6 +120,10 @@ namespace MisaRia.Tests
             Assert.Equal("not found: Canvas/LoginPanel", player.Run("show Canvas/LoginPanel"));
             Assert.Contains("Edition [toggle: off, not interactable]", player.Run($"show {Menu}Toggles"));
             Assert.Contains("LoadOnlineButton", player.Run($"show {FilePanel}"));
+
+            // Quitting before any parcel is made ends without an error.
+            player.Run("quit");
+            Assert.DoesNotContain(player.Logs, l => l.StartsWith("[Exception]"));
         }
 
         [Fact]

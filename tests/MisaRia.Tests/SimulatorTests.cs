@@ -64,6 +64,25 @@ namespace MisaRia.Tests
         }
 
         [Fact]
+        public void TheTrunkGroupKeepsOneBatchOverForestUpdatesAndIsBuiltAgainAfterTheTrunksAreDisabled()
+        {
+            using var player = new TestPlayer("Simulator");
+            var trunks = Object.FindObjectOfType<TreeTrunkBRG>();
+
+            player.Run("type Canvas/Timeline/UpdateField 5");
+            player.Run("click Canvas/Timeline/UpdateButton");
+            Assert.Equal((1, 1), Group(trunks));
+
+            // Disabled, the trunks release their instance buffer; enabled again, the next update builds a whole group.
+            var buffer = Field(trunks, "_instanceData");
+            trunks.enabled = false;
+            Assert.Empty((byte[])Field(buffer, "_data"));
+            trunks.enabled = true;
+            player.Run("click Canvas/Timeline/UpdateButton");
+            Assert.Equal((1, 1), Group(trunks));
+        }
+
+        [Fact]
         public void WithThePlotFileMissingTheSceneLogsItsErrorAndRunsOn()
         {
             using var player = new TestPlayer("TestNewEden");
@@ -78,5 +97,15 @@ namespace MisaRia.Tests
         }
 
         private static string Text(string name, string text) => $"{name} [text: \"{text}\"]";
+
+        /// <summary>The meshes registered in the trunks' renderer group and the batches it holds.</summary>
+        private static (int meshes, int batches) Group(TreeTrunkBRG trunks)
+        {
+            var group = Field(trunks, "_brg");
+            return (((System.Collections.ICollection)Field(group, "_meshes")).Count, ((System.Collections.ICollection)Field(group, "_batches")).Count);
+        }
+
+        private static object Field(object target, string name)
+            => target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
     }
 }

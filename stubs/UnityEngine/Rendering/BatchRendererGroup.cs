@@ -97,7 +97,8 @@ namespace UnityEngine.Rendering
         private readonly OnPerformCulling _cullingCallback;
         private readonly List<Mesh> _meshes = new List<Mesh>();
         private readonly List<Material> _materials = new List<Material>();
-        private readonly List<(MetadataValue[] metadata, GraphicsBufferHandle buffer)> _batches = new List<(MetadataValue[], GraphicsBufferHandle)>();
+        private readonly Dictionary<uint, (MetadataValue[] metadata, GraphicsBufferHandle buffer)> _batches = new Dictionary<uint, (MetadataValue[], GraphicsBufferHandle)>();
+        private uint _lastBatchId;
 
         public delegate JobHandle OnPerformCulling(BatchRendererGroup rendererGroup, BatchCullingContext cullingContext,
             BatchCullingOutput cullingOutput, IntPtr userContext);
@@ -119,9 +120,11 @@ namespace UnityEngine.Rendering
             {
                 metadata[i] = batchMetadata[i];
             }
-            _batches.Add((metadata, buffer));
-            return new BatchID { value = (uint)_batches.Count };
+            _batches.Add(++_lastBatchId, (metadata, buffer));
+            return new BatchID { value = _lastBatchId };
         }
+
+        public void RemoveBatch(BatchID batchID) => _batches.Remove(batchID.value);
 
         public void Dispose()
         {

@@ -133,6 +133,7 @@ namespace BrivaTec.MisaRia.Simulator.Trees
 
         public void ReInit()
         {
+            _brg.RemoveBatch(_batchID);
             DestroyCullingArrays();
             _instanceCount = (uint)_transforms.Count;
             AllocateInstanceDateBuffer();

@@ -72,6 +72,7 @@ namespace BrivaTec.MisaRia.Simulator.Trees
 
         private void ReinitBrg()
         {
+            _brg.RemoveBatch(_batchID);
             DestroyCullingArrays();
 
             _treeCount = (uint)TreeDatas.Count;
@@ -328,11 +329,13 @@ namespace BrivaTec.MisaRia.Simulator.Trees
 
         void OnDisable()
         {
-            _brg.Dispose();
+            _brg?.Dispose();
+            _instanceData?.Dispose();
             _treePositions.Dispose();
             _treeScales.Dispose();
             _cullingResults.Dispose();
             _hiddenInstances.Dispose();
+            _isInitialized = false;
         }
 
         private void DestroyCullingArrays()
