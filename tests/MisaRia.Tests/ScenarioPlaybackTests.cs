@@ -114,6 +114,11 @@ namespace MisaRia.Tests
             File.WriteAllText("Data/Scenarios/Default.json", scenario.ToString());
             SceneManager.LoadScene("Simulator");
             player.Run("wait 0.1");
+            var validated = new List<string>();
+            foreach (var task in Object.FindObjectOfType<ScenarioPlayer>().ScenarioStepList.OfType<BrivaTec.MisaRia.Simulator.Scenarios.TaskScenarioStep>())
+            {
+                task.OnStepValidate.AddListener(() => validated.Add(task.StepValidator.GetType().Name));
+            }
             for (int i = 0; i < 3; i++)
             {
                 player.Run($"click {PopUps}Information/Next");
@@ -130,11 +135,13 @@ namespace MisaRia.Tests
 
             player.Run("key RightArrow 25");
             player.Run("click Canvas/ActionMenu/MarkForCut");
-            foreach (var command in SeenTrunks(Object.FindObjectOfType<TreeManager>().TreeList.Where(t => t.TreeData.TreeZone == EdenTypeTools.LAND_TAG.LowLand)).Take(5))
+            var marks = SeenTrunks(Object.FindObjectOfType<TreeManager>().TreeList.Where(t => t.TreeData.TreeZone == EdenTypeTools.LAND_TAG.LowLand)).Take(5).ToList();
+            foreach (var command in marks)
             {
                 player.Run(command);
             }
             Assert.Equal("Tâche : Ajouter un cloisonnement de 20 x 40 m.", Texts(player, TopBar)[0]);
+            player.Run(marks[0]);
 
             player.Run("click Canvas/ActionMenu/AreaCreation");
             player.Run($"type {Action}AreaCreation/WidthInputField 25");
@@ -168,6 +175,10 @@ namespace MisaRia.Tests
             Assert.DoesNotContain("not interactable", player.Run("show Canvas/ActionMenu") + player.Run("show Canvas/PrincipalMenu/Buttons"));
             Assert.Equal(11, (int)JObject.Parse(File.ReadAllText("Data/Saves/Auto_Default_1/Save.json"))["ScenarioCurrentStep"]);
             Assert.Equal("Connaissances", Texts(player, PopUps)[0]);
+
+            // Each task is validated once: neither marking a marked tree again nor another update validates its task again.
+            player.Run("click Canvas/Timeline/UpdateButton");
+            Assert.Equal(new[] { "OpenResourceValidator", "UpdateForestValidator", "MarkValidator", "AddAreaValidator", "AddEquipmentValidator", "PlantValidator" }, validated);
         }
 
         [Fact]

@@ -58,7 +58,11 @@ namespace BrivaTec.MisaRia.Simulator.Scenarios
             }
 
             if(matching == _task.Number)
+            {
+                _forestEquipmentManager.OnEquipmentAdd -= AddEquipment;
+                _forestEquipmentManager.OnEquipmentRemove -= RemoveEquipment;
                 OnValidate();
+            }
         }
     }
 }

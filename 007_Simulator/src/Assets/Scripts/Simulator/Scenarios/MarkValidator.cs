@@ -55,7 +55,7 @@ namespace BrivaTec.MisaRia.Simulator.Scenarios
                         }
 
                         if (nbMarked == _task.Stems)
-                            OnValidate();
+                            Validate();
                         break;
                     }
                 case MarkValidation.BasalArea:
@@ -71,7 +71,7 @@ namespace BrivaTec.MisaRia.Simulator.Scenarios
                         }
 
                         if (totalBasalArea >= _task.BasalArea)
-                            OnValidate();
+                            Validate();
 
                         break;
                     }
@@ -89,7 +89,7 @@ namespace BrivaTec.MisaRia.Simulator.Scenarios
                         }
 
                         if (totalVolume >= _task.TotalVolume)
-                            OnValidate();
+                            Validate();
 
                         break;
                     }
@@ -109,11 +109,18 @@ namespace BrivaTec.MisaRia.Simulator.Scenarios
                         }
 
                         if (markedCount > 0 && totalDiameter / markedCount >= _task.AverageDiameter)
-                            OnValidate();
+                            Validate();
 
                         break;
                     }
             }
+        }
+
+        private void Validate()
+        {
+            _marker.OnCutMarkingChange -= Check;
+            _marker.OnFutureMarkingChange -= Check;
+            OnValidate();
         }
     }
 }

@@ -32,7 +32,10 @@ namespace BrivaTec.MisaRia.Simulator.Scenarios
             _yearsPassed += years;
 
             if(_yearsPassed >= _task.Duration)
+            {
+                _forestUpdater.OnForestUpdate -= PassTime;
                 OnValidate();
+            }
         }
     }
 }

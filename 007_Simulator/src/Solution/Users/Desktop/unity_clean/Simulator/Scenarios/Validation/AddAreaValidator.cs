@@ -28,6 +28,7 @@ namespace BrivaTec.MisaRia.Simulator.Scenarios
             if (forestEquipment.Type != InternalEquipmentType.Fence) { return; }
             if (forestEquipment.Size.x >= _task.Size.x && forestEquipment.Size.y >= _task.Size.y)
             {
+                _forestEquipmentManager.OnEquipmentAdd -= AddArea;
                 OnValidate();
             }
 
