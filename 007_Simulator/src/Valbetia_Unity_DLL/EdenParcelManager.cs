@@ -153,7 +153,7 @@ namespace BrivaTec.MisaRia.Simulator.Eden
 
         public static float ParcelAverageHeightDiameterRatio(IntPtr parcel)
         {
-            return EdenInterface.ParcelAverageHeightDiameterRatio(_currentEdenParcel);
+            return EdenInterface.ParcelAverageHeightDiameterRatio(parcel);
         }
 
         public static int IBPVegatalLayers()

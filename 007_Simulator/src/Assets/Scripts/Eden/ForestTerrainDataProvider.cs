@@ -87,7 +87,7 @@ namespace BrivaTec.MisaRia.Simulator.Eden
 
         private Vector2 MaxMinHeight(float[,] source)
         {
-            var heightMinMax = new Vector2( 1000, -1000);
+            var heightMinMax = new Vector2(float.MaxValue, float.MinValue);
     
             for (var u = 0; u < source.GetLength(0); u++)
             {

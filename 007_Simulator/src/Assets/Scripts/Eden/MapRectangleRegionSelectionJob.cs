@@ -38,7 +38,7 @@ namespace BrivaTec.MisaRia.Simulator.Eden
                 {
                     EdenInterface.MapPoke(EdenParcelManager.ContentMap(), EdenInterface.ContentTypePath(), activeV,
                         activeU);
-                    if (Rotation != 0)
+                    if (Rotation != 0 && activeU < 199 && activeV < 199)
                     {
                         EdenInterface.MapPoke(EdenParcelManager.ContentMap(), EdenInterface.ContentTypePath(), activeV+1,
                             activeU+1);
@@ -49,7 +49,7 @@ namespace BrivaTec.MisaRia.Simulator.Eden
             if (CompactValue >= 0)
             {
                 EdenInterface.MapStore(EdenParcelManager.CompactionMap(), CompactValue, activeV, activeU);
-                if (Rotation != 0)
+                if (Rotation != 0 && activeU < 199 && activeV < 199)
                 {
                     EdenInterface.MapStore(EdenParcelManager.CompactionMap(), CompactValue, activeV+ 1, activeU+ 1);
                 }
@@ -58,7 +58,7 @@ namespace BrivaTec.MisaRia.Simulator.Eden
             if (DeCompactValue >= 0)
             {
                 EdenInterface.MapStore(EdenParcelManager.DecompactingMap(), DeCompactValue, activeV, activeU);
-                if (Rotation != 0)
+                if (Rotation != 0 && activeU < 199 && activeV < 199)
                 {
                     EdenInterface.MapStore(EdenParcelManager.DecompactingMap(), DeCompactValue, activeV + 1, activeU + 1);
                 }

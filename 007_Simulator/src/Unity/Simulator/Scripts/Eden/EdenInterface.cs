@@ -88,7 +88,7 @@ namespace BrivaTec.MisaRia.Simulator.Eden
         public static extern bool MapStore(IntPtr map, float value, uint u, uint v);
 
         [DllImport("Forest.dll", EntryPoint = "MapUnpack", CallingConvention = CallingConvention.Cdecl)]
-        public static extern int MapUnpack(IntPtr map, out float[] dst, int len);
+        public static extern int MapUnpack(IntPtr map, [Out] float[] dst, int len);
 
         [DllImport("Forest.dll", EntryPoint = "MapPack", CallingConvention = CallingConvention.Cdecl)]
         public static extern int MapPack(IntPtr map, float[] src, int len);
