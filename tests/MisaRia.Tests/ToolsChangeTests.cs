@@ -29,9 +29,13 @@ namespace MisaRia.Tests
         public void EachMarkToolMarksTheTreeOnceAndTheMarkingMenuShowsItsFigures()
         {
             using var player = Start();
+            var marker = DependencyService.GetService<IMarker>();
+            var (raisedCut, raisedFuture) = (0, 0);
+            marker.OnCutMarkingChange += i => raisedCut = i.MarkedEntitiesCount;
+            marker.OnFutureMarkingChange += i => raisedFuture = i.MarkedEntitiesCount;
             player.Run("click Canvas/ActionMenu/MarkForCut");
             player.Run("mouse 960 540");
-            var tree = Trees().Single(t => t.Id == DependencyService.GetService<IMarker>().MarkedForCutTrees.Single());
+            var tree = Trees().Single(t => t.Id == marker.MarkedForCutTrees.Single());
 
             foreach (var (tool, mark, cut, future) in new[] { ("MarkForCut", EdenInterface.MarkTypeCut(), 1, 0), ("MarkForLog", EdenInterface.MarkTypeLog(), 1, 0),
                 ("MarkForFuture", EdenInterface.MarkTypeKeep(), 0, 1), ("MarkForCut", EdenInterface.MarkTypeCut(), 1, 0), ("Unmark", EdenInterface.MarkTypeNone(), 0, 0) })
@@ -39,6 +43,7 @@ namespace MisaRia.Tests
                 player.Run($"click Canvas/ActionMenu/{tool}");
                 player.Run("mouse 960 540");
                 Assert.Equal(mark, EdenInterface.EntityMark(tree.Pointer));
+                Assert.Equal((cut, future), (raisedCut, raisedFuture));
                 var panel = MarkingMenu(player);
                 foreach (var (kind, count) in new[] { ("CurrentCut", cut), ("TotalCut", cut), ("CurrentFuture", future) })
                 {
@@ -163,6 +168,13 @@ namespace MisaRia.Tests
             Assert.Equal(edenTreeCount + cross.Count, Group(EdenParcelManager.TreeGroup()).Count());
             Assert.All(cross, p => Assert.True(Math.Min(p.x, p.z) > -0.25f && Math.Max(p.x, p.z) < 24.23f && (Math.Abs(p.x - 11.988f) < 4.24f || Math.Abs(p.z - 11.988f) < 4.24f)
                 && Math.Abs(p.x - 3.996f * Mathf.Round(p.x / 3.996f)) < 0.3f && Math.Abs(p.z - 3.996f * Mathf.Round(p.z / 3.996f)) < 0.3f, $"{p}"));
+
+            // The line's first place, moved from between the oak at (12, 60) and the ash beside it onto the oak alone, stays refused.
+            player.Run("click Canvas/ActionMenu/PlantLine");
+            Drag(player, 5f, 14.8f, 11.81f, 60.99f);
+            Assert.False(line.GetComponentsInChildren<SaplingPlaceholder>().First().IsValid);
+            Drag(player, 11.81f, 60.99f, 11.9f, 60.5f);
+            Assert.False(line.GetComponentsInChildren<SaplingPlaceholder>().First().IsValid);
         }
 
         [Fact]
@@ -179,11 +191,16 @@ namespace MisaRia.Tests
             player.Run($"click {Action}/EquipmentCreation/ValidateButton");
             var tower = Assert.Single(equipments);
             Assert.Equal(InternalEquipmentType.Watchtower, tower.Type);
+            Assert.InRange(Vector3.Angle(tower.transform.up, Normal(10f, 13f)), 0f, 0.5f);
             Assert.Equal(tower.AreaData.Id, Selection(tower.transform.position));
             Assert.DoesNotContain(Group(EdenParcelManager.TreeGroup()), t => inside.Contains(EdenInterface.NodeId(t)));
 
             // An enclosure dragged to (15, 15)-(45, 45); a second one is refused while it overlaps the first.
             player.Run("click Canvas/ActionMenu/AreaCreation");
+            player.Run($"type {Action}/AreaCreation/SpacingInputField 2");
+            var trigger = GameObject.Find("EnclosureTrigger").transform.localScale;
+            Assert.True(float.IsFinite(trigger.x) && float.IsFinite(trigger.z), $"{trigger}");
+            player.Run($"type {Action}/AreaCreation/SpacingInputField 0");
             player.Run($"type {Action}/AreaCreation/WidthInputField 10");
             player.Run($"type {Action}/AreaCreation/HeightInputField 10");
             Drag(player, 55f, 55f, 15f, 15f);
@@ -201,6 +218,13 @@ namespace MisaRia.Tests
             Assert.Equal(3, equipments.Count);
             Assert.Contains(first, equipments);
             Assert.Equal(equipments[2].AreaData.Id, Selection(new Vector3(55f, 0f, 55f)));
+
+            // Areas made without compaction leave the soil's maps as they were when they are deleted.
+            var areaCreator = DependencyService.GetService<IAreaCreator>();
+            var soil = Soil();
+            areaCreator.DeleteArea(areaCreator.CreateRectangleArea(75f, 20f, 10f, 6f, 30f, new AreaSelectParameters(), false));
+            areaCreator.DeleteArea(areaCreator.CreateCircleArea(85f, 80f, 5f, new AreaSelectParameters(), false));
+            Assert.Equal(soil, Soil());
         }
 
         [Fact]
@@ -278,6 +302,17 @@ namespace MisaRia.Tests
             var terrain = Object.FindObjectOfType<Terrain>();
             return new Vector3(x, terrain.transform.position.y + terrain.SampleHeight(new Vector3(x, 0f, z)), z);
         }
+
+        private static Vector3 Normal(float x, float z)
+        {
+            var terrain = Object.FindObjectOfType<Terrain>();
+            var size = terrain.terrainData.size;
+            return terrain.terrainData.GetInterpolatedNormal((x - terrain.transform.position.x) / size.x, (z - terrain.transform.position.z) / size.z);
+        }
+
+        /// <summary>The compaction and decompaction maps, cell by cell.</summary>
+        private static List<float> Soil() => new[] { EdenParcelManager.CompactionMap(), EdenParcelManager.DecompactingMap() }
+            .SelectMany(map => Enumerable.Range(0, 200 * 200).Select(c => EdenInterface.MapRecall(map, (uint)c % 200, (uint)c / 200))).ToList();
 
         internal static string Point(Vector3 p) => FormattableString.Invariant($"point {p.x} {p.y} {p.z}");
 

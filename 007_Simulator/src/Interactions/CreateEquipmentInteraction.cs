@@ -35,6 +35,7 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
 				_currentEquipment = _equipmentPrefabs[_currentEquipmentType];
 				
 				_currentEquipment.transform.position = _equipmentPosition;
+				UpdateEquipmentRotation();
 				
 				_currentEquipment.gameObject.SetActive(true);
 			}

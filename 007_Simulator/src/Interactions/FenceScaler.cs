@@ -62,7 +62,7 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
         public float Spacing
         {
             get { return _spacing;}
-            set { _spacing = value; _enclosureTrigger.localScale = new Vector3((Width + Spacing) / Width, 50, (Length + Spacing) / (Length)); IsDirty = true;}
+            set { _spacing = value; if (Width != 0 && Length != 0) _enclosureTrigger.localScale = new Vector3((Width + Spacing) / Width, 50, (Length + Spacing) / (Length)); IsDirty = true;}
         }
         
         private Vector3 _center;

@@ -154,8 +154,8 @@ namespace BrivaTec.MisaRia.Simulator.Eden
                     StartU = areaData.CenterX,
                     StartV = areaData.CenterY,
                     Width = areaData.Dimension1,
-                    CompactValue = 0f,
-                    DeCompactValue = .1f,
+                    CompactValue = areaData.DecompactOnDelete ? 0f : -1f,
+                    DeCompactValue = areaData.DecompactOnDelete ? .1f : -1f,
                     Rotation = areaData.Rotation
                 };
                 var count = areaData.Dimension1 * areaData.Dimension2;
@@ -172,8 +172,8 @@ namespace BrivaTec.MisaRia.Simulator.Eden
                     CenterX = areaData.CenterX,
                     CenterY = areaData.CenterY,
                     Radius = areaData.Dimension1,
-                    CompactValue = 0f,
-                    DeCompactValue = .1f
+                    CompactValue = areaData.DecompactOnDelete ? 0f : -1f,
+                    DeCompactValue = areaData.DecompactOnDelete ? .1f : -1f
                 };
                 var count = 200 * 200;
                 var batchCount = 256;

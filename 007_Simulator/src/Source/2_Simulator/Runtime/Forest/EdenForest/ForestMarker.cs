@@ -74,6 +74,7 @@ namespace BrivaTec.MisaRia.Simulator.Eden
                 if (MarkedForFutureTrees.Remove(id))
                 {
                     CurrentFutureMarkingInfo.RemoveTree(tree);
+                    this.OnFutureMarkingChange?.Invoke(CurrentFutureMarkingInfo);
                 }
 
                 if (!MarkedForCutTrees.Contains(id))
@@ -98,6 +99,7 @@ namespace BrivaTec.MisaRia.Simulator.Eden
                 {
                     CurrentCutMarkingInfo.RemoveTree(tree);
                     TotalMarkingInfo.RemoveTree(tree);
+                    this.OnCutMarkingChange?.Invoke(CurrentCutMarkingInfo);
                 }
 
                 CurrentFutureMarkingInfo.AddTree(tree);
