@@ -43,6 +43,10 @@ namespace MisaRia.Tests
             uint width = EdenInterface.MapWidth(content);
             Assert.Equal(Enumerable.Range(0, (int)(width * EdenInterface.MapHeight(content))).Count(c => undergrowth.Contains(EdenInterface.MapPeek(content, (uint)c % width, (uint)c / width))),
                 entities["SubVegetation"]);
+            var subVegetation = Object.FindObjectsOfType<BrivaTec.MisaRia.Simulator.SubVegetation.SubVegetation>();
+            Assert.NotEmpty(subVegetation);
+            Assert.All(subVegetation, s => Assert.InRange(Vector3.Angle(s.transform.up, terrain.terrainData.GetInterpolatedNormal(s.transform.position.x / terrain.terrainData.size.x,
+                s.transform.position.z / terrain.terrainData.size.z)), 0f, 0.5f));
 
             player.Run("click Canvas/PrincipalMenu/Buttons/Information");
             var plot = player.Run($"show {Information}/Plot");

@@ -43,6 +43,8 @@ namespace BrivaTec.MisaRia.Simulator.Scenarios
                     return null;
                 }
 
+                localScenario.IsLocal = true;
+                localScenario.Id = -1;//0 is a valid id.
                 localScenario.FileName = Path.GetFileName(localFile);
                 return localScenario;
             }

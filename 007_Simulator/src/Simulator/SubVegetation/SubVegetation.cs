@@ -69,7 +69,7 @@ namespace BrivaTec.MisaRia.Simulator.SubVegetation
             var normalisedX = (transform.position.x - terrainPosition.x) / _terrain.terrainData.size.x;
             var normalisedZ = (transform.position.z - terrainPosition.z) / _terrain.terrainData.size.z;
             transform.up = _terrain.terrainData.GetInterpolatedNormal(normalisedX, normalisedZ);
-            transform.Rotate(transform.up, Random.Range(0, 360));
+            transform.Rotate(transform.up, Random.Range(0, 360), Space.World);
         }
     }
 }
