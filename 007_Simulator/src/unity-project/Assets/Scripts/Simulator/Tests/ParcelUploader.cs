@@ -74,6 +74,11 @@ namespace BrivaTec.MisaRia.Simulator.Tests
             _connectionStatusText.text = $"Waiting for authentication...";
             var token = await Authenticator.Authenticate();
             Session.CurrentSession.Token = token;
+            if(token.IsNullOrEmpty())
+            {
+                _connectionStatusText.text = "Disconnected";
+                return;
+            }
 
             _connectionStatusText.text = "Connected";
             _refreshButton.interactable = true;
@@ -169,6 +174,8 @@ namespace BrivaTec.MisaRia.Simulator.Tests
             {
                 _localParcelName = null;
             }
+
+            _uploadButton.interactable = !_localParcelName.IsNullOrEmpty();
         }
 
         private void SelectOnlineParcel(bool value, Parcel parcel = default)
