@@ -192,16 +192,16 @@ namespace BrivaTec.Framework.ScenarioSystem.TaskList
                         if (_previousTask && stepRef > 0)
                         {
                             _previousTask.gameObject.SetActive(true);
-                            int startCurrentStepRef = stepRef - 1;
+                            int previousStepRef = stepRef - 1;
                             while (!TaskListDataProvider.TaskDataDictionary.ContainsKey(
-                                       stepList[startCurrentStepRef].ID)
-                                   && startCurrentStepRef > 0)
-                                startCurrentStepRef--;
+                                       stepList[previousStepRef].ID)
+                                   && previousStepRef > 0)
+                                previousStepRef--;
 
-                            if (TaskListDataProvider.TaskDataDictionary.ContainsKey(stepList[startCurrentStepRef].ID))
+                            if (TaskListDataProvider.TaskDataDictionary.ContainsKey(stepList[previousStepRef].ID))
                             {
                                 _previousTask.SetText(TaskListDataProvider.TaskDataDictionary[
-                                    stepList[startCurrentStepRef].ID].text);
+                                    stepList[previousStepRef].ID].text);
                             }
                         }
                         else if (_previousTask)
