@@ -14,7 +14,7 @@ namespace BrivaTec.Framework.ScenarioSystem
 
         public string _highlightMaterialID;
 
-        void LoadObjectsToActivate()
+        void LoadObjectsToHighlight()
         {
             _objectToHighlightList.Clear();
             for (int i = 0; i < _objectToHighlightPathList.Count; i++)

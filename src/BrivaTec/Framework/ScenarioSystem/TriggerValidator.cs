@@ -15,7 +15,7 @@ namespace BrivaTec.Framework.ScenarioSystem
             _triggerEvents.OnTriggerEnterAction.AddListener(CheckCollider);
         }
 
-        private void CheckCollider(Collider arg0)
+        private void CheckCollider(Collider other)
         {
             _triggerEvents.gameObject.SetActive(false);
             OnValidate?.Invoke();
