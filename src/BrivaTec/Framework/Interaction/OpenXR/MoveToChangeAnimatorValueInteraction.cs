@@ -61,10 +61,10 @@ namespace BrivaTec.Framework.Interaction.OpenXR
 
         private float CalculateLinearMapping(Transform updateTransform)
         {
-            Vector3 velocity = _endPosition - _startPosition;
-            float velocityMagnitude = velocity.magnitude;
-            velocity.Normalize();
-            return Vector3.Dot(updateTransform.position - _startPosition, velocity) / velocityMagnitude;
+            Vector3 direction = _endPosition - _startPosition;
+            float length = direction.magnitude;
+            direction.Normalize();
+            return Vector3.Dot(updateTransform.position - _startPosition, direction) / length;
         }
     }
 }

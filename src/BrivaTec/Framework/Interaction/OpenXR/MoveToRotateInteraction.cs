@@ -76,11 +76,11 @@ namespace BrivaTec.Framework.Interaction.OpenXR
 
         private float CalculateLinearMapping(Transform updateTransform)
         {
-            Vector3 value = updateTransform.position - _startPosition;
-            Vector3 velocity = _endPosition - _startPosition;
-            float velocityMagnitude = velocity.magnitude;
-            velocity.Normalize();
-            return Vector3.Dot(value, velocity) / velocityMagnitude;
+            Vector3 displacement = updateTransform.position - _startPosition;
+            Vector3 direction = _endPosition - _startPosition;
+            float length = direction.magnitude;
+            direction.Normalize();
+            return Vector3.Dot(displacement, direction) / length;
         }
     }
 }
