@@ -252,7 +252,7 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
         /// </summary>
         public void UpdateTrees()
         {
-            float halfCrossBranchLength = _crossBranchLength * .666f;
+            float squareSide = _crossBranchLength * .666f;
             switch (_shape)
             {
                 case AreaPlantShape.Rectangle:
@@ -268,7 +268,7 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
                     PlaceOnCircle(circleDistanceBetweenTrees);
                     break;
                 case AreaPlantShape.Cross:
-                    Size = 5 * (halfCrossBranchLength * halfCrossBranchLength);
+                    Size = 5 * (squareSide * squareSide);
                     float crossDistanceBetweenTrees = Mathf.Sqrt(Size / TreeCount);
                     PlaceOnCross(crossDistanceBetweenTrees);
                     break;
@@ -312,7 +312,7 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
             for (int i = 0; i < _treeCount; i++)
             {
                 _saplings[i].gameObject.SetActive(true);
-                float distance = (i ) * distanceBetweenTrees;
+                float distance = i * distanceBetweenTrees;
                 float row = Mathf.Floor(distance / _rectWidth);
                 
                 Vector3 position =

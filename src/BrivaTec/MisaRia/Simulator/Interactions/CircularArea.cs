@@ -44,7 +44,6 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
 
         private void Start()
         {
-            var v = AreaRadius;
             _markerObject.size = new Vector3(_areaRadius * 2, _areaRadius * 2, _markerObject.size.z);
         }
 

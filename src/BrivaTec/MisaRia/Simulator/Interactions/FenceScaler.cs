@@ -230,8 +230,8 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
             var mid = (pos1 + pos2) * 0.5f;
             Center = new Vector3(mid.x, Center.y, mid.z);
 
-            var intialFenceRotation = Fence.transform.rotation;
-            var inverseRotation = Quaternion.Inverse(intialFenceRotation);
+            var initialFenceRotation = Fence.transform.rotation;
+            var inverseRotation = Quaternion.Inverse(initialFenceRotation);
             pos1 = inverseRotation * pos1;
             pos2 = inverseRotation * pos2;
 
@@ -260,19 +260,19 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
             var adjustedValue1Z = (_handleTopLeft.position.z - terrainPosition.z) / terrainData.size.z;
             
             var adjustedValue2X = (_handleBottomRight.position.x - terrainPosition.x) / terrainData.size.x;
-            var adjustedValue2z = (_handleBottomRight.position.z - terrainPosition.z) / terrainData.size.z;
+            var adjustedValue2Z = (_handleBottomRight.position.z - terrainPosition.z) / terrainData.size.z;
             
             Vector3 up1 = _terrain.terrainData.GetInterpolatedNormal(adjustedValue1X, adjustedValue1Z);
-            Vector3 up2 = _terrain.terrainData.GetInterpolatedNormal(adjustedValue2X, adjustedValue2z);
+            Vector3 up2 = _terrain.terrainData.GetInterpolatedNormal(adjustedValue2X, adjustedValue2Z);
             
             return Vector3.Lerp(up1, up2, 0.5f);
         }
         public float GetFenceHeight()
         {
-            float a = _terrain.SampleHeight(_handleTopLeft.position);
-            float b = _terrain.SampleHeight(_handleBottomRight.position);
+            float topLeftHeight = _terrain.SampleHeight(_handleTopLeft.position);
+            float bottomRightHeight = _terrain.SampleHeight(_handleBottomRight.position);
             
-            return Mathf.Lerp(a, b, 0.5f);
+            return Mathf.Lerp(topLeftHeight, bottomRightHeight, 0.5f);
         }
         
         public void OnEnclosureTriggerEnter(Collider otherEnclosure)

@@ -32,7 +32,7 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
 			_cancelInteractionAction.action.performed -= CancelInteraction;
 		}
 		
-		private void CancelInteraction(InputAction.CallbackContext obj)
+		private void CancelInteraction(InputAction.CallbackContext callbackContext)
 		{
 			_currentForestInteraction?.CancelInteraction();
 			_currentGroundInteraction?.CancelInteraction();

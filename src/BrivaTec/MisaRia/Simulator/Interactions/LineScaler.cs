@@ -19,15 +19,15 @@ namespace BrivaTec.MisaRia.Simulator.Interactions
         
         private Camera _camera;
 
-        private Vector3 _center;
+        private Vector3 _startPosition;
 
         public Vector3 StartPosition
         {
-            get => _center;
+            get => _startPosition;
             set
             {
-                _center = value;
-                _center.y = _terrain.SampleHeight(_center);
+                _startPosition = value;
+                _startPosition.y = _terrain.SampleHeight(_startPosition);
             }
         }
 
