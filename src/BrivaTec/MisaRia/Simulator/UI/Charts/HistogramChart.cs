@@ -72,10 +72,10 @@ namespace BrivaTec.MisaRia.Simulator.UI.Charts
 
 		private void UpdateData()
 		{
-			Dictionary<string, List<float>> dictionary = _histogramDataProvider.GetData();
+			Dictionary<string, List<float>> valuesByCategory = _histogramDataProvider.GetData();
 			_groupValues.Clear();
 
-			foreach (var (category, values) in dictionary)
+			foreach (var (category, values) in valuesByCategory)
 			{
 				foreach (float value in values)
 				{

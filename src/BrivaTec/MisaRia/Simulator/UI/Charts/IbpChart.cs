@@ -26,7 +26,7 @@ namespace BrivaTec.MisaRia.Simulator.UI.Charts
 
 			foreach (var (group, method) in _groupMethodDictionary)
 			{
-				_canvasRadarChart.DataSource.AddGroup(@group);
+				_canvasRadarChart.DataSource.AddGroup(group);
 			}
 
 			_canvasRadarChart.GenerateChart();
@@ -45,8 +45,8 @@ namespace BrivaTec.MisaRia.Simulator.UI.Charts
 		{
 			foreach (var (group, method) in _groupMethodDictionary)
 			{
-				int sampleValue = method();
-				_canvasRadarChart.DataSource.SetValue("silva", group, sampleValue);
+				int value = method();
+				_canvasRadarChart.DataSource.SetValue("silva", group, value);
 			}
 		}
 
