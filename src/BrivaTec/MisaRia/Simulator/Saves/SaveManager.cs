@@ -69,7 +69,7 @@ namespace BrivaTec.MisaRia.Simulator.Saves
             var save = CurrentSession.Save;
             save.IsAuto = name.IsNullOrEmpty();
 
-            var realOrOnlineStringId = save.IsLocal ? Path.GetFileNameWithoutExtension(save.ScenarioFileName) : save.ScenarioId.ToString();
+            var localOrOnlineId = save.IsLocal ? Path.GetFileNameWithoutExtension(save.ScenarioFileName) : save.ScenarioId.ToString();
 
             string directoryName;
 
@@ -88,14 +88,14 @@ namespace BrivaTec.MisaRia.Simulator.Saves
                 }
 
                 save.Name = $"Sauvegarde automatique n°{autoSaveCount}";
-                directoryName = $"Auto_{realOrOnlineStringId}_{autoSaveCount}";
+                directoryName = $"Auto_{localOrOnlineId}_{autoSaveCount}";
             }
             else
             {
                 save.Name = name;
                 
                 name = Regex.Replace(name, "[^a-zA-Z0-9]", "");
-                directoryName = $"Manual_{realOrOnlineStringId}_{name}";
+                directoryName = $"Manual_{localOrOnlineId}_{name}";
             }
 
             var directoryPath = Path.Combine(GetFullDirectoryPath(), directoryName);
@@ -203,8 +203,8 @@ namespace BrivaTec.MisaRia.Simulator.Saves
                 
                 foreach (var file in files)
                 {
-                    var fileFileName = Path.GetFileName(file);
-                    if (fileFileName != _saveFileName) continue;
+                    var extractedFileName = Path.GetFileName(file);
+                    if (extractedFileName != _saveFileName) continue;
 
                     var saveData = JsonConvert.DeserializeObject<Save>(await File.ReadAllTextAsync(file), GetSerializerSettings());
                     if (saveData == null) continue;
