@@ -92,10 +92,10 @@ namespace BrivaTec.MisaRia.Simulator.Filters
             var isCut = _marker.MarkedForCutTrees.Contains(tree.TreeData.Id);
             if (!ShowMarkedForCutTrees && isCut) return false;
 
-            var isFutur = _marker.MarkedForFutureTrees.Contains(tree.TreeData.Id);
-            if (!ShowMarkedForFutureTrees && isFutur) return false;
+            var isFuture = _marker.MarkedForFutureTrees.Contains(tree.TreeData.Id);
+            if (!ShowMarkedForFutureTrees && isFuture) return false;
 
-            if (!ShowNonMarkedTrees && !(isCut || isFutur)) return false;
+            if (!ShowNonMarkedTrees && !(isCut || isFuture)) return false;
             return true;
         }
 

@@ -67,8 +67,8 @@ namespace BrivaTec.MisaRia.Simulator.Initializers
         {
             Scenario scenario = CurrentSession.Scenario;
 
-            PopUpScenarioStep introductionContexteStep = new PopUpScenarioStep("Contexte", scenario.Introduction.Context, true);
-            _scenarioPlayer.ScenarioStepList.Add(introductionContexteStep);
+            PopUpScenarioStep introductionContextStep = new PopUpScenarioStep("Contexte", scenario.Introduction.Context, true);
+            _scenarioPlayer.ScenarioStepList.Add(introductionContextStep);
 
             PopUpScenarioStep introductionJobSituationStep = new PopUpScenarioStep("Situation métier", scenario.Introduction.JobSituation, true);
             _scenarioPlayer.ScenarioStepList.Add(introductionJobSituationStep);
@@ -125,8 +125,8 @@ namespace BrivaTec.MisaRia.Simulator.Initializers
                 }
             }
 
-            PopUpScenarioStep introductionFinStep = new PopUpScenarioStep("Fin", "Fin du scénario", false);
-            _scenarioPlayer.ScenarioStepList.Add(introductionFinStep);
+            PopUpScenarioStep endStep = new PopUpScenarioStep("Fin", "Fin du scénario", false);
+            _scenarioPlayer.ScenarioStepList.Add(endStep);
 
             _scenarioPlayer.OnStepValidate += FinishScenarioStep;
             Debug.Log($"Scenario initialized with {_scenarioPlayer.ScenarioStepList.Count} steps.");
