@@ -12,9 +12,9 @@ namespace BrivaTec.MisaRia.Common.Lms
         {
             var response = await Requester.SendRequest(RequestMethod.GET, "/api/v1/reference_modules", token);
 
-            ModuleListRequest courseListRequest = JsonConvert.DeserializeObject<ModuleListRequest>(response);
+            ModuleListRequest moduleListRequest = JsonConvert.DeserializeObject<ModuleListRequest>(response);
 
-            return courseListRequest.Modules;
+            return moduleListRequest.Modules;
         }
 
         public static async UniTask<Module> GetModule(string token, int id)

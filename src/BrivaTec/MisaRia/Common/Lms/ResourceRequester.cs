@@ -29,21 +29,21 @@ namespace BrivaTec.MisaRia.Common.Lms
 
 
         public static async UniTask<List<Resource>> GetResourceList(string token){
-            string resourceFileContent = await Requester.SendRequest(RequestMethod.GET, "/api/v1/resources", token);
-            return JsonConvert.DeserializeObject<ResourceListRequest>(resourceFileContent).Resources;
+            string response = await Requester.SendRequest(RequestMethod.GET, "/api/v1/resources", token);
+            return JsonConvert.DeserializeObject<ResourceListRequest>(response).Resources;
         }
 
         public static async UniTask<int> CreateResource(string token){
-            string resourceFileContent = await Requester.SendRequest(RequestMethod.POST, "/api/v1/resources/create_id", token);
-            int createdResourceId = JsonConvert.DeserializeObject<ResourceRequest>(resourceFileContent).Resource.Id;;
+            string response = await Requester.SendRequest(RequestMethod.POST, "/api/v1/resources/create_id", token);
+            int createdResourceId = JsonConvert.DeserializeObject<ResourceRequest>(response).Resource.Id;;
             return createdResourceId;
         }
 
         public static async UniTask<Resource> UpdateResource(string token, byte[] attachedFileContent, Data.Resource resource){
             var titleFormLine = new RequestFormLine("resource[name]", resource.Title);
             var attachedFileFormLine = new RequestFormLine("resource[file]", attachedFileContent, Path.GetFileName(resource.AttachedFilePath));
-            string resourceFileContent = await Requester.SendRequest(RequestMethod.PATCH, $"/api/v1/resources/{resource.Id}", token, titleFormLine, attachedFileFormLine);
-            Resource updatedResource = JsonConvert.DeserializeObject<ResourceRequest>(resourceFileContent).Resource;
+            string response = await Requester.SendRequest(RequestMethod.PATCH, $"/api/v1/resources/{resource.Id}", token, titleFormLine, attachedFileFormLine);
+            Resource updatedResource = JsonConvert.DeserializeObject<ResourceRequest>(response).Resource;
             return updatedResource;
         }
 

@@ -33,19 +33,19 @@ namespace BrivaTec.MisaRia.Common.Lms
         }
 
         public static async UniTask<List<Scenario>> GetScenarioList(string token){
-            string scenarioString = await Requester.SendRequest(RequestMethod.GET, "/api/v1/scenarii", token);
-            return JsonConvert.DeserializeObject<ScenarioListRequest>(scenarioString).Scenarios;
+            string response = await Requester.SendRequest(RequestMethod.GET, "/api/v1/scenarii", token);
+            return JsonConvert.DeserializeObject<ScenarioListRequest>(response).Scenarios;
         }
 
         public static async UniTask<Scenario> GetScenario(string token, int id){
-            string scenarioFileContent = await Requester.SendRequest(RequestMethod.GET, $"/api/v1/scenarii/{id}", token);
-            Scenario scenario = JsonConvert.DeserializeObject<ScenarioRequest>(scenarioFileContent).Scenario;
+            string response = await Requester.SendRequest(RequestMethod.GET, $"/api/v1/scenarii/{id}", token);
+            Scenario scenario = JsonConvert.DeserializeObject<ScenarioRequest>(response).Scenario;
             return scenario;
         }
         
         public static async UniTask<int> CreateScenario(string token){
-            string scenarioFileContent = await Requester.SendRequest(RequestMethod.POST, "/api/v1/scenarii/create_id", token);
-            int createdScenarioId = JsonConvert.DeserializeObject<ScenarioIdRequest>(scenarioFileContent).ScenarioId.Id;;
+            string response = await Requester.SendRequest(RequestMethod.POST, "/api/v1/scenarii/create_id", token);
+            int createdScenarioId = JsonConvert.DeserializeObject<ScenarioIdRequest>(response).ScenarioId.Id;;
             return createdScenarioId;
         }
 
@@ -55,8 +55,8 @@ namespace BrivaTec.MisaRia.Common.Lms
             var nameFormLine = new RequestFormLine("scenario[name]", scenario.Title);
             var parcelAttributesFormLine = new RequestFormLine("scenario[parcel_attributes][id]", scenario.ParcelId.ToString());
             
-            string scenarioFileContent = await Requester.SendRequest(RequestMethod.PATCH, $"/api/v1/scenarii/{scenario.Id}", token, fileFormLine, nameFormLine, parcelAttributesFormLine);
-            Scenario updatedScenario = JsonConvert.DeserializeObject<ScenarioRequest>(scenarioFileContent).Scenario;
+            string response = await Requester.SendRequest(RequestMethod.PATCH, $"/api/v1/scenarii/{scenario.Id}", token, fileFormLine, nameFormLine, parcelAttributesFormLine);
+            Scenario updatedScenario = JsonConvert.DeserializeObject<ScenarioRequest>(response).Scenario;
             return updatedScenario;
         }
 

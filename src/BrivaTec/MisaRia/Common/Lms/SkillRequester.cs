@@ -20,13 +20,13 @@ namespace BrivaTec.MisaRia.Common.Lms
         }
 
         public static async UniTask<List<Skill>> GetSkillList(string token){
-            string skillFileContent = await Requester.SendRequest(RequestMethod.GET, "/api/v1/skills", token);
-            return JsonConvert.DeserializeObject<SkillListRequest>(skillFileContent).Skills;
+            string response = await Requester.SendRequest(RequestMethod.GET, "/api/v1/skills", token);
+            return JsonConvert.DeserializeObject<SkillListRequest>(response).Skills;
         }
 
         public static async UniTask<Skill> GetSkill(string token, int id){
-            string skillFileContent = await Requester.SendRequest(RequestMethod.GET, $"/api/v1/skills/{id}", token);
-            Skill skill = JsonConvert.DeserializeObject<SkillRequest>(skillFileContent).Skill;
+            string response = await Requester.SendRequest(RequestMethod.GET, $"/api/v1/skills/{id}", token);
+            Skill skill = JsonConvert.DeserializeObject<SkillRequest>(response).Skill;
             return skill;
         }
     }

@@ -22,8 +22,8 @@ namespace BrivaTec.MisaRia.Common.Lms
     public static class UserRequester
     {
         public static async UniTask<UserInformation> GetUserInformation(string token){
-            string userFileContent = await Requester.SendRequest(RequestMethod.GET, "/api/v1/me.json", token);
-            UserInformation userInformation = JsonConvert.DeserializeObject<UserRequest>(userFileContent).Information;
+            string response = await Requester.SendRequest(RequestMethod.GET, "/api/v1/me.json", token);
+            UserInformation userInformation = JsonConvert.DeserializeObject<UserRequest>(response).Information;
             return userInformation;
         }
 
@@ -31,20 +31,20 @@ namespace BrivaTec.MisaRia.Common.Lms
             var fileFormLine = new RequestFormLine("file", fileBytes, fileName);
             var natureFormLine = new RequestFormLine("nature", nature.ToString().ToLower());
             var scenarioIdFormLine = new RequestFormLine("scenario_id", scenarioId.ToString());
-            string fileInformationData = await Requester.SendRequest(RequestMethod.POST, "/api/v1/users/user_files/upload", token, fileFormLine, natureFormLine, scenarioIdFormLine);
-            FileInformation fileInformation = JsonConvert.DeserializeObject<UserRequest>(fileInformationData).Save;
+            string response = await Requester.SendRequest(RequestMethod.POST, "/api/v1/users/user_files/upload", token, fileFormLine, natureFormLine, scenarioIdFormLine);
+            FileInformation fileInformation = JsonConvert.DeserializeObject<UserRequest>(response).Save;
             return fileInformation;
         }
 
         public static async UniTask<List<FileInformation>> GetSaveList(string token){
-            string fileDataString = await Requester.SendRequest(RequestMethod.GET, "/api/v1/users/user_files", token);
-            List<FileInformation> fileInformationList = JsonConvert.DeserializeObject<UserRequest>(fileDataString).Saves;
+            string response = await Requester.SendRequest(RequestMethod.GET, "/api/v1/users/user_files", token);
+            List<FileInformation> fileInformationList = JsonConvert.DeserializeObject<UserRequest>(response).Saves;
             return fileInformationList;
         }
 
         public static async UniTask<FileInformation> GetSave(string token, int id){
-            string fileInformationString = await Requester.SendRequest(RequestMethod.GET, "/api/v1/users/secured_attachments/" + id, token);
-            FileInformation fileInformation = JsonConvert.DeserializeObject<UserRequest>(fileInformationString).Save;
+            string response = await Requester.SendRequest(RequestMethod.GET, "/api/v1/users/secured_attachments/" + id, token);
+            FileInformation fileInformation = JsonConvert.DeserializeObject<UserRequest>(response).Save;
             return fileInformation;
         }
 
