@@ -46,8 +46,7 @@ namespace BrivaTec.MisaRia.Common.Lms
             var settlementAgeFormLine = new RequestFormLine("parcel[settlement_age]", parcel.SettlementAge.ToString());
             var densityFormLine = new RequestFormLine("parcel[density]", parcel.Density.ToString());
 
-            Parcel updatedParcel = JsonConvert.DeserializeObject<ParcelRequest>(await Requester.SendRequest(RequestMethod.PATCH, "/api/v1/parcels/" + id, token, fileFormLine, nameFormLine, sizeFormLine, sizeUnitFormLine, settlementAgeFormLine, densityFormLine)).Parcel;
-            return updatedParcel;
+            return JsonConvert.DeserializeObject<ParcelRequest>(await Requester.SendRequest(RequestMethod.PATCH, "/api/v1/parcels/" + id, token, fileFormLine, nameFormLine, sizeFormLine, sizeUnitFormLine, settlementAgeFormLine, densityFormLine)).Parcel;
         }
 
         public static async UniTask<byte[]> DownloadFile(string token, string url){

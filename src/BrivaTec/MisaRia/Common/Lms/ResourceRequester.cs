@@ -35,16 +35,14 @@ namespace BrivaTec.MisaRia.Common.Lms
 
         public static async UniTask<int> CreateResource(string token){
             string response = await Requester.SendRequest(RequestMethod.POST, "/api/v1/resources/create_id", token);
-            int createdResourceId = JsonConvert.DeserializeObject<ResourceRequest>(response).Resource.Id;;
-            return createdResourceId;
+            return JsonConvert.DeserializeObject<ResourceRequest>(response).Resource.Id;
         }
 
         public static async UniTask<Resource> UpdateResource(string token, byte[] attachedFileContent, Data.Resource resource){
             var titleFormLine = new RequestFormLine("resource[name]", resource.Title);
             var attachedFileFormLine = new RequestFormLine("resource[file]", attachedFileContent, Path.GetFileName(resource.AttachedFilePath));
             string response = await Requester.SendRequest(RequestMethod.PATCH, $"/api/v1/resources/{resource.Id}", token, titleFormLine, attachedFileFormLine);
-            Resource updatedResource = JsonConvert.DeserializeObject<ResourceRequest>(response).Resource;
-            return updatedResource;
+            return JsonConvert.DeserializeObject<ResourceRequest>(response).Resource;
         }
 
         public static async UniTask<byte[]> DownloadFile(string token, string url){

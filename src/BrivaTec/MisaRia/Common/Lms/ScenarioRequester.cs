@@ -39,14 +39,12 @@ namespace BrivaTec.MisaRia.Common.Lms
 
         public static async UniTask<Scenario> GetScenario(string token, int id){
             string response = await Requester.SendRequest(RequestMethod.GET, $"/api/v1/scenarii/{id}", token);
-            Scenario scenario = JsonConvert.DeserializeObject<ScenarioRequest>(response).Scenario;
-            return scenario;
+            return JsonConvert.DeserializeObject<ScenarioRequest>(response).Scenario;
         }
         
         public static async UniTask<int> CreateScenario(string token){
             string response = await Requester.SendRequest(RequestMethod.POST, "/api/v1/scenarii/create_id", token);
-            int createdScenarioId = JsonConvert.DeserializeObject<ScenarioIdRequest>(response).ScenarioId.Id;;
-            return createdScenarioId;
+            return JsonConvert.DeserializeObject<ScenarioIdRequest>(response).ScenarioId.Id;
         }
 
         public static async UniTask<Scenario> UpdateScenario(string token, string fileContent, Data.Scenario scenario){
@@ -56,8 +54,7 @@ namespace BrivaTec.MisaRia.Common.Lms
             var parcelAttributesFormLine = new RequestFormLine("scenario[parcel_attributes][id]", scenario.ParcelId.ToString());
             
             string response = await Requester.SendRequest(RequestMethod.PATCH, $"/api/v1/scenarii/{scenario.Id}", token, fileFormLine, nameFormLine, parcelAttributesFormLine);
-            Scenario updatedScenario = JsonConvert.DeserializeObject<ScenarioRequest>(response).Scenario;
-            return updatedScenario;
+            return JsonConvert.DeserializeObject<ScenarioRequest>(response).Scenario;
         }
 
         public static async UniTask<string> DownloadFile(string token, string url){

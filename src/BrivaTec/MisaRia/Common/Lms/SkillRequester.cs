@@ -26,8 +26,7 @@ namespace BrivaTec.MisaRia.Common.Lms
 
         public static async UniTask<Skill> GetSkill(string token, int id){
             string response = await Requester.SendRequest(RequestMethod.GET, $"/api/v1/skills/{id}", token);
-            Skill skill = JsonConvert.DeserializeObject<SkillRequest>(response).Skill;
-            return skill;
+            return JsonConvert.DeserializeObject<SkillRequest>(response).Skill;
         }
     }
 

@@ -23,8 +23,7 @@ namespace BrivaTec.MisaRia.Common.Lms
     {
         public static async UniTask<UserInformation> GetUserInformation(string token){
             string response = await Requester.SendRequest(RequestMethod.GET, "/api/v1/me.json", token);
-            UserInformation userInformation = JsonConvert.DeserializeObject<UserRequest>(response).Information;
-            return userInformation;
+            return JsonConvert.DeserializeObject<UserRequest>(response).Information;
         }
 
         public static async UniTask<FileInformation> UploadSave(string token, byte[] fileBytes, string fileName, FileNature nature, int scenarioId){
@@ -32,20 +31,17 @@ namespace BrivaTec.MisaRia.Common.Lms
             var natureFormLine = new RequestFormLine("nature", nature.ToString().ToLower());
             var scenarioIdFormLine = new RequestFormLine("scenario_id", scenarioId.ToString());
             string response = await Requester.SendRequest(RequestMethod.POST, "/api/v1/users/user_files/upload", token, fileFormLine, natureFormLine, scenarioIdFormLine);
-            FileInformation fileInformation = JsonConvert.DeserializeObject<UserRequest>(response).Save;
-            return fileInformation;
+            return JsonConvert.DeserializeObject<UserRequest>(response).Save;
         }
 
         public static async UniTask<List<FileInformation>> GetSaveList(string token){
             string response = await Requester.SendRequest(RequestMethod.GET, "/api/v1/users/user_files", token);
-            List<FileInformation> fileInformationList = JsonConvert.DeserializeObject<UserRequest>(response).Saves;
-            return fileInformationList;
+            return JsonConvert.DeserializeObject<UserRequest>(response).Saves;
         }
 
         public static async UniTask<FileInformation> GetSave(string token, int id){
             string response = await Requester.SendRequest(RequestMethod.GET, "/api/v1/users/secured_attachments/" + id, token);
-            FileInformation fileInformation = JsonConvert.DeserializeObject<UserRequest>(response).Save;
-            return fileInformation;
+            return JsonConvert.DeserializeObject<UserRequest>(response).Save;
         }
 
         public static async UniTask<byte[]> DownloadFile(string token, string url){
