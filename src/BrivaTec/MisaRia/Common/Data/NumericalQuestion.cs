@@ -21,7 +21,7 @@ namespace BrivaTec.MisaRia.Common.Data
         public float ExactValue;
 
         /// <summary>
-        /// Attribute which deals with the correction of the question. When <see cref="CorrectionValidation"/> is set at <see cref="CorrectionValidation.Range"/>, <see cref="RangedValue"/> will be used to know if user's provided value is considered as correct.
+        /// Attribute which deals with the correction of the question. When <see cref="CorrectionValidation"/> is set at <see cref="CorrectionValidation.Ranged"/>, <see cref="RangedValue"/> will be used to know if user's provided value is considered as correct.
         /// <para></para>
         /// X is the lower boundary of the range.
         /// <para></para>
