@@ -33,20 +33,18 @@ namespace BrivaTec.MisaRia.Common.Lms
         }
 
         public static async UniTask<List<Scenario>> GetScenarioList(string token){
-            string scenarioString = await Requester.SendRequest(RequestMethod.GET, "/api/v1/scenarii", token);
-            return JsonConvert.DeserializeObject<ScenarioListRequest>(scenarioString).Scenarios;
+            string response = await Requester.SendRequest(RequestMethod.GET, "/api/v1/scenarii", token);
+            return JsonConvert.DeserializeObject<ScenarioListRequest>(response).Scenarios;
         }
 
         public static async UniTask<Scenario> GetScenario(string token, int id){
-            string scenarioFileContent = await Requester.SendRequest(RequestMethod.GET, $"/api/v1/scenarii/{id}", token);
-            Scenario scenario = JsonConvert.DeserializeObject<ScenarioRequest>(scenarioFileContent).Scenario;
-            return scenario;
+            string response = await Requester.SendRequest(RequestMethod.GET, $"/api/v1/scenarii/{id}", token);
+            return JsonConvert.DeserializeObject<ScenarioRequest>(response).Scenario;
         }
         
         public static async UniTask<int> CreateScenario(string token){
-            string scenarioFileContent = await Requester.SendRequest(RequestMethod.POST, "/api/v1/scenarii/create_id", token);
-            int createdScenarioId = JsonConvert.DeserializeObject<ScenarioIdRequest>(scenarioFileContent).ScenarioId.Id;;
-            return createdScenarioId;
+            string response = await Requester.SendRequest(RequestMethod.POST, "/api/v1/scenarii/create_id", token);
+            return JsonConvert.DeserializeObject<ScenarioIdRequest>(response).ScenarioId.Id;
         }
 
         public static async UniTask<Scenario> UpdateScenario(string token, string fileContent, Data.Scenario scenario){
@@ -55,9 +53,8 @@ namespace BrivaTec.MisaRia.Common.Lms
             var nameFormLine = new RequestFormLine("scenario[name]", scenario.Title);
             var parcelAttributesFormLine = new RequestFormLine("scenario[parcel_attributes][id]", scenario.ParcelId.ToString());
             
-            string scenarioFileContent = await Requester.SendRequest(RequestMethod.PATCH, $"/api/v1/scenarii/{scenario.Id}", token, fileFormLine, nameFormLine, parcelAttributesFormLine);
-            Scenario updatedScenario = JsonConvert.DeserializeObject<ScenarioRequest>(scenarioFileContent).Scenario;
-            return updatedScenario;
+            string response = await Requester.SendRequest(RequestMethod.PATCH, $"/api/v1/scenarii/{scenario.Id}", token, fileFormLine, nameFormLine, parcelAttributesFormLine);
+            return JsonConvert.DeserializeObject<ScenarioRequest>(response).Scenario;
         }
 
         public static async UniTask<string> DownloadFile(string token, string url){

@@ -22,30 +22,26 @@ namespace BrivaTec.MisaRia.Common.Lms
     public static class UserRequester
     {
         public static async UniTask<UserInformation> GetUserInformation(string token){
-            string userFileContent = await Requester.SendRequest(RequestMethod.GET, "/api/v1/me.json", token);
-            UserInformation userInformation = JsonConvert.DeserializeObject<UserRequest>(userFileContent).Information;
-            return userInformation;
+            string response = await Requester.SendRequest(RequestMethod.GET, "/api/v1/me.json", token);
+            return JsonConvert.DeserializeObject<UserRequest>(response).Information;
         }
 
         public static async UniTask<FileInformation> UploadSave(string token, byte[] fileBytes, string fileName, FileNature nature, int scenarioId){
             var fileFormLine = new RequestFormLine("file", fileBytes, fileName);
             var natureFormLine = new RequestFormLine("nature", nature.ToString().ToLower());
             var scenarioIdFormLine = new RequestFormLine("scenario_id", scenarioId.ToString());
-            string fileInformationData = await Requester.SendRequest(RequestMethod.POST, "/api/v1/users/user_files/upload", token, fileFormLine, natureFormLine, scenarioIdFormLine);
-            FileInformation fileInformation = JsonConvert.DeserializeObject<UserRequest>(fileInformationData).Save;
-            return fileInformation;
+            string response = await Requester.SendRequest(RequestMethod.POST, "/api/v1/users/user_files/upload", token, fileFormLine, natureFormLine, scenarioIdFormLine);
+            return JsonConvert.DeserializeObject<UserRequest>(response).Save;
         }
 
         public static async UniTask<List<FileInformation>> GetSaveList(string token){
-            string fileDataString = await Requester.SendRequest(RequestMethod.GET, "/api/v1/users/user_files", token);
-            List<FileInformation> fileInformationList = JsonConvert.DeserializeObject<UserRequest>(fileDataString).Saves;
-            return fileInformationList;
+            string response = await Requester.SendRequest(RequestMethod.GET, "/api/v1/users/user_files", token);
+            return JsonConvert.DeserializeObject<UserRequest>(response).Saves;
         }
 
         public static async UniTask<FileInformation> GetSave(string token, int id){
-            string fileInformationString = await Requester.SendRequest(RequestMethod.GET, "/api/v1/users/secured_attachments/" + id, token);
-            FileInformation fileInformation = JsonConvert.DeserializeObject<UserRequest>(fileInformationString).Save;
-            return fileInformation;
+            string response = await Requester.SendRequest(RequestMethod.GET, "/api/v1/users/secured_attachments/" + id, token);
+            return JsonConvert.DeserializeObject<UserRequest>(response).Save;
         }
 
         public static async UniTask<byte[]> DownloadFile(string token, string url){
