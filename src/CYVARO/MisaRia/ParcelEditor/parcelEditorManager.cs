@@ -755,9 +755,6 @@ namespace CYVARO.MisaRia.ParcelEditor {
         }
 
         void manageSelectionInputs() {
-            //Get and manage mouse position
-            _ = Input.mousePosition;
-
             //Right mouse button with the scroll changes the selection size
             bool rightMouseButtonPressed = Mouse.current.rightButton.isPressed;
             float scrollValue = Mouse.current.scroll.ReadValue().y;
@@ -777,8 +774,8 @@ namespace CYVARO.MisaRia.ParcelEditor {
 
             //Filter position for moving cursor
             if (Physics.Raycast(ray, out RaycastHit hit, 200, layerMask)){
-                Vector3 tilt = hit.point;
-                EdenParcelManager.PositionLocation(tilt.x, tilt.z, out uint u, out uint v);
+                Vector3 hitPoint = hit.point;
+                EdenParcelManager.PositionLocation(hitPoint.x, hitPoint.z, out uint u, out uint v);
                 EdenParcelManager.LocationCenter(u, v, out float cx, out float cz, out float cy);
                 if (_oldMouseU != u || _oldMouseV != v) {
                     _oldMouseU = u;
@@ -1009,11 +1006,11 @@ namespace CYVARO.MisaRia.ParcelEditor {
         }
 
         void updateBeaconMenu(IntPtr grp, uint x, uint y) {
-            StringBuilder l_sb_tag = new StringBuilder(50);
-            StringBuilder l_sb_content = new StringBuilder(500);
-            EdenInterface.EntityTag(EdenEntityTools.getEntity(grp, x, y), l_sb_tag, 50);
-            EdenInterface.EntityText(EdenEntityTools.getEntity(grp, x, y), l_sb_content, 500);
-            parcelEditorMenuEdition.getInstance().updateBeaconValues(l_sb_tag.ToString(), l_sb_content.ToString());
+            StringBuilder tag = new StringBuilder(50);
+            StringBuilder content = new StringBuilder(500);
+            EdenInterface.EntityTag(EdenEntityTools.getEntity(grp, x, y), tag, 50);
+            EdenInterface.EntityText(EdenEntityTools.getEntity(grp, x, y), content, 500);
+            parcelEditorMenuEdition.getInstance().updateBeaconValues(tag.ToString(), content.ToString());
         }
         
         /// <summary>
@@ -1115,9 +1112,9 @@ namespace CYVARO.MisaRia.ParcelEditor {
                                 }
                             }
                             if (_editionSelectionShrub) {
-                                ShrubData slectedShrub = _plotInitializer.getShrub(x, y);
-                                if(slectedShrub != null) {
-                                    _plotInitializer.hightLight(slectedShrub, c);
+                                ShrubData selectedShrub = _plotInitializer.getShrub(x, y);
+                                if(selectedShrub != null) {
+                                    _plotInitializer.hightLight(selectedShrub, c);
                                 }
                             }
                         }
@@ -1245,13 +1242,13 @@ namespace CYVARO.MisaRia.ParcelEditor {
         }
 
         public void plantTree(List<TreeSpecies> species, int ageMin, int ageMax) {
-            int lenght = species.Count;
-            if (lenght == 0) {
+            int speciesCount = species.Count;
+            if (speciesCount == 0) {
                 return;
             }
 
-            List<uint> alreadyTreeU = new List<uint>();
-            List<uint> alreadyTreeV = new List<uint>();
+            List<uint> emptyCellU = new List<uint>();
+            List<uint> emptyCellV = new List<uint>();
 
             uint mapWidth = EdenInterface.MapWidth(EdenParcelManager.SelectionMap());
             uint mapHeight = EdenInterface.MapHeight(EdenParcelManager.SelectionMap());
@@ -1260,8 +1257,8 @@ namespace CYVARO.MisaRia.ParcelEditor {
                     uint sm = EdenInterface.MapPeek(EdenParcelManager.SelectionMap(), u, v);
                     uint ct = EdenInterface.MapPeek(EdenParcelManager.ContentMap(), u, v);
                     if (sm == _selectionMapValue && ct == EdenInterface.ContentTypeEmpty()) {
-                        alreadyTreeU.Add(u);
-                        alreadyTreeV.Add(v);
+                        emptyCellU.Add(u);
+                        emptyCellV.Add(v);
                     }
                 }
             }
@@ -1270,26 +1267,26 @@ namespace CYVARO.MisaRia.ParcelEditor {
             List<uint> createdTreeU = new List<uint>();
             List<uint> createdTreeV = new List<uint>();
 
-            int toCreateNbTree = alreadyTreeU.Count;
+            int toCreateNbTree = emptyCellU.Count;
             for(int t = 0 ; t < toCreateNbTree ; t++) {
-                bool comparaisonFilterTestValidatedTreeAlreadyPlanted = false;
+                bool tooCloseToPlantedTree = false;
 
-                for (int c = createdTreeU.Count, c2 = 0; c2 < c; c2++) {
-                    if (Vector2.Distance(new Vector2(alreadyTreeU[t], alreadyTreeV[t]), new Vector2((float)createdTreeU[c2], (float)createdTreeV[c2])) * 0.5f
+                for (int createdCount = createdTreeU.Count, c = 0; c < createdCount; c++) {
+                    if (Vector2.Distance(new Vector2(emptyCellU[t], emptyCellV[t]), new Vector2(createdTreeU[c], createdTreeV[c])) * 0.5f
                         < _distMinForPlantation) {
                         
-                        comparaisonFilterTestValidatedTreeAlreadyPlanted = true;
+                        tooCloseToPlantedTree = true;
                         break;
                     }
                 }
 
-                if (!comparaisonFilterTestValidatedTreeAlreadyPlanted) {
-                    int s = UnityEngine.Random.Range(0, lenght);
-                    int a = UnityEngine.Random.Range(ageMin, ageMax + 1);
-                    EdenParcelManager.LocationCenter(alreadyTreeU[t], alreadyTreeV[t], out float cx, out float cz, out float cy);
-                    EdenParcelManager.InsertTree(EdenTypeTools.getTreeSpecieName(species[s]), a, cx, cz);
-                    createdTreeU.Add(alreadyTreeU[t]);
-                    createdTreeV.Add(alreadyTreeV[t]);
+                if (!tooCloseToPlantedTree) {
+                    int speciesIndex = UnityEngine.Random.Range(0, speciesCount);
+                    int age = UnityEngine.Random.Range(ageMin, ageMax + 1);
+                    EdenParcelManager.LocationCenter(emptyCellU[t], emptyCellV[t], out float cx, out float cz, out float cy);
+                    EdenParcelManager.InsertTree(EdenTypeTools.getTreeSpecieName(species[speciesIndex]), age, cx, cz);
+                    createdTreeU.Add(emptyCellU[t]);
+                    createdTreeV.Add(emptyCellV[t]);
                     oneTreeCreated = true;
                     _treeMarked = true;
                 }
