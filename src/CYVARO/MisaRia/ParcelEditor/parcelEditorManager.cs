@@ -318,7 +318,7 @@ namespace CYVARO.MisaRia.ParcelEditor {
             //For each map, create the image in defined map folder or copy it if he exists
             foreach (KeyValuePair<INPUT_MAP_TYPE, string> map in _imagesPath) {
                 string path = _folderMap +"/"+ _inputMapName[map.Key];
-                string pathRef = map.Value.ToString();
+                string pathRef = map.Value;
                 if (pathRef == "") {
                     File.WriteAllBytes(path, blackPicData);
                 }
@@ -415,7 +415,7 @@ namespace CYVARO.MisaRia.ParcelEditor {
             //For each map, create the image in defined map folder or copy it if he exists
             foreach (KeyValuePair<INPUT_MAP_TYPE, string> map in _imagesPath) {
                 string path = _folderMap + "/" + _inputMapName[map.Key];
-                string pathRef = map.Value.ToString();
+                string pathRef = map.Value;
                 if(pathRef == "") {
                     File.WriteAllBytes(path, blackPicData);
                 }
@@ -1338,12 +1338,10 @@ namespace CYVARO.MisaRia.ParcelEditor {
         /// <returns></returns>
         async UniTask addParcel(string nameParcel) {
             Parcel newParcel = default(Parcel);
-            Parcel ressource;
             int newParcelId = await ParcelRequester.CreateParcel(ParcelEditorSession.Token);
             newParcel.Id = newParcelId;
             newParcel.Name = nameParcel;
-            ressource = newParcel;
-            await saveParcelOnline(ressource.Id, ressource.Name);
+            await saveParcelOnline(newParcel.Id, newParcel.Name);
         }
 
         /// <summary>
@@ -1353,10 +1351,9 @@ namespace CYVARO.MisaRia.ParcelEditor {
         /// <param name="nameParcel"></param>
         /// <returns></returns>
         async UniTaskVoid loadParcelOnlineTask(int id, string nameParcel) {
-            Parcel downloadParcel;
-            downloadParcel = await ParcelRequester.GetParcel(ParcelEditorSession.Token, id);
+            Parcel downloadParcel = await ParcelRequester.GetParcel(ParcelEditorSession.Token, id);
 
-            //Step3 : Recuperer le file sur le serveur + extraire avec le nom dans le buffer
+            //Recuperer le file sur le serveur + extraire avec le nom dans le buffer
             byte[] fileContent = await ParcelRequester.DownloadFile(ParcelEditorSession.Token, downloadParcel.File.Url);
 
             //Put content in temporary file
@@ -1370,7 +1367,7 @@ namespace CYVARO.MisaRia.ParcelEditor {
             File.WriteAllBytes(newZipFile, fileContent);
             ZipFile.ExtractToDirectory(newZipFile, tmpFolder + "//tmp", true);
 
-            //Step5 : Charger la dernier version local cote serveur (Load Plot du file extraction Recup le path de extraction)
+            //Charger la dernier version local cote serveur (Load Plot du file extraction Recup le path de extraction)
             loadParcel(tmpFolder +"//tmp//"+ downloadParcel.File.FileName.Replace(".zip",".json"));
         }
 
@@ -1381,7 +1378,7 @@ namespace CYVARO.MisaRia.ParcelEditor {
         /// <param name="nameParcel"></param>
         /// <returns></returns>
         async UniTask saveParcelOnline(int id, string nameParcel) {
-            //Step1 : Faire save du plot (un buffer de sauvegarde) avec en specifiant le path avec le nom de la parcel comme nom de fichier
+            //Faire save du plot (un buffer de sauvegarde) avec en specifiant le path avec le nom de la parcel comme nom de fichier
             string tmpFolder = _recentBaseFolder + "/online/tmp";
             if (Directory.Exists(tmpFolder)) {
                 Directory.Delete(tmpFolder, true);
