@@ -293,7 +293,7 @@ namespace CYVARO.MisaRia.ParcelEditor
                     float posX = this._treeManager.TreeDatas[j].Position.x;
                     float posZ = this._treeManager.TreeDatas[j].Position.z;
                     EdenParcelManager.PositionLocation(posX, posZ, out uint u, out uint v);
-                    nint tree = EdenEntityTools.getEdenTree(u, v);
+                    IntPtr tree = EdenEntityTools.getEdenTree(u, v);
                     if (tree != IntPtr.Zero)
                     {
                         int mark = EdenInterface.EntityMark(tree);
@@ -317,10 +317,10 @@ namespace CYVARO.MisaRia.ParcelEditor
                     float posX = this._shrubs[j].Position.x;
                     float posZ = this._shrubs[j].Position.z;
                     EdenParcelManager.PositionLocation(posX, posZ, out uint u, out uint v);
-                    nint tree = EdenEntityTools.getEdenShrub(u, v);
-                    if (tree != IntPtr.Zero)
+                    IntPtr shrub = EdenEntityTools.getEdenShrub(u, v);
+                    if (shrub != IntPtr.Zero)
                     {
-                        int mark = EdenInterface.EntityMark(tree);
+                        int mark = EdenInterface.EntityMark(shrub);
                         if (mark != EdenInterface.MarkTypeNone())
                         {
                             Color col = parcelEditorManager.getColorMark(mark);
