@@ -195,14 +195,14 @@ namespace CYVARO.MisaRia.ParcelEditor
 
         public void onClickButtonUpdateYear()
         {
-            int _nbYears = 0;
+            int nbYears = 0;
             if (_inputFieldNbYears.text != "")
             {
-                _nbYears = int.Parse(_inputFieldNbYears.text);
+                nbYears = int.Parse(_inputFieldNbYears.text);
             }
-            if (_nbYears > 0)
+            if (nbYears > 0)
             {
-                parcelEditorManager.getInstance().updateParcelYear(_nbYears);
+                parcelEditorManager.getInstance().updateParcelYear(nbYears);
             }
         }
 
@@ -272,15 +272,15 @@ namespace CYVARO.MisaRia.ParcelEditor
 
         public void onPlant()
         {
-            List<TreeSpecies> lst = new List<TreeSpecies>();
+            List<TreeSpecies> selectedSpecies = new List<TreeSpecies>();
             for(int i = 0; i < _speciesToggle.Count; i++)
             {
                 if (_speciesToggle[i].isOn)
                 {
-                    lst.Add((TreeSpecies)i);
+                    selectedSpecies.Add((TreeSpecies)i);
                 }
             }
-            parcelEditorManager.getInstance().plantTree(lst, int.TryParse(_inputFieldPlantTreeAgeMin.text, out int ageMin) ? ageMin : 0, int.TryParse(_inputFieldPlantTreeAgeMax.text, out int ageMax) ? ageMax : 0);
+            parcelEditorManager.getInstance().plantTree(selectedSpecies, int.TryParse(_inputFieldPlantTreeAgeMin.text, out int ageMin) ? ageMin : 0, int.TryParse(_inputFieldPlantTreeAgeMax.text, out int ageMax) ? ageMax : 0);
         }
 
         public void updateBeaconValues(string tag, string content)
@@ -326,11 +326,11 @@ namespace CYVARO.MisaRia.ParcelEditor
             List<string> lstSpecies = new List<string>();
             foreach (TreeSpecies s in Enum.GetValues(typeof(TreeSpecies)))
             {
-                string str = s.GetDescription();
-                GameObject trans = Instantiate(_prefabSpeciesCheck, _rootTreeSpecies);
-                trans.transform.Find("Text").GetComponent<TMP_Text>().text = str;
-                _speciesToggle.Add(trans.GetComponent<Toggle>());
-                lstSpecies.Add(str);
+                string speciesName = s.GetDescription();
+                GameObject speciesCheck = Instantiate(_prefabSpeciesCheck, _rootTreeSpecies);
+                speciesCheck.transform.Find("Text").GetComponent<TMP_Text>().text = speciesName;
+                _speciesToggle.Add(speciesCheck.GetComponent<Toggle>());
+                lstSpecies.Add(speciesName);
             }
 
             _dropdownSpecies.AddOptions(lstSpecies);
@@ -374,12 +374,12 @@ namespace CYVARO.MisaRia.ParcelEditor
             float branchingDensity;
             float branchingLife;
             float branchingAngle;
-            float branchingEffacement;
-            EdenInterface.TreeSpeciesBranching(species, out branchingDensity, out branchingLife, out branchingAngle, out branchingEffacement);
+            float branchingSagging;
+            EdenInterface.TreeSpeciesBranching(species, out branchingDensity, out branchingLife, out branchingAngle, out branchingSagging);
             _inputSpeciesBranchDensity.SetTextWithoutNotify(branchingDensity.ToString("F2"));
             _inputSpeciesBranchLife.SetTextWithoutNotify(branchingLife.ToString("F2"));
             _inputSpeciesBranchAngle.SetTextWithoutNotify(branchingAngle.ToString("F2"));
-            _inputSpeciesBranchAffaissement.SetTextWithoutNotify(branchingEffacement.ToString("F2"));
+            _inputSpeciesBranchAffaissement.SetTextWithoutNotify(branchingSagging.ToString("F2"));
 
             float adaptationFloorWetland = EdenInterface.TreeSpeciesLandTypeAdaptation(species, EdenInterface.LandTypeWetland());
             float adaptationFloorLowland = EdenInterface.TreeSpeciesLandTypeAdaptation(species, EdenInterface.LandTypeLowland());
@@ -476,16 +476,16 @@ namespace CYVARO.MisaRia.ParcelEditor
             {
                 branchingAngle = 0f;
             }
-            float.TryParse(_inputSpeciesBranchAffaissement.text, out float branchingEffacement);
-            if (branchingEffacement < 0f)
+            float.TryParse(_inputSpeciesBranchAffaissement.text, out float branchingSagging);
+            if (branchingSagging < 0f)
             {
-                branchingEffacement = 0f;
+                branchingSagging = 0f;
             }
-            if (branchingEffacement > 1f)
+            if (branchingSagging > 1f)
             {
-                branchingEffacement = 1f;
+                branchingSagging = 1f;
             }
-            EdenInterface.TreeSpeciesSetBranching(species, branchingDensity, branchingLife, branchingAngle, branchingEffacement);
+            EdenInterface.TreeSpeciesSetBranching(species, branchingDensity, branchingLife, branchingAngle, branchingSagging);
 
             float.TryParse(_inputSpeciesFloorA.text, out float landFloorWetland);
             if (landFloorWetland < 0f)
