@@ -60,21 +60,21 @@ namespace CYVARO.MisaRia.ParcelEditor
             }
 
             List<string> opts = new List<string>();
-            foreach(parcelEditorManager.INPUT_MAP_TYPE val in System.Enum.GetValues(typeof(parcelEditorManager.INPUT_MAP_TYPE))) 
+            foreach(parcelEditorManager.INPUT_MAP_TYPE mapType in System.Enum.GetValues(typeof(parcelEditorManager.INPUT_MAP_TYPE))) 
             {
-                opts.Add(val.ToString());
+                opts.Add(mapType.ToString());
             }
             _dropDownMapType.AddOptions(opts);
 
             _essences = new Dictionary<TreeSpecies, essenceLineManager>();
-            var colors = true;
+            var useColorA = true;
             foreach(TreeSpecies species in System.Enum.GetValues(typeof(TreeSpecies))) 
             {
-                colors = !colors;
-                var obj = GameObject.Instantiate(_lineTreeSpeciesPrefab,_rootTreeArray);
+                useColorA = !useColorA;
+                var line = GameObject.Instantiate(_lineTreeSpeciesPrefab,_rootTreeArray);
                 var density = int.Parse(_inputFieldPopDensity.text);
-                obj.GetComponent<essenceLineManager>().initLine(colors?_colorEssenceA:_colorEssenceB, species,false,0,density);
-                _essences.Add(species,obj.GetComponent<essenceLineManager>());
+                line.GetComponent<essenceLineManager>().initLine(useColorA?_colorEssenceA:_colorEssenceB, species,false,0,density);
+                _essences.Add(species,line.GetComponent<essenceLineManager>());
 
             }
 
@@ -167,7 +167,7 @@ namespace CYVARO.MisaRia.ParcelEditor
             var parcelWidth = int.Parse(_inputFieldParcelWidth.text);
             var parcelHeight= int.Parse(_inputFieldParcelHeight.text);
             
-            var parcelSize= float.Parse(_inputFieldParcelCelSize.text);
+            var cellSize= float.Parse(_inputFieldParcelCelSize.text);
 
             var parcelHeightMin = float.Parse(_inputFieldParcelHeightMin.text);
             var parcelHeightMax = float.Parse(_inputFieldParcelHeightMax.text);
@@ -182,7 +182,7 @@ namespace CYVARO.MisaRia.ParcelEditor
             var popRegeType = _dropDownPopRegeType.value;
             
             saveGroundIni();
-            parcelEditorManager.getInstance().setParcelSize(parcelWidth,parcelHeight,parcelSize,parcelHeightMin,parcelHeightMax,parcelHeightWater);
+            parcelEditorManager.getInstance().setParcelSize(parcelWidth,parcelHeight,cellSize,parcelHeightMin,parcelHeightMax,parcelHeightWater);
 
             parcelEditorManager.getInstance().setParcelPop(popAge,popDensity,popMicroHab,popSingularity,popNbSeed,popRegeType);
 
@@ -196,7 +196,7 @@ namespace CYVARO.MisaRia.ParcelEditor
             var parcelWidth = int.Parse(_inputFieldParcelWidth.text);
             var parcelHeight= int.Parse(_inputFieldParcelHeight.text);
             
-            var parcelSize= float.Parse(_inputFieldParcelCelSize.text);
+            var cellSize= float.Parse(_inputFieldParcelCelSize.text);
 
             var parcelHeightMin = float.Parse(_inputFieldParcelHeightMin.text);
             var parcelHeightMax = float.Parse(_inputFieldParcelHeightMax.text);
@@ -211,7 +211,7 @@ namespace CYVARO.MisaRia.ParcelEditor
             var popRegeType = _dropDownPopRegeType.value;
             
             saveGroundIni();
-            parcelEditorManager.getInstance().setParcelSize(parcelWidth,parcelHeight,parcelSize,parcelHeightMin,parcelHeightMax,parcelHeightWater);
+            parcelEditorManager.getInstance().setParcelSize(parcelWidth,parcelHeight,cellSize,parcelHeightMin,parcelHeightMax,parcelHeightWater);
 
             parcelEditorManager.getInstance().setParcelPop(popAge,popDensity,popMicroHab,popSingularity,popNbSeed,popRegeType);
 
@@ -309,8 +309,8 @@ namespace CYVARO.MisaRia.ParcelEditor
                 tex.LoadImage(bytes);  
                 if(map == parcelEditorManager.INPUT_MAP_TYPE.ELEVATION)
                 {
-                    var parcelSize= float.Parse(_inputFieldParcelCelSize.text);
-                    updateSizeTerrain((int)(tex.width * parcelSize) , (int)(tex.height * parcelSize));
+                    var cellSize= float.Parse(_inputFieldParcelCelSize.text);
+                    updateSizeTerrain((int)(tex.width * cellSize) , (int)(tex.height * cellSize));
                 }
                 _imageRef.texture = tex;
             }
