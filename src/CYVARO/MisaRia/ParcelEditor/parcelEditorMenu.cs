@@ -58,16 +58,16 @@ namespace CYVARO.MisaRia.ParcelEditor
         {
             enableParcelEdition(false);
             _sidePanel.SetActive(false);
-            var panInt = MenuPanel.PARCEL;
+            var panel = MenuPanel.PARCEL;
             var toggles = _togglesMenu.transform.GetComponentsInChildren<Toggle>();
             for(int i =0, count = toggles.Length;i<count;i++)
             {
-                int panInt2 = (int)panInt;
+                int panelIndex = (int)panel;
                 toggles[i].onValueChanged.AddListener((value) => {
-                    showMainMenu(panInt2,value);
+                    showMainMenu(panelIndex,value);
                     
                 });
-                panInt++;
+                panel++;
             }
             _popupUpdateAge.show(false);
         }
@@ -82,7 +82,7 @@ namespace CYVARO.MisaRia.ParcelEditor
         {
             _sidePanel.SetActive(value);
             foreach (var pair in _mainMenuPanels){
-                if((int)pair.Key == (int)menu)
+                if((int)pair.Key == menu)
                 {
                     pair.Value.SetActive(value);
                 }
@@ -94,8 +94,8 @@ namespace CYVARO.MisaRia.ParcelEditor
 
             if(resize == true)
             {
-                var mp = (MenuPanel)menu;
-                switch(mp)
+                var panel = (MenuPanel)menu;
+                switch(panel)
                 {
                     case MenuPanel.HELP:
                         break;
@@ -113,7 +113,7 @@ namespace CYVARO.MisaRia.ParcelEditor
         {
             showMainMenu((int)MenuPanel.INFOS, toShow);
             foreach (var pair in _inspectorMenuPanels){
-                if((int)pair.Key == (int)type)
+                if(pair.Key == type)
                 {
                     pair.Value.SetActive(toShow);
                 }
@@ -127,7 +127,7 @@ namespace CYVARO.MisaRia.ParcelEditor
         {
             showMainMenu((int)MenuPanel.ACTION, toShow);
             foreach (var pair in _actionMenuPanels){
-                if((int)pair.Key == (int)type)
+                if(pair.Key == type)
                 {
                     pair.Value.SetActive(toShow);
                 }
@@ -152,15 +152,15 @@ namespace CYVARO.MisaRia.ParcelEditor
             _sidePanelRectTransform.sizeDelta = size;
 
         }
-        public void enableParcelEdition(bool val)
+        public void enableParcelEdition(bool enable)
         {
-            _toggleParcelEdition.interactable = val;
-            _toggleParcelEditionText.color = val ? Color.white : Color.gray;
+            _toggleParcelEdition.interactable = enable;
+            _toggleParcelEditionText.color = enable ? Color.white : Color.gray;
             
         }
-        public void enableOnlineElement(bool val)
+        public void enableOnlineElement(bool enable)
         {
-            _menuFile.enableOnlineElement(val);
+            _menuFile.enableOnlineElement(enable);
         }
     }
 }

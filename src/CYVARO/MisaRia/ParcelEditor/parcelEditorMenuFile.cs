@@ -221,10 +221,10 @@ namespace CYVARO.MisaRia.ParcelEditor
         /// <summary>
         /// Enable the root of ll elements if the user is log
         /// </summary>
-        /// <param name="val"></param>
-        public void enableOnlineElement(bool val)
+        /// <param name="enable"></param>
+        public void enableOnlineElement(bool enable)
         {
-            _rootOnlineElements.SetActive(val);
+            _rootOnlineElements.SetActive(enable);
         }
         /// <summary>
         /// Create the line on plot loading popup
@@ -239,10 +239,10 @@ namespace CYVARO.MisaRia.ParcelEditor
             }
             var parcelList = await ParcelRequester.GetParcelList(ParcelEditorSession.Token);
             List<Parcel> parcels = new List<Parcel>();
-            foreach(Parcel tmp in parcelList)
+            foreach(Parcel listedParcel in parcelList)
             {
-                Parcel parcelTmp=await ParcelRequester.GetParcel(ParcelEditorSession.Token,tmp.Id);
-                parcels.Add(parcelTmp);
+                Parcel parcel=await ParcelRequester.GetParcel(ParcelEditorSession.Token,listedParcel.Id);
+                parcels.Add(parcel);
             }
             updateParcelList(parcels);
         }
@@ -272,13 +272,13 @@ namespace CYVARO.MisaRia.ParcelEditor
             _contentSavePopup.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, nbParcel * 50);//50 is the size of the prefab
             for (int i=0;i< nbParcel; i++)
             {
-                GameObject newLine=GameObject.Instantiate(_prefabLinePlotLoading, _contentLoadPopup);
-                newLine.GetComponent<plotLineManager>().setData(i, parcels[i].Id, parcels[i].Name, parcels[i].File.CreationDate.ToString("dd/MM/yyyy HH:mm:ss"));
-                newLine.GetComponent<plotLineManager>().setMenuFile(this);
+                GameObject newLoadLine=GameObject.Instantiate(_prefabLinePlotLoading, _contentLoadPopup);
+                newLoadLine.GetComponent<plotLineManager>().setData(i, parcels[i].Id, parcels[i].Name, parcels[i].File.CreationDate.ToString("dd/MM/yyyy HH:mm:ss"));
+                newLoadLine.GetComponent<plotLineManager>().setMenuFile(this);
 
-                GameObject newLine2 = GameObject.Instantiate(_prefabLinePlotSaving, _contentSavePopup);
-                newLine2.GetComponent<plotLineManager>().setData(i, parcels[i].Id, parcels[i].Name, parcels[i].File.CreationDate.ToString("dd/MM/yyyy HH:mm:ss"));
-                newLine2.GetComponent<plotLineManager>().setMenuFile(this);
+                GameObject newSaveLine = GameObject.Instantiate(_prefabLinePlotSaving, _contentSavePopup);
+                newSaveLine.GetComponent<plotLineManager>().setData(i, parcels[i].Id, parcels[i].Name, parcels[i].File.CreationDate.ToString("dd/MM/yyyy HH:mm:ss"));
+                newSaveLine.GetComponent<plotLineManager>().setMenuFile(this);
             }
         }
     }
