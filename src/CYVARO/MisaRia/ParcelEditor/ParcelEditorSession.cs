@@ -57,14 +57,14 @@ namespace CYVARO.MisaRia.ParcelEditor
                 CreateUserInformation();
             }
 
-            string s = UserInformation.FirstName;
+            string userName = UserInformation.FirstName;
 
             if (!UserInformation.LastName.IsNullOrEmpty())
             {
-                s = s + " " + UserInformation.LastName;
+                userName = userName + " " + UserInformation.LastName;
             }
 
-            return s;
+            return userName;
         }
     }
 }

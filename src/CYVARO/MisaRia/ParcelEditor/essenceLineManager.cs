@@ -70,7 +70,7 @@ namespace CYVARO.MisaRia.ParcelEditor
         {
             float density = _sliderDensity.value;
             _valueDensity.text = density.ToString("F0") + "%";
-            int count = (int)((float)_nbTree * density / 100f);
+            int count = (int)(_nbTree * density / 100f);
             _valueTreeCount.text = count.ToString();
         }
     }
