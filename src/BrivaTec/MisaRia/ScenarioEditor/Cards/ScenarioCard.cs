@@ -80,7 +80,7 @@ namespace BrivaTec.MisaRia.ScenarioEditor.Cards
 
         public bool Contains(Scenario scenario)
         {
-            return (object)_scenario == (object)scenario;
+            return _scenario == scenario;
         }
 
         public void Up()

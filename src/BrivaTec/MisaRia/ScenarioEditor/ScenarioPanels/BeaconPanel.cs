@@ -8,9 +8,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-using static BrivaTec.MisaRia.Common.Utilities.DropdownExtensions;
-using static BrivaTec.MisaRia.Common.Utilities.StringExtensions;
-
 namespace BrivaTec.MisaRia.ScenarioEditor.ScenarioPanels
 {
     public class BeaconPanel : MonoBehaviour
@@ -189,13 +186,13 @@ namespace BrivaTec.MisaRia.ScenarioEditor.ScenarioPanels
 
         void ReadSelectedBeacon()
         {
-            _idField.text = StringExtensions.Format(_selectedBeacon.ID, null);
-            _titleField.text = StringExtensions.Format(_selectedBeacon.Title, null);
-            _descriptionField.text = StringExtensions.Format(_selectedBeacon.Description, null);
+            _idField.text = _selectedBeacon.ID.Format();
+            _titleField.text = _selectedBeacon.Title.Format();
+            _descriptionField.text = _selectedBeacon.Description.Format();
             _positionTypeDropdown.SetEnumValue(_selectedBeacon.PositionType);
             _coordinatesXField.text = _selectedBeacon.Coordinates.x.ToInvariantString();
             _coordinatesYField.text = _selectedBeacon.Coordinates.y.ToInvariantString();
-            _treeField.text = StringExtensions.Format(_selectedBeacon.Tree, null);
+            _treeField.text = _selectedBeacon.Tree.Format();
 
             ReadSelectedBeaconResource();
             _beaconParameterPanel.SetActive(true);
@@ -221,11 +218,11 @@ namespace BrivaTec.MisaRia.ScenarioEditor.ScenarioPanels
                 {
                     if (resource.Title.IsNullOrEmpty())
                     {
-                        _resourcePossibleValues[(resource.Id).ToString()] = resource.Id;
+                        _resourcePossibleValues[resource.Id.ToString()] = resource.Id;
                     }
                     else
                     {
-                        _resourcePossibleValues[(resource.Title)] = resource.Id;
+                        _resourcePossibleValues[resource.Title] = resource.Id;
                     }
                 }
 
