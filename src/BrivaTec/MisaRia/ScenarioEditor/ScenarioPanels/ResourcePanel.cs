@@ -12,7 +12,7 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using Environment = System.Environment;
 using Path = System.IO.Path;
-using FileBrowserHelpers = SimpleFileBrowser.FileBrowser;
+using FileBrowser = SimpleFileBrowser.FileBrowser;
 
 namespace BrivaTec.MisaRia.ScenarioEditor.ScenarioPanels
 {
@@ -422,12 +422,12 @@ namespace BrivaTec.MisaRia.ScenarioEditor.ScenarioPanels
             _loadingPanel.SetActive(true);
             
             string folderPathOnWindows = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
-            FileBrowserHelpers.SetFilters(false, new FileBrowserHelpers.Filter("Fichiers JSON", ".json"), new FileBrowserHelpers.Filter("Fichiers JPG", ".jpg"));
-            FileBrowserHelpers.SetDefaultFilter(".json");
-            FileBrowserHelpers.SetExcludedExtensions(Array.Empty<string>());
+            FileBrowser.SetFilters(false, new FileBrowser.Filter("Fichiers JSON", ".json"), new FileBrowser.Filter("Fichiers JPG", ".jpg"));
+            FileBrowser.SetDefaultFilter(".json");
+            FileBrowser.SetExcludedExtensions(Array.Empty<string>());
 
-            FileBrowserHelpers.ShowLoadDialog(GetFileSelectorResult, CloseFileSelector,
-                FileBrowserHelpers.PickMode.Files, false,
+            FileBrowser.ShowLoadDialog(GetFileSelectorResult, CloseFileSelector,
+                FileBrowser.PickMode.Files, false,
                 folderPathOnWindows, null, "Sélectionner un fichier", "Sélectionner");
         }
         
