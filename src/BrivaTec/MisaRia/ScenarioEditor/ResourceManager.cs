@@ -294,7 +294,7 @@ namespace BrivaTec.MisaRia.ScenarioEditor
         /// </summary>
         public static void DeleteLocalResource(Resource resource)
         {
-            string fileName = Path.Combine(GetFullDirectoryPath(), resource.FolderName);
+            string folderPath = Path.Combine(GetFullDirectoryPath(), resource.FolderName);
 
             if (!resource.IsLocal)
             {
@@ -302,7 +302,7 @@ namespace BrivaTec.MisaRia.ScenarioEditor
                 return;
             }
 
-            Directory.Delete(fileName, recursive: true);
+            Directory.Delete(folderPath, recursive: true);
             _resources.Remove(resource);
             _localResources.Remove(resource);
         }

@@ -60,9 +60,9 @@ namespace BrivaTec.MisaRia.ScenarioEditor
 
             foreach (var filePath in filePaths)
             {
-                var file = File.ReadAllText(filePath);
+                var jsonData = File.ReadAllText(filePath);
 
-                Scenario localScenario = ScenarioSerializer.Deserialize(file);
+                Scenario localScenario = ScenarioSerializer.Deserialize(jsonData);
 
                 if (localScenario == null)
                 {

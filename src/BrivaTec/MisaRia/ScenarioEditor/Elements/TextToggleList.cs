@@ -30,9 +30,9 @@ public class TextToggleList : MonoBehaviour
         }
         
         List<int> ids = new List<int>();
-        foreach (T gameMode in values)
+        foreach (T value in values)
         {
-            ids.Add(System.Convert.ToInt32(gameMode));
+            ids.Add(System.Convert.ToInt32(value));
         }
     
         Read(possibleValues, ids);

@@ -73,9 +73,9 @@ public class FreeQuestionPanel : MonoBehaviour
 
         _correctionWords.Clear();
         _correctionWordCardGroup.ClearCards();
-        foreach (string answer in _question.CorrectionWords)
+        foreach (string correctionWord in _question.CorrectionWords)
         {
-            var correctionWordData = new CorrectionWordCardData() { Content = answer };
+            var correctionWordData = new CorrectionWordCardData() { Content = correctionWord };
             _correctionWords.Add(correctionWordData);
             _correctionWordCardGroup.CreateCard(correctionWordData);
         }
