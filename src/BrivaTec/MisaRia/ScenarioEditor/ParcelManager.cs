@@ -74,9 +74,7 @@ namespace BrivaTec.MisaRia.ScenarioEditor
 		{
 			_onlineParcels.Clear();
 
-			UniTask<List<Parcel>> parcelListTask = ParcelRequester.GetParcelList(CurrentSession.Token);
-
-			List<Parcel> onlineParcels = await parcelListTask;
+			List<Parcel> onlineParcels = await ParcelRequester.GetParcelList(CurrentSession.Token);
 
 			for (var i = 0; i < onlineParcels.Count; i++)
 			{
