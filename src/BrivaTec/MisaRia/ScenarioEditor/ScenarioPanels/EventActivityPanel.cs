@@ -12,41 +12,41 @@ namespace BrivaTec.MisaRia.ScenarioEditor.ScenarioPanels
 {
     public class EventActivityPanel : MonoBehaviour
     {
-        [field: SerializeField] private Button _backButton;
-        [field: SerializeField] private TMP_Text _activityTitleText;
-        [field: Space()]
-        [field: SerializeField] private TMP_InputField _titleField;
-        [field: SerializeField] private TMP_InputField _statementField;
-        [field: SerializeField] private TMP_InputField _durationField;
-        [field: Space()]
-        [field: SerializeField] private Toggle _useCutForAllTreesToggle;
-        [field: SerializeField] private GameObject _addTreeCutObject;
-        [field: SerializeField] private Toggle _addTreeCutToggle;
-        [field: SerializeField] private TMP_Dropdown _treeSpeciesDropdown;
-        [field: Space()]
-        [field: SerializeField] private GameObject _treeCutParametersObject;
-        [field: SerializeField] private TextToggleList _treeZonesTextToggleList;
-        [field: SerializeField] private TMP_InputField _ageRangeXField;
-        [field: SerializeField] private TMP_InputField _ageRangeYField;
-        [field: SerializeField] private TMP_InputField _diameterRangeXField;
-        [field: SerializeField] private TMP_InputField _diameterRangeYField;
-        [field: SerializeField] private TMP_InputField _sizeRangeXField;
-        [field: SerializeField] private TMP_InputField _sizeRangeYField;
-        [field: SerializeField] private TMP_Dropdown _deerProtectionDropdown;
-        [field: SerializeField] private Slider _treeCutRateSlider;
-        [field: SerializeField] private TMP_Text _treeCutRateUnit;
-        [field: Space()]
-        [field: SerializeField] private Toggle _useCutForAllShrubsToggle;
-        [field: SerializeField] private GameObject _addShrubCutObject;
-        [field: SerializeField] private Toggle _addShrubCutToggle;
-        [field: SerializeField] private TMP_Dropdown _shrubSpeciesDropdown;
-        [field: Space()]
-        [field: SerializeField] private GameObject _shrubCutParametersObject;
-        [field: SerializeField] private TextToggleList _shrubZonesTextToggleList;
-        [field: SerializeField] private Slider _shrubCutRateSlider;
-        [field: SerializeField] private TMP_Text _shrubCutRateUnit;
-        [field: Space()]
-        [field: SerializeField] private UnityEvent _onBack;
+        [SerializeField] private Button _backButton;
+        [SerializeField] private TMP_Text _activityTitleText;
+        [Space]
+        [SerializeField] private TMP_InputField _titleField;
+        [SerializeField] private TMP_InputField _statementField;
+        [SerializeField] private TMP_InputField _durationField;
+        [Space]
+        [SerializeField] private Toggle _useCutForAllTreesToggle;
+        [SerializeField] private GameObject _addTreeCutObject;
+        [SerializeField] private Toggle _addTreeCutToggle;
+        [SerializeField] private TMP_Dropdown _treeSpeciesDropdown;
+        [Space]
+        [SerializeField] private GameObject _treeCutParametersObject;
+        [SerializeField] private TextToggleList _treeZonesTextToggleList;
+        [SerializeField] private TMP_InputField _ageRangeXField;
+        [SerializeField] private TMP_InputField _ageRangeYField;
+        [SerializeField] private TMP_InputField _diameterRangeXField;
+        [SerializeField] private TMP_InputField _diameterRangeYField;
+        [SerializeField] private TMP_InputField _sizeRangeXField;
+        [SerializeField] private TMP_InputField _sizeRangeYField;
+        [SerializeField] private TMP_Dropdown _deerProtectionDropdown;
+        [SerializeField] private Slider _treeCutRateSlider;
+        [SerializeField] private TMP_Text _treeCutRateUnit;
+        [Space]
+        [SerializeField] private Toggle _useCutForAllShrubsToggle;
+        [SerializeField] private GameObject _addShrubCutObject;
+        [SerializeField] private Toggle _addShrubCutToggle;
+        [SerializeField] private TMP_Dropdown _shrubSpeciesDropdown;
+        [Space]
+        [SerializeField] private GameObject _shrubCutParametersObject;
+        [SerializeField] private TextToggleList _shrubZonesTextToggleList;
+        [SerializeField] private Slider _shrubCutRateSlider;
+        [SerializeField] private TMP_Text _shrubCutRateUnit;
+        [Space]
+        [SerializeField] private UnityEvent _onBack;
 
         public UnityEvent OnBack => _onBack;
         

@@ -9,15 +9,15 @@ namespace BrivaTec.MisaRia.ScenarioEditor.ScenarioPanels
 {
     public class InformationActivityPanel : MonoBehaviour
     {
-        [field: SerializeField] private Button _backButton;
-        [field: SerializeField] private TMP_Text _activityTitleText;
-        [field: Space()]
-        [field: SerializeField] private TMP_InputField _titleField;
-        [field: SerializeField] private TMP_InputField _textField;
-        [field: SerializeField] private TMP_InputField _ImageField;
-        [field: SerializeField] private TMP_InputField _resourceField;
-        [field: Space()]
-        [field: SerializeField] private UnityEvent _onBack;
+        [SerializeField] private Button _backButton;
+        [SerializeField] private TMP_Text _activityTitleText;
+        [Space]
+        [SerializeField] private TMP_InputField _titleField;
+        [SerializeField] private TMP_InputField _textField;
+        [SerializeField] private TMP_InputField _ImageField;
+        [SerializeField] private TMP_InputField _resourceField;
+        [Space]
+        [SerializeField] private UnityEvent _onBack;
 
         public UnityEvent OnBack => _onBack;
         
