@@ -12,7 +12,7 @@ using BrivaTec.Framework;
 namespace BrivaTec.MisaRia.Simulator.Trees
 {
     [Serializable]
-    public class UrpLitBRG1
+    public class ParameterizedUrpLitBRG
     {
         [field: SerializeField] public Mesh Mesh { get; set; }
         [field: SerializeField] public List<Material> Materials { get; set; }
