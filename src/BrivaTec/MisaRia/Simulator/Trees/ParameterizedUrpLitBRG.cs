@@ -156,7 +156,7 @@ namespace BrivaTec.MisaRia.Simulator.Trees
             
             var zero = new Matrix4x4[] { Matrix4x4.zero };
             var matrices = new Matrix4x4[_instanceCount];
-            var ibmatrices = new PackedMatrix[_instanceCount];
+            var packedMatrices = new PackedMatrix[_instanceCount];
             var inverseMatrices = new PackedMatrix[_instanceCount];
             var colors = new Vector4[_instanceCount];            
             var uvTransform = new Vector4[_instanceCount];
@@ -165,9 +165,9 @@ namespace BrivaTec.MisaRia.Simulator.Trees
             {
                 var t = transforms[i];
                 matrices[i] = t.localToWorldMatrix;
-                _positions[i] = (float3)t.position;
-                _extents[i] = (float3)t.GetComponent<Renderer>().bounds.extents;
-                ibmatrices[i] = new PackedMatrix(matrices[i]);
+                _positions[i] = t.position;
+                _extents[i] = t.GetComponent<Renderer>().bounds.extents;
+                packedMatrices[i] = new PackedMatrix(matrices[i]);
                 inverseMatrices[i] = new PackedMatrix(matrices[i].inverse);
                 colors[i] = new Vector4(1, 1, 1, 1);
                 uvTransform[i] = new Vector4(1, 1, 0, 0);
@@ -193,44 +193,44 @@ namespace BrivaTec.MisaRia.Simulator.Trees
                 }
             }
             
-            uint num_ctr = 96;
-            uint matrixOffset = (num_ctr + 48 * _instanceCount);
-            uint worldOffset = (matrixOffset + 48 * _instanceCount);
-            uint colorOffset = (worldOffset + 16 * _instanceCount);
-            uint uvTransformOffset = colorOffset;
+            uint objectToWorldOffset = 96;
+            uint worldToObjectOffset = (objectToWorldOffset + BrgUtility.SizeOfPackedMatrix * _instanceCount);
+            uint colorOffset = (worldToObjectOffset + BrgUtility.SizeOfPackedMatrix * _instanceCount);
+            uint uvTransformOffset = (colorOffset + BrgUtility.SizeOfFloat4 * _instanceCount);
+            uint previousOffset = uvTransformOffset;
             List<uint> parameterOffsets = new List<uint>();
             if (_packedMatrixParameters.Count > 0)
             {
-                parameterOffsets.Add(uvTransformOffset + 16 * _instanceCount);
+                parameterOffsets.Add(previousOffset + BrgUtility.SizeOfFloat4 * _instanceCount);
             }
             for (int i = 1; i < _packedMatrixParameters.Count; i++)
             {
-                parameterOffsets.Add(parameterOffsets[parameterOffsets.Count - 1] + 48 * _instanceCount);
+                parameterOffsets.Add(parameterOffsets[parameterOffsets.Count - 1] + BrgUtility.SizeOfPackedMatrix * _instanceCount);
             }
-            if (parameterOffsets.Count > 0) {uvTransformOffset = parameterOffsets[parameterOffsets.Count - 1];}
+            if (parameterOffsets.Count > 0) {previousOffset = parameterOffsets[parameterOffsets.Count - 1];}
             if (_float4Parameters.Count > 0)
             {
-                parameterOffsets.Add(uvTransformOffset + 48 * _instanceCount);
+                parameterOffsets.Add(previousOffset + BrgUtility.SizeOfPackedMatrix * _instanceCount);
             }
             for (int i = 1; i < _float4Parameters.Count; i++)
             {
-                parameterOffsets.Add(parameterOffsets[parameterOffsets.Count - 1] + 16 * _instanceCount);
+                parameterOffsets.Add(parameterOffsets[parameterOffsets.Count - 1] + BrgUtility.SizeOfFloat4 * _instanceCount);
             }
-            if (parameterOffsets.Count > 0) {uvTransformOffset = parameterOffsets[parameterOffsets.Count - 1];}
+            if (parameterOffsets.Count > 0) {previousOffset = parameterOffsets[parameterOffsets.Count - 1];}
 
             if (_floatParameters.Count > 0)
             {
-                parameterOffsets.Add(uvTransformOffset + 16 * _instanceCount);
+                parameterOffsets.Add(previousOffset + BrgUtility.SizeOfFloat4 * _instanceCount);
             }
             for (int i = 1; i < _floatParameters.Count; i++)
             {
-                parameterOffsets.Add(parameterOffsets[parameterOffsets.Count - 1] + 4 * _instanceCount);
+                parameterOffsets.Add(parameterOffsets[parameterOffsets.Count - 1] + BrgUtility.SizeOfFloat * _instanceCount);
             }
-            if (parameterOffsets.Count > 0) {uvTransformOffset = parameterOffsets[parameterOffsets.Count - 1];}
+            if (parameterOffsets.Count > 0) {previousOffset = parameterOffsets[parameterOffsets.Count - 1];}
             
             if (_intParameters.Count > 0)
             {
-                parameterOffsets.Add(uvTransformOffset + 4 * _instanceCount);
+                parameterOffsets.Add(previousOffset + BrgUtility.SizeOfFloat * _instanceCount);
             }
             for (int i = 1; i < _intParameters.Count; i++)
             {
@@ -238,31 +238,31 @@ namespace BrivaTec.MisaRia.Simulator.Trees
             }
 
             _instanceData.SetData(zero, 0, 0, 1);
-            _instanceData.SetData(ibmatrices, 0, (int)(num_ctr / (4 * 12)), ibmatrices.Length);
-            _instanceData.SetData(inverseMatrices, 0,(int)(matrixOffset / (4*12)), inverseMatrices.Length);
-            _instanceData.SetData(colors, 0, (int)(worldOffset / (4 * 4)), colors.Length);
-            _instanceData.SetData(uvTransform, 0, (int)( colorOffset / (4 * 4)), uvTransform.Length);
+            _instanceData.SetData(packedMatrices, 0, (int)(objectToWorldOffset / BrgUtility.SizeOfPackedMatrix), packedMatrices.Length);
+            _instanceData.SetData(inverseMatrices, 0,(int)(worldToObjectOffset / BrgUtility.SizeOfPackedMatrix), inverseMatrices.Length);
+            _instanceData.SetData(colors, 0, (int)(colorOffset / BrgUtility.SizeOfFloat4), colors.Length);
+            _instanceData.SetData(uvTransform, 0, (int)( uvTransformOffset / BrgUtility.SizeOfFloat4), uvTransform.Length);
 
             var metadata = new NativeArray<MetadataValue>(4, Allocator.Temp);
             metadata[0] = new MetadataValue
             {
                 NameID = Shader.PropertyToID("unity_ObjectToWorld"),
-                Value = 0x80000000 | num_ctr
+                Value = 0x80000000 | objectToWorldOffset
             };
             metadata[1] = new MetadataValue
             {
                 NameID = Shader.PropertyToID("unity_WorldToObject"),
-                Value = 0x80000000 | (matrixOffset)
+                Value = 0x80000000 | (worldToObjectOffset)
             };
             metadata[2] = new MetadataValue
             {
                 NameID = Shader.PropertyToID("_BaseColor"),
-                Value = 0x80000000 | worldOffset
+                Value = 0x80000000 | colorOffset
             }; 
             metadata[3] = new MetadataValue
             {
                 NameID = Shader.PropertyToID("_BaseMap_ST"),
-                Value = 0x80000000 | colorOffset
+                Value = 0x80000000 | uvTransformOffset
             };
             
             _batchID = _brg.AddBatch(metadata, _instanceData.bufferHandle);
@@ -365,17 +365,17 @@ namespace BrivaTec.MisaRia.Simulator.Trees
             
             for (int i = 0; i < _materialIds.Count; i++)
             {
-                var d = new BatchDrawCommand();
-                d.visibleOffset = 0;
-                d.batchID = _batchID;
-                d.materialID = _materialIds[i];
-                d.meshID = _meshID;
-                d.submeshIndex = (ushort)i;
-                d.splitVisibilityMask = 0xff;
-                d.flags = BatchDrawCommandFlags.None;
-                d.sortingPosition = 0;
-                d.visibleCount = (uint)visibleCount;
-                drawCommands->drawCommands[i] = d;
+                var drawCommand = new BatchDrawCommand();
+                drawCommand.visibleOffset = 0;
+                drawCommand.batchID = _batchID;
+                drawCommand.materialID = _materialIds[i];
+                drawCommand.meshID = _meshID;
+                drawCommand.submeshIndex = (ushort)i;
+                drawCommand.splitVisibilityMask = 0xff;
+                drawCommand.flags = BatchDrawCommandFlags.None;
+                drawCommand.sortingPosition = 0;
+                drawCommand.visibleCount = (uint)visibleCount;
+                drawCommands->drawCommands[i] = drawCommand;
             }
             return new JobHandle();
         }

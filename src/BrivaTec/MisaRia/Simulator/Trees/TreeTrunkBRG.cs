@@ -105,9 +105,9 @@ namespace BrivaTec.MisaRia.Simulator.Trees
             _emissionColors = new Vector4[_treeCount];
 
             Vector4[] textureAddOffset = new Vector4[_treeCount];
-            float[] _mossOpacity = new float[_treeCount];
-            float[] _hasIvy = new float[_treeCount];
-            float[] _hasBrogne = new float[_treeCount];
+            float[] mossOpacity = new float[_treeCount];
+            float[] hasIvy = new float[_treeCount];
+            float[] hasBrogne = new float[_treeCount];
 
             float[] height = new float[_treeCount];
             float[] forkHeight = new float[_treeCount];
@@ -150,9 +150,9 @@ namespace BrivaTec.MisaRia.Simulator.Trees
 
                 // Setting the texture offset shift per trunk (to avoid the totality of tree to have an ivy from the same place)
                 textureAddOffset[i] = new Vector4(treeData.Diameter * 4, treeData.TrunkHeight, 0.0f, 0.0f);
-                _mossOpacity[i] = UnityEngine.Random.Range(0.0f, 1.0f);
-                _hasIvy[i] = 0;
-                _hasBrogne[i] = treeData.HasBrogne ? 1 : 0;
+                mossOpacity[i] = UnityEngine.Random.Range(0.0f, 1.0f);
+                hasIvy[i] = 0;
+                hasBrogne[i] = treeData.HasBrogne ? 1 : 0;
 
                 height[i] = treeData.TrunkHeight;
                 forkHeight[i] = treeData.ForkParams?.ForkHeight ?? 0.0f;
@@ -200,9 +200,9 @@ namespace BrivaTec.MisaRia.Simulator.Trees
             _instanceData.SetData(_colors, 0, (int)(_byteAddressColor / BrgUtility.SizeOfFloat4), _colors.Length);
             _instanceData.SetData(_emissionColors, 0, (int)(_byteAddressEmissionColor / BrgUtility.SizeOfFloat4), _emissionColors.Length);
             _instanceData.SetData(textureAddOffset, 0, (int)(byteAddressTextureScaleOffset / BrgUtility.SizeOfFloat4), textureAddOffset.Length);
-            _instanceData.SetData(_mossOpacity, 0, (int)(byteAddressMossOpacity / BrgUtility.SizeOfFloat), _mossOpacity.Length);
-            _instanceData.SetData(_hasIvy, 0, (int)(byteAddressHasIvy / BrgUtility.SizeOfFloat), _hasIvy.Length);
-            _instanceData.SetData(_hasBrogne, 0, (int)(byteAddressHasBrogne / BrgUtility.SizeOfFloat), _hasBrogne.Length);
+            _instanceData.SetData(mossOpacity, 0, (int)(byteAddressMossOpacity / BrgUtility.SizeOfFloat), mossOpacity.Length);
+            _instanceData.SetData(hasIvy, 0, (int)(byteAddressHasIvy / BrgUtility.SizeOfFloat), hasIvy.Length);
+            _instanceData.SetData(hasBrogne, 0, (int)(byteAddressHasBrogne / BrgUtility.SizeOfFloat), hasBrogne.Length);
             _instanceData.SetData(height, 0, (int)(byteAddressTreeHeight / BrgUtility.SizeOfFloat), height.Length);
             _instanceData.SetData(forkHeight, 0, (int)(byteAddressForkHeight / BrgUtility.SizeOfFloat), forkHeight.Length);
             _instanceData.SetData(forkAngle, 0, (int)(byteAddressForkAngle / BrgUtility.SizeOfFloat), forkAngle.Length);
@@ -307,8 +307,8 @@ namespace BrivaTec.MisaRia.Simulator.Trees
                 extents = _treeScales,
                 results = _cullingResults
             };
-            JobHandle sphereCullingJobHandle = job.Schedule((int)_treeCount, 32);
-            sphereCullingJobHandle.Complete();
+            JobHandle cullingJobHandle = job.Schedule((int)_treeCount, 32);
+            cullingJobHandle.Complete();
             int count = 0;
             if(CullingType != CullingType.All)
             {
