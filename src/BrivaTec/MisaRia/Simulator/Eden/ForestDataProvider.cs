@@ -45,8 +45,8 @@ namespace BrivaTec.MisaRia.Simulator.Eden
 
         public void Connect(string path)
         {
-            uint num = EdenInterface.LibraryVersion();
-            Debug.Log($"Eden Version : {num}");
+            uint version = EdenInterface.LibraryVersion();
+            Debug.Log($"Eden Version : {version}");
             EdenInterface.SetLogFile("", "edenDebugLog.txt");
             if (path.IsNullOrEmpty())
             {
@@ -110,16 +110,16 @@ namespace BrivaTec.MisaRia.Simulator.Eden
             uint width = EdenInterface.MapWidth(mapPointer);
             uint height = EdenInterface.MapHeight(mapPointer);
             _ = EdenInterface.MapDepth(mapPointer);
-            float[,] array = new float[width, height];
-            for (uint num = 0u; num < width; num++)
+            float[,] map = new float[width, height];
+            for (uint u = 0u; u < width; u++)
             {
-                for (uint num2 = 0u; num2 < height; num2++)
+                for (uint v = 0u; v < height; v++)
                 {
-                    array[num, num2] = EdenInterface.MapRecall(mapPointer, num, num2);
+                    map[u, v] = EdenInterface.MapRecall(mapPointer, u, v);
                 }
             }
 
-            return array;
+            return map;
         }
 
         private uint[,] CreateManagedMemoryByteMap(MAP_TYPE mapType)
@@ -128,16 +128,16 @@ namespace BrivaTec.MisaRia.Simulator.Eden
             uint width = EdenInterface.MapWidth(mapPointer);
             uint height = EdenInterface.MapHeight(mapPointer);
             _ = EdenInterface.MapDepth(mapPointer);
-            uint[,] array = new uint[width, height];
-            for (uint num = 0u; num < width; num++)
+            uint[,] map = new uint[width, height];
+            for (uint u = 0u; u < width; u++)
             {
-                for (uint num2 = 0u; num2 < height; num2++)
+                for (uint v = 0u; v < height; v++)
                 {
-                    array[num, num2] = EdenInterface.MapPeek(mapPointer, num, num2);
+                    map[u, v] = EdenInterface.MapPeek(mapPointer, u, v);
                 }
             }
 
-            return array;
+            return map;
         }
 
         public void UpdateForest(int numberOfYears)
@@ -158,37 +158,37 @@ namespace BrivaTec.MisaRia.Simulator.Eden
 
         public float getHeightAt(float posX, float posY)
         {
-            float num = 0.5f;
-            int num2 = (int)(posX / num);
-            int num3 = (int)(posY / num);
-            return _elevationData[num2, num3];
+            float cellSize = 0.5f;
+            int u = (int)(posX / cellSize);
+            int v = (int)(posY / cellSize);
+            return _elevationData[u, v];
         }
 
         public EdenTypeTools.LAND_TAG CalculateZone(Vector3 position)
         {
-            int num = (int)(position.x / 0.5f);
-            int num2 = (int)(position.z / 0.5f);
-            if (num < 0 || num >= _landData.GetLength(0))
+            int u = (int)(position.x / 0.5f);
+            int v = (int)(position.z / 0.5f);
+            if (u < 0 || u >= _landData.GetLength(0))
             {
                 return EdenTypeTools.LAND_TAG.Any;
             }
 
-            if (num2 < 0 || num2 >= _landData.GetLength(1))
+            if (v < 0 || v >= _landData.GetLength(1))
             {
                 return EdenTypeTools.LAND_TAG.Any;
             }
 
-            if (_landData[num, num2] == EdenInterface.LandTypeWetland())
+            if (_landData[u, v] == EdenInterface.LandTypeWetland())
             {
                 return EdenTypeTools.LAND_TAG.Wetland;
             }
 
-            if (_landData[num, num2] == EdenInterface.LandTypeLowland())
+            if (_landData[u, v] == EdenInterface.LandTypeLowland())
             {
                 return EdenTypeTools.LAND_TAG.LowLand;
             }
 
-            if (_landData[num, num2] == EdenInterface.LandTypeMountain())
+            if (_landData[u, v] == EdenInterface.LandTypeMountain())
             {
                 return EdenTypeTools.LAND_TAG.Mountain;
             }

@@ -16,8 +16,8 @@ namespace BrivaTec.MisaRia.Simulator.Eden
             _deadTreeDictionary.Clear();
             _deadTreeList.Clear();
             IntPtr groundTrunkGroup = EdenParcelManager.GroundTrunkGroup();
-            int num = EdenInterface.GroupSize(groundTrunkGroup);
-            for (int i = 0; i < num; i++)
+            int deadTreeCount = EdenInterface.GroupSize(groundTrunkGroup);
+            for (int i = 0; i < deadTreeCount; i++)
             {
                 AddDeadTree(i);
             }
@@ -28,19 +28,19 @@ namespace BrivaTec.MisaRia.Simulator.Eden
 
         private void UpdateExistingDeadTreeData()
         {
-            foreach (KeyValuePair<IntPtr, DeadTreeData> item in _deadTreeDictionary)
+            foreach (KeyValuePair<IntPtr, DeadTreeData> pair in _deadTreeDictionary)
             {
-                IntPtr key = item.Key;
-                DeadTreeData value = item.Value;
-                value.Length = EdenInterface.GroundTrunkLength(key);
-                value.Age = EdenInterface.GroundTrunkAge(key);
-                value.Id = EdenInterface.NodeId(key);
-                value.Pointer = key;
-                value.Position = new Vector3(EdenInterface.EntityPosCoord(key, 0u), EdenInterface.EntityPosCoord(key, 2u),
-                    EdenInterface.EntityPosCoord(key, 1u));
-                value.Diameter = EdenInterface.GroundTrunkDiameter(key);
-                value.Azimuth = EdenInterface.GroundTrunkAzimuthalAngle(key);
-                value.Zenith = EdenInterface.GroundTrunkZenithalAngle(key);
+                IntPtr key = pair.Key;
+                DeadTreeData data = pair.Value;
+                data.Length = EdenInterface.GroundTrunkLength(key);
+                data.Age = EdenInterface.GroundTrunkAge(key);
+                data.Id = EdenInterface.NodeId(key);
+                data.Pointer = key;
+                data.Position = new Vector3(EdenInterface.EntityPosCoord(key, (uint)EdenInterface.PositionProperty.X), EdenInterface.EntityPosCoord(key, (uint)EdenInterface.PositionProperty.Z),
+                    EdenInterface.EntityPosCoord(key, (uint)EdenInterface.PositionProperty.Y));
+                data.Diameter = EdenInterface.GroundTrunkDiameter(key);
+                data.Azimuth = EdenInterface.GroundTrunkAzimuthalAngle(key);
+                data.Zenith = EdenInterface.GroundTrunkZenithalAngle(key);
             }
         }
 

@@ -68,7 +68,7 @@ namespace BrivaTec.MisaRia.Simulator.Eden
         public void MarkTree(Tree tree, MarkType markType)
         {
             int id = tree.TreeData.Id;
-            int num = EdenInterface.MarkTypeNone();
+            int edenMark = EdenInterface.MarkTypeNone();
             if (markType == MarkType.Cut || markType == MarkType.Log)
             {
                 if (MarkedForFutureTrees.Remove(id))
@@ -84,7 +84,7 @@ namespace BrivaTec.MisaRia.Simulator.Eden
                     TotalMarkingInfo.AddTree(tree);
                 }
 
-                num = ((markType == MarkType.Cut)
+                edenMark = ((markType == MarkType.Cut)
                     ? EdenInterface.MarkTypeCut()
                     : EdenInterface.MarkTypeLog());
             }
@@ -104,10 +104,10 @@ namespace BrivaTec.MisaRia.Simulator.Eden
 
                 CurrentFutureMarkingInfo.AddTree(tree);
                 MarkedForFutureTrees.Add(id);
-                num = EdenInterface.MarkTypeKeep();
+                edenMark = EdenInterface.MarkTypeKeep();
             }
 
-            EdenInterface.EntitySetMark(tree.Data.Pointer, num);
+            EdenInterface.EntitySetMark(tree.Data.Pointer, edenMark);
             if (markType == MarkType.Cut || markType == MarkType.Log)
             {
                 this.OnCutMarkingChange?.Invoke(CurrentCutMarkingInfo);

@@ -18,8 +18,8 @@ namespace BrivaTec.MisaRia.Simulator.Eden
             _shrubDictionary.Clear();
             _shrubList.Clear();
             IntPtr shrubGroup = EdenParcelManager.ShrubGroup();
-            int num = EdenInterface.GroupSize(shrubGroup);
-            for (int i = 0; i < num; i++)
+            int shrubCount = EdenInterface.GroupSize(shrubGroup);
+            for (int i = 0; i < shrubCount; i++)
             {
                 AddShrub(i);
             }
@@ -30,32 +30,32 @@ namespace BrivaTec.MisaRia.Simulator.Eden
 
         private void UpdateExistingShrubData()
         {
-            foreach (KeyValuePair<IntPtr, ShrubData> item in _shrubDictionary)
+            foreach (KeyValuePair<IntPtr, ShrubData> pair in _shrubDictionary)
             {
-                IntPtr key = item.Key;
-                ShrubData value = item.Value;
-                value.Height = EdenInterface.ShrubHeight(key);
+                IntPtr key = pair.Key;
+                ShrubData data = pair.Value;
+                data.Height = EdenInterface.ShrubHeight(key);
                 StringBuilder stringBuilder = new StringBuilder(20);
                 EdenInterface.ShrubSpeciesName(EdenInterface.ShrubSpecies(key), stringBuilder, 20);
-                value.Species = EdenTypeTools.getShrubSpecieFromName(stringBuilder.ToString());
-                value.Age = EdenInterface.ShrubAge(key);
-                value.Id = EdenInterface.NodeId(key);
-                value.Pointer = key;
-                value.Position = new Vector3(EdenInterface.EntityPosCoord(key, 0u), EdenInterface.EntityPosCoord(key, 2u),
-                    EdenInterface.EntityPosCoord(key, 1u));
-                uint num = EdenInterface.MapPeek(EdenParcelManager.LandMap(), EdenInterface.EntityLocation(key, 0u),
+                data.Species = EdenTypeTools.getShrubSpecieFromName(stringBuilder.ToString());
+                data.Age = EdenInterface.ShrubAge(key);
+                data.Id = EdenInterface.NodeId(key);
+                data.Pointer = key;
+                data.Position = new Vector3(EdenInterface.EntityPosCoord(key, (uint)EdenInterface.PositionProperty.X), EdenInterface.EntityPosCoord(key, (uint)EdenInterface.PositionProperty.Z),
+                    EdenInterface.EntityPosCoord(key, (uint)EdenInterface.PositionProperty.Y));
+                uint landType = EdenInterface.MapPeek(EdenParcelManager.LandMap(), EdenInterface.EntityLocation(key, 0u),
                     EdenInterface.EntityLocation(key, 1u));
-                if (num == EdenInterface.LandTypeLowland())
+                if (landType == EdenInterface.LandTypeLowland())
                 {
-                    value.Zone = EdenTypeTools.LAND_TAG.LowLand;
+                    data.Zone = EdenTypeTools.LAND_TAG.LowLand;
                 }
-                else if (num == EdenInterface.LandTypeWetland())
+                else if (landType == EdenInterface.LandTypeWetland())
                 {
-                    value.Zone = EdenTypeTools.LAND_TAG.Wetland;
+                    data.Zone = EdenTypeTools.LAND_TAG.Wetland;
                 }
-                else if (num == EdenInterface.LandTypeMountain())
+                else if (landType == EdenInterface.LandTypeMountain())
                 {
-                    value.Zone = EdenTypeTools.LAND_TAG.Mountain;
+                    data.Zone = EdenTypeTools.LAND_TAG.Mountain;
                 }
             }
         }

@@ -17,8 +17,8 @@ namespace BrivaTec.MisaRia.Simulator.Eden
             _stumpDictionary.Clear();
             _stumpList.Clear();
             IntPtr stumpGroup = EdenParcelManager.StumpGroup();
-            int num = EdenInterface.GroupSize(stumpGroup);
-            for (int i = 0; i < num; i++)
+            int stumpCount = EdenInterface.GroupSize(stumpGroup);
+            for (int i = 0; i < stumpCount; i++)
             {
                 AddStump(i);
             }
@@ -29,18 +29,18 @@ namespace BrivaTec.MisaRia.Simulator.Eden
 
         private void UpdateExistingStumpData()
         {
-            foreach (KeyValuePair<IntPtr, StumpData> item in _stumpDictionary)
+            foreach (KeyValuePair<IntPtr, StumpData> pair in _stumpDictionary)
             {
-                IntPtr key = item.Key;
-                StumpData value = item.Value;
-                value.Age = EdenInterface.StumpAge(key);
-                value.Id = EdenInterface.NodeId(key);
-                value.Pointer = key;
-                value.Position = new Vector3(EdenInterface.EntityPosCoord(key, 0u), EdenInterface.EntityPosCoord(key, 2u),
-                    EdenInterface.EntityPosCoord(key, 1u));
-                value.Diameter = EdenInterface.StumpDiameter(key);
-                value.Natural = EdenInterface.StumpNatural(key);
-                value.Height = EdenInterface.StumpHeight(key);
+                IntPtr key = pair.Key;
+                StumpData data = pair.Value;
+                data.Age = EdenInterface.StumpAge(key);
+                data.Id = EdenInterface.NodeId(key);
+                data.Pointer = key;
+                data.Position = new Vector3(EdenInterface.EntityPosCoord(key, (uint)EdenInterface.PositionProperty.X), EdenInterface.EntityPosCoord(key, (uint)EdenInterface.PositionProperty.Z),
+                    EdenInterface.EntityPosCoord(key, (uint)EdenInterface.PositionProperty.Y));
+                data.Diameter = EdenInterface.StumpDiameter(key);
+                data.Natural = EdenInterface.StumpNatural(key);
+                data.Height = EdenInterface.StumpHeight(key);
             }
         }
 

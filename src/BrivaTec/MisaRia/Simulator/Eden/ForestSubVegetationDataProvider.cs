@@ -25,22 +25,22 @@ namespace BrivaTec.MisaRia.Simulator.Eden
         public List<SubVegetationData> InitSubVegetationData()
         {
             UnityEngine.Random.InitState(0);
-            int length = SubVegetationMap.GetLength(0);
-            int length2 = SubVegetationMap.GetLength(1);
+            int width = SubVegetationMap.GetLength(0);
+            int height = SubVegetationMap.GetLength(1);
             int density = 1;
             int id = 0;
-            List<SubVegetationData> list = new List<SubVegetationData>();
+            List<SubVegetationData> subVegetationDatas = new List<SubVegetationData>();
             var definedAreas = _areaCreator.DefinedAreas;
             var definedCircles = _areaCreator.DefinedCircles;
-            for (int i = 0; i < length; i += density)
+            for (int i = 0; i < width; i += density)
             {
-                for (int j = 0; j < length2; j += density)
+                for (int j = 0; j < height; j += density)
                 {
                     id++;
-                    uint num = SubVegetationMap[i, j];
-                    uint num2 = _landMap[i, j];
-                    if (num != EdenInterface.ContentTypeRubus1() && num != EdenInterface.ContentTypeRubus2() &&
-                        num != EdenInterface.ContentTypeHerbaceous1() && num != EdenInterface.ContentTypeHerbaceous2())
+                    uint content = SubVegetationMap[i, j];
+                    uint landType = _landMap[i, j];
+                    if (content != EdenInterface.ContentTypeRubus1() && content != EdenInterface.ContentTypeRubus2() &&
+                        content != EdenInterface.ContentTypeHerbaceous1() && content != EdenInterface.ContentTypeHerbaceous2())
                     {
                         continue;
                     }
@@ -48,11 +48,11 @@ namespace BrivaTec.MisaRia.Simulator.Eden
                     SubVegetationData subVegetationData = new SubVegetationData
                     {
                         Id = id,
-                        Position = new Vector3((-1f + 2f * UnityEngine.Random.value + (float)i) * 0.5f,
+                        Position = new Vector3((-1f + 2f * UnityEngine.Random.value + i) * 0.5f,
                             _heightMap[i, j],
-                            (-1f + 2f * UnityEngine.Random.value + (float)j) * 0.5f)
+                            (-1f + 2f * UnityEngine.Random.value + j) * 0.5f)
                     };
-                    if (num == EdenInterface.ContentTypeRubus1() || num == EdenInterface.ContentTypeHerbaceous1())
+                    if (content == EdenInterface.ContentTypeRubus1() || content == EdenInterface.ContentTypeHerbaceous1())
                     {
                         subVegetationData.GrowthStage = GrowthStage.FirstStage;
                     }
@@ -61,12 +61,12 @@ namespace BrivaTec.MisaRia.Simulator.Eden
                         subVegetationData.GrowthStage = GrowthStage.SecondStage;
                     }
 
-                    int num3 = (int)(UnityEngine.Random.value * 3f);
-                    if (num == EdenInterface.ContentTypeHerbaceous1() || num == EdenInterface.ContentTypeHerbaceous2())
+                    int variant = (int)(UnityEngine.Random.value * 3f);
+                    if (content == EdenInterface.ContentTypeHerbaceous1() || content == EdenInterface.ContentTypeHerbaceous2())
                     {
-                        if (num2 == EdenInterface.LandTypeWetland())
+                        if (landType == EdenInterface.LandTypeWetland())
                         {
-                            switch (num3)
+                            switch (variant)
                             {
                                 case 0:
                                     subVegetationData.Species = SubVegetationType.ReedsHigh;
@@ -82,9 +82,9 @@ namespace BrivaTec.MisaRia.Simulator.Eden
                                     break;
                             }
                         }
-                        else if (num2 == EdenInterface.LandTypeLowland())
+                        else if (landType == EdenInterface.LandTypeLowland())
                         {
-                            switch (num3)
+                            switch (variant)
                             {
                                 case 0:
                                     subVegetationData.Species = SubVegetationType.GrassHigh;
@@ -100,9 +100,9 @@ namespace BrivaTec.MisaRia.Simulator.Eden
                                     break;
                             }
                         }
-                        else if (num2 == EdenInterface.LandTypeMountain())
+                        else if (landType == EdenInterface.LandTypeMountain())
                         {
-                            switch (num3)
+                            switch (variant)
                             {
                                 case 0:
                                     subVegetationData.Species = SubVegetationType.GorseHigh;
@@ -123,9 +123,9 @@ namespace BrivaTec.MisaRia.Simulator.Eden
                             subVegetationData.Species = SubVegetationType.GrassLow;
                         }
                     }
-                    else if (num == EdenInterface.ContentTypeRubus1() || num == EdenInterface.ContentTypeRubus2())
+                    else if (content == EdenInterface.ContentTypeRubus1() || content == EdenInterface.ContentTypeRubus2())
                     {
-                        if (num2 == EdenInterface.LandTypeWetland())
+                        if (landType == EdenInterface.LandTypeWetland())
                         {
                             subVegetationData.Species = SubVegetationType.ReedsMedium;
                         }
@@ -135,11 +135,11 @@ namespace BrivaTec.MisaRia.Simulator.Eden
                         }
                     }
 
-                    list.Add(subVegetationData);
+                    subVegetationDatas.Add(subVegetationData);
                 }
             }
 
-            return list;
+            return subVegetationDatas;
         }
 
         public void UpdateSubVegetationData()

@@ -59,8 +59,7 @@ namespace BrivaTec.MisaRia.Simulator.Eden
                     data.Age = EdenInterface.TreeAge(key);
                     var buffer = new StringBuilder(20);
                     EdenInterface.TreeSpeciesName(EdenInterface.TreeSpecies(key), buffer, buffer.Capacity);
-                    var RawSpecies = EdenTypeTools.getTreeSpecieFromName(buffer.ToString());
-                    data.Species = RawSpecies;
+                    data.Species = EdenTypeTools.getTreeSpecieFromName(buffer.ToString());
                     data.Position = new Vector3(
                         EdenInterface.EntityPosCoord(key, (int)EdenInterface.PositionProperty.X),
                         EdenInterface.EntityPosCoord(key, (int)EdenInterface.PositionProperty.Z),
@@ -162,12 +161,12 @@ namespace BrivaTec.MisaRia.Simulator.Eden
                     data.IsMarkedForCut = markType == EdenInterface.MarkTypeCut();
                     data.IsMarkedForLog = markType == EdenInterface.MarkTypeLog();
                     data.IsMarkedForFuture = markType == EdenInterface.MarkTypeKeep();
-                    var type = EdenInterface.MapPeek(EdenParcelManager.LandMap(),
+                    var landType = EdenInterface.MapPeek(EdenParcelManager.LandMap(),
                         EdenInterface.EntityLocation(key, 0), EdenInterface.EntityLocation(key, 1));
 
-                        if (type == EdenInterface.LandTypeLowland()) data.TreeZone = EdenTypeTools.LAND_TAG.LowLand;
-                        else if (type == EdenInterface.LandTypeWetland()) data.TreeZone = EdenTypeTools.LAND_TAG.Wetland;
-                        else if (type == EdenInterface.LandTypeMountain()) data.TreeZone = EdenTypeTools.LAND_TAG.Mountain;
+                        if (landType == EdenInterface.LandTypeLowland()) data.TreeZone = EdenTypeTools.LAND_TAG.LowLand;
+                        else if (landType == EdenInterface.LandTypeWetland()) data.TreeZone = EdenTypeTools.LAND_TAG.Wetland;
+                        else if (landType == EdenInterface.LandTypeMountain()) data.TreeZone = EdenTypeTools.LAND_TAG.Mountain;
                 }
             }
             catch (System.Exception e)
