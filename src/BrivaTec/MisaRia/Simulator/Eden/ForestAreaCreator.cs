@@ -19,29 +19,29 @@ namespace BrivaTec.MisaRia.Simulator.Eden
             var point3 = yRotation * new Vector3(-width / 2, 0, -height / 2);
             var point4 = yRotation * new Vector3(-width / 2, 0, height / 2);
 
-            EdenParcelManager.PositionLocation(x + point1.x, z + point1.z, out var point1Position1, out var point1Position2);
-            EdenParcelManager.PositionLocation(x + point2.x, z + point2.z, out var point2Position1, out var point2Position2);
-            EdenParcelManager.PositionLocation(x + point3.x, z + point3.z, out var point3Position1, out var point3Position2);
-            EdenParcelManager.PositionLocation(x + point4.x, z + point4.z, out var point4Position1, out var point4Position2);
-            EdenInterface.MapPokeQuad(EdenParcelManager.SelectionMap(), _currentId, point1Position1, point1Position2, point2Position1, point2Position2, point3Position1, point3Position2, point4Position1, point4Position2);
+            EdenParcelManager.PositionLocation(x + point1.x, z + point1.z, out var point1U, out var point1V);
+            EdenParcelManager.PositionLocation(x + point2.x, z + point2.z, out var point2U, out var point2V);
+            EdenParcelManager.PositionLocation(x + point3.x, z + point3.z, out var point3U, out var point3V);
+            EdenParcelManager.PositionLocation(x + point4.x, z + point4.z, out var point4U, out var point4V);
+            EdenInterface.MapPokeQuad(EdenParcelManager.SelectionMap(), _currentId, point1U, point1V, point2U, point2V, point3U, point3V, point4U, point4V);
 
             MarkEntities(areaSelectParameters, _currentId);
 
-            var startX = (uint)Mathf.Round(width * 2);
-            var startZ = (uint)Mathf.Round(height * 2);
+            var widthInCells = (uint)Mathf.Round(width * 2);
+            var heightInCells = (uint)Mathf.Round(height * 2);
             if (areaSelectParameters.SelectSubVegetation || shouldCompact)
             {
                 var job = new MapRectangleRegionSelectionJob()
                 {
                     RemoveSubVegetation = areaSelectParameters.SelectSubVegetation,
-                    StartU = point3Position1,
-                    StartV = point3Position2,
-                    Width = startX,
+                    StartU = point3U,
+                    StartV = point3V,
+                    Width = widthInCells,
                     Rotation = -rotation * Mathf.Deg2Rad,
                     CompactValue = shouldCompact ? 1f : -1f,
                     DeCompactValue = shouldCompact ? 0f : -1f
                 };
-                var count = startX * startZ;
+                var count = widthInCells * heightInCells;
                 var batchCount = 256;
                 var handle = new JobHandle();
                 handle = job.Schedule((int)count, batchCount, handle);
@@ -56,10 +56,10 @@ namespace BrivaTec.MisaRia.Simulator.Eden
             return new AreaData
             {
                 Id = _currentId,
-                CenterX = point3Position1,
-                CenterY = point3Position2,
-                Dimension1 = startX,
-                Dimension2 = startZ,
+                CenterX = point3U,
+                CenterY = point3V,
+                Dimension1 = widthInCells,
+                Dimension2 = heightInCells,
                 IsRectangle = true,
                 DecompactOnDelete = shouldCompact,
                 Rotation = -rotation * Mathf.Deg2Rad
@@ -69,9 +69,9 @@ namespace BrivaTec.MisaRia.Simulator.Eden
         public AreaData CreateCircleArea(float x, float z, float radius, AreaSelectParameters areaSelectParameters, bool shouldCompact)
         {
             _currentId++;
-            EdenParcelManager.PositionLocation(x, z, out var startX, out var startZ);
-            EdenParcelManager.PositionLocation(radius, radius, out var dim1, out _);
-            EdenInterface.MapPokeCircle(EdenParcelManager.SelectionMap(), _currentId, startX, startZ, dim1);
+            EdenParcelManager.PositionLocation(x, z, out var centerU, out var centerV);
+            EdenParcelManager.PositionLocation(radius, radius, out var radiusInCells, out _);
+            EdenInterface.MapPokeCircle(EdenParcelManager.SelectionMap(), _currentId, centerU, centerV, radiusInCells);
 
             MarkEntities(areaSelectParameters, _currentId);
 
@@ -80,16 +80,16 @@ namespace BrivaTec.MisaRia.Simulator.Eden
                 var job = new MapCircularRegionSelectionJob()
                 {
                     RemoveSubVegetation = areaSelectParameters.SelectSubVegetation,
-                    CenterX = startX,
-                    CenterY = startZ,
-                    Radius = dim1,
+                    CenterX = centerU,
+                    CenterY = centerV,
+                    Radius = radiusInCells,
                     CompactValue = shouldCompact ? 1f : -1f,
                     DeCompactValue = shouldCompact ? 0f : -1f
                 };
                 var count = 200 * 200;
                 var batchCount = 256;
                 var handle = new JobHandle();
-                handle = job.Schedule((int)count, batchCount, handle);
+                handle = job.Schedule(count, batchCount, handle);
                 handle.Complete();
             }
 
@@ -101,9 +101,9 @@ namespace BrivaTec.MisaRia.Simulator.Eden
             return new AreaData
             {
                 Id = _currentId,
-                CenterX = startX,
-                CenterY = startZ,
-                Dimension1 = dim1,
+                CenterX = centerU,
+                CenterY = centerV,
+                Dimension1 = radiusInCells,
                 IsRectangle = false,
                 DecompactOnDelete = shouldCompact
             };
@@ -178,7 +178,7 @@ namespace BrivaTec.MisaRia.Simulator.Eden
                 var count = 200 * 200;
                 var batchCount = 256;
                 handle = new JobHandle();
-                handle = job.Schedule((int)count, batchCount, handle);
+                handle = job.Schedule(count, batchCount, handle);
                 handle.Complete();
             }
         }

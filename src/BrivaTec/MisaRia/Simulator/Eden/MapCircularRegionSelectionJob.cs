@@ -21,17 +21,17 @@ namespace BrivaTec.MisaRia.Simulator.Eden
             var deltaX = (int) (index2x - CenterX);
             var deltaY = (int) (index2y - CenterY);
 
-            var distance = deltaX * deltaX + deltaY * deltaY;
-            if (distance > Radius * Radius) return;
+            var squaredDistance = deltaX * deltaX + deltaY * deltaY;
+            if (squaredDistance > Radius * Radius) return;
             
             if (RemoveSubVegetation)
             {
-                var tagStyle =
+                var contentTag =
                     (EdenTypeTools.CONTENT_TAG) EdenInterface.MapPeek(EdenParcelManager.ContentMap(), index2x, index2y);
 
-                if (tagStyle == EdenTypeTools.CONTENT_TAG.Herbaceous1 ||
-                    tagStyle == EdenTypeTools.CONTENT_TAG.Herbaceous2 ||
-                    tagStyle == EdenTypeTools.CONTENT_TAG.Rubus1 || tagStyle == EdenTypeTools.CONTENT_TAG.Rubus2)
+                if (contentTag == EdenTypeTools.CONTENT_TAG.Herbaceous1 ||
+                    contentTag == EdenTypeTools.CONTENT_TAG.Herbaceous2 ||
+                    contentTag == EdenTypeTools.CONTENT_TAG.Rubus1 || contentTag == EdenTypeTools.CONTENT_TAG.Rubus2)
                 {
                     EdenInterface.MapPoke(EdenParcelManager.ContentMap(), EdenInterface.ContentTypePath(), index2x,
                         index2y);

@@ -29,12 +29,12 @@ namespace BrivaTec.MisaRia.Simulator.Eden
                 
             if (RemoveSubVegetation)
             {
-                var tagStyle =
+                var contentTag =
                     (EdenTypeTools.CONTENT_TAG) EdenInterface.MapPeek(EdenParcelManager.ContentMap(), activeV, activeU);
 
-                if (tagStyle == EdenTypeTools.CONTENT_TAG.Herbaceous1 ||
-                    tagStyle == EdenTypeTools.CONTENT_TAG.Herbaceous2 ||
-                    tagStyle == EdenTypeTools.CONTENT_TAG.Rubus1 || tagStyle == EdenTypeTools.CONTENT_TAG.Rubus2)
+                if (contentTag == EdenTypeTools.CONTENT_TAG.Herbaceous1 ||
+                    contentTag == EdenTypeTools.CONTENT_TAG.Herbaceous2 ||
+                    contentTag == EdenTypeTools.CONTENT_TAG.Rubus1 || contentTag == EdenTypeTools.CONTENT_TAG.Rubus2)
                 {
                     EdenInterface.MapPoke(EdenParcelManager.ContentMap(), EdenInterface.ContentTypePath(), activeV,
                         activeU);
