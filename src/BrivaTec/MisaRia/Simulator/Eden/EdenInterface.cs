@@ -416,7 +416,7 @@ namespace BrivaTec.MisaRia.Simulator.Eden
         public static extern float TreeTrunkHeight(IntPtr tree);
 
         [DllImport("Forest.dll", EntryPoint = "TreeTrunkHeightDiameterRatio", CallingConvention = CallingConvention.Cdecl)]
-        public static extern float TreeTrunkHeightDiameterRatio(IntPtr parcel);
+        public static extern float TreeTrunkHeightDiameterRatio(IntPtr tree);
 
         [DllImport("Forest.dll", EntryPoint = "TreeTrunkShapeParam", CallingConvention = CallingConvention.Cdecl)]
         public static extern float TreeTrunkShapeParam(IntPtr tree, uint i);

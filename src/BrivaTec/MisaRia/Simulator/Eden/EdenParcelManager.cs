@@ -601,17 +601,17 @@ namespace BrivaTec.MisaRia.Simulator.Eden
             return "Inconnu";
         }
 
-        public static string getLandTagName(UInt32 content)
+        public static string getLandTagName(UInt32 landType)
         {
-            if (content == EdenInterface.LandTypeLowland())
+            if (landType == EdenInterface.LandTypeLowland())
             {
                 return "Plaine";
             }
-            if (content == EdenInterface.LandTypeWetland())
+            if (landType == EdenInterface.LandTypeWetland())
             {
                 return "Humide";
             }
-            if (content == EdenInterface.LandTypeMountain())
+            if (landType == EdenInterface.LandTypeMountain())
             {
                 return "Montagne";
             }
