@@ -61,15 +61,14 @@ namespace BrivaTec.MisaRia.Simulator.Eden
                         tex.SetPixel(u, v, Color.white*0.1f);
                     }
                     
-                    var value = _edenLandData[u, v];
-                    landMask[u, v] = (float) value / 256;
+                    landMask[u, v] = (float) _edenLandData[u, v] / 256;
                 }
             }
 
-            var landMaskData = ScaleAndNormalizeArray(landMask, 256, 256);
-            var grassMaskData = ScaleAndNormalizeArray(grassMask, 256, 256);
-            var pathMaskData = ScaleAndNormalizeArray(pathMask, 256, 256);
-            var waterTexture = ScaleTexture(tex, 256, 256);
+            var landMaskData = ScaleAndNormalizeArray(landMask, SilvaTerrain.TerrainTextureSize, SilvaTerrain.TerrainTextureSize);
+            var grassMaskData = ScaleAndNormalizeArray(grassMask, SilvaTerrain.TerrainTextureSize, SilvaTerrain.TerrainTextureSize);
+            var pathMaskData = ScaleAndNormalizeArray(pathMask, SilvaTerrain.TerrainTextureSize, SilvaTerrain.TerrainTextureSize);
+            var waterTexture = ScaleTexture(tex, SilvaTerrain.TerrainTextureSize, SilvaTerrain.TerrainTextureSize);
 
             return new SilvaTerrainData
           {
@@ -166,7 +165,7 @@ namespace BrivaTec.MisaRia.Simulator.Eden
             var result = new Texture2D(targetWidth, targetHeight, source.format,false);
             for (var i = 0; i < result.height; ++i) {
                 for (var j = 0; j < result.width; ++j) {
-                    var newColor = source.GetPixelBilinear((float)j / (float)result.width, (float)i / (float)result.height);
+                    var newColor = source.GetPixelBilinear((float)j / result.width, (float)i / result.height);
                     result.SetPixel(j, i, newColor);
                 }
             }

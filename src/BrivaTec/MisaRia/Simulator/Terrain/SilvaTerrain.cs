@@ -36,7 +36,7 @@ namespace BrivaTec.MisaRia.Simulator.Terrain
         private SilvaTerrainData _silvaTerrainData;
 
 
-        private static readonly int _WaterMaskId = Shader.PropertyToID("_Mask");
+        private static readonly int WaterMaskId = Shader.PropertyToID("_Mask");
         public void InitTerrain(SilvaTerrainData silvaTerrainData)
         {
             _silvaTerrainData = silvaTerrainData;
@@ -68,7 +68,7 @@ namespace BrivaTec.MisaRia.Simulator.Terrain
             ApplyTerrainData();
             
             
-            _watermaterial.SetTexture(_WaterMaskId, _noiseTexture);
+            _watermaterial.SetTexture(WaterMaskId, _noiseTexture);
             
             _grassPointCloudRenderer.Spawner.DensityProviders.Add(new FloatArrayDensityProvider()
             {

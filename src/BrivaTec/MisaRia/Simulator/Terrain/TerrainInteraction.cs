@@ -11,7 +11,7 @@ namespace BrivaTec.MisaRia.Simulator.Terrain
         private void Start()
         {
             _interactionManager = InteractionManager.Instance;
-            GetComponent<RaycastInteractiveItem>().OnClickEnd.AddListener((v3) => { _interactionManager.Interact((Vector3)v3); });
+            GetComponent<RaycastInteractiveItem>().OnClickEnd.AddListener((point) => { _interactionManager.Interact((Vector3)point); });
         }
     }
 }
