@@ -46,19 +46,19 @@ namespace BrivaTec.MisaRia.Simulator.Generation
 
             foreach (var renderer in _prefab.GetComponentsInChildren<MeshRenderer>())
             {
-                var urp = new UrpLitBRG()
+                var entityBrg = new UrpLitBRG()
                 {
                     Mesh = renderer.GetComponent<MeshFilter>().sharedMesh,
                     Materials = renderer.sharedMaterials.ToList()
                 };
-                _entityBrgs.Add(urp);
+                _entityBrgs.Add(entityBrg);
             }
 
-            (List<Vector3> poss, List<Vector3> normals) = Spawner.Spawn(transform.position);
+            (List<Vector3> positions, List<Vector3> normals) = Spawner.Spawn(transform.position);
 
-            for (var i = 0; i < poss.Count; i++)
+            for (var i = 0; i < positions.Count; i++)
             {
-                var instance = Instantiate(_prefab, poss[i], Quaternion.identity, transform);
+                var instance = Instantiate(_prefab, positions[i], Quaternion.identity, transform);
 
                 instance.transform.up = normals[i];
                 _transforms.Add(instance.transform);

@@ -36,23 +36,23 @@ namespace BrivaTec.MisaRia.Simulator.Generation
                 DestroyImmediate(_meshFilter.sharedMesh);
             }
 
-            (System.Collections.Generic.List<Vector3> poss, System.Collections.Generic.List<Vector3> normals) = Spawner.Spawn(transform.position);
+            (System.Collections.Generic.List<Vector3> positions, System.Collections.Generic.List<Vector3> normals) = Spawner.Spawn(transform.position);
 
-            var pCount = poss.Count;
-            var indices = new int[pCount];
+            var pointCount = positions.Count;
+            var indices = new int[pointCount];
 
-            var colors = new System.Collections.Generic.List<Color>(pCount);
-            var uvCoords = new System.Collections.Generic.List<Vector2>(pCount);
+            var colors = new System.Collections.Generic.List<Color>(pointCount);
+            var uvCoords = new System.Collections.Generic.List<Vector2>(pointCount);
 
-            for (int i = 0; i < pCount; i++)
+            for (int i = 0; i < pointCount; i++)
             {
                 //relative to the spawner
-                poss[i] -= transform.position;
+                positions[i] -= transform.position;
 
                 indices[i] = i;
 
                 //set the height in the blue channel
-                var textureHeight = _heightNoiseTexture == null ? Random.Range(0f, 0.5f) : (GetColorFromTexture(poss[i], _heightNoiseTexture).r * 0.3f);
+                var textureHeight = _heightNoiseTexture == null ? Random.Range(0f, 0.5f) : (GetColorFromTexture(positions[i], _heightNoiseTexture).r * 0.3f);
 
                 //set the thickness and rotation in the red and green channel (values between 0 and 1)
                 var x = Random.Range(0, 1f);
@@ -63,7 +63,7 @@ namespace BrivaTec.MisaRia.Simulator.Generation
 
                 if (!_useRandomUVOffset)
                 {
-                    var textureColor = GetColorFromTexture(poss[i], _uvOffsetTexture);
+                    var textureColor = GetColorFromTexture(positions[i], _uvOffsetTexture);
 
                     if (textureColor.r > textureColor.g && textureColor.r > textureColor.b && textureColor.r > textureColor.a) // Red is the highest
                         uvCoord = new Vector2(0, 0.5f);
@@ -79,7 +79,7 @@ namespace BrivaTec.MisaRia.Simulator.Generation
 
             _mesh = new Mesh { indexFormat = UnityEngine.Rendering.IndexFormat.UInt32 };
 
-            _mesh.SetVertices(poss);
+            _mesh.SetVertices(positions);
             _mesh.SetIndices(indices, MeshTopology.Points, 0);
             _mesh.SetColors(colors);
             _mesh.SetUVs(0, uvCoords);

@@ -43,11 +43,11 @@ namespace BrivaTec.MisaRia.Simulator.Generation
                 originPoint.z += Size.y * UnityEngine.Random.Range(-0.5f, 0.5f);
 
                 var invalidPoint = false;
-                foreach (var might in DensityProviders)
+                foreach (var densityProvider in DensityProviders)
                 {
-                    var mSize = might.GetSize();
-                    var gridValue = CalculatePositionOnGrid(center, originPoint, mSize.x, mSize.y);
-                    if (!might.IsValidPosition(gridValue))
+                    var gridSize = densityProvider.GetSize();
+                    var gridPosition = CalculatePositionOnGrid(center, originPoint, gridSize.x, gridSize.y);
+                    if (!densityProvider.IsValidPosition(gridPosition))
                     {
                         invalidPoint = true;
                         break;
@@ -98,9 +98,9 @@ namespace BrivaTec.MisaRia.Simulator.Generation
                     // use forceUpNormal var to get only facing up surfaces
                     if (!_forceUpNormals && _terrain)
                     {
-                        var infoNormalized_x = (position.x - _terrain.transform.position.x) / _terrain.terrainData.size.x;
-                        var infoNormalized_z = (position.z - _terrain.transform.position.z) / _terrain.terrainData.size.z;
-                        normal = _terrain.terrainData.GetInterpolatedNormal(infoNormalized_x, infoNormalized_z);
+                        var normalizedX = (position.x - _terrain.transform.position.x) / _terrain.terrainData.size.x;
+                        var normalizedZ = (position.z - _terrain.transform.position.z) / _terrain.terrainData.size.z;
+                        normal = _terrain.terrainData.GetInterpolatedNormal(normalizedX, normalizedZ);
                     }
 
                     normals.Add(normal);
