@@ -50,8 +50,8 @@ namespace BrivaTec.MisaRia.Simulator.ForestEntities
             foreach (var forestEntity in forestEntities)
             {
                 var variationIndex = forestEntity.VariationIndex;
-                var transform = forestEntity.GameObject.GetComponentInChildren<MeshRenderer>().transform;
-                ForestEntityBrgs[forestEntity.Data.SpeciesName][variationIndex].AddTransform(transform, forestEntity.Data.Id);
+                var rendererTransform = forestEntity.GameObject.GetComponentInChildren<MeshRenderer>().transform;
+                ForestEntityBrgs[forestEntity.Data.SpeciesName][variationIndex].AddTransform(rendererTransform, forestEntity.Data.Id);
             }
 
             foreach (var speciesName in ForestEntityBrgs.Keys)

@@ -24,10 +24,10 @@ namespace BrivaTec.MisaRia.Simulator.ForestEntities
 					_pool[mapping.Key].Add(new Queue<IForestEntity>());
 					for (var i = 0; i < _poolSize; i++)
 					{
-						var obj = Instantiate(prefab);
-						obj.gameObject.SetActive(false);
-						obj.transform.parent = transform;
-						_pool[mapping.Key][^1].Enqueue(obj.GetComponent<IForestEntity>());
+						var entityObject = Instantiate(prefab);
+						entityObject.gameObject.SetActive(false);
+						entityObject.transform.parent = transform;
+						_pool[mapping.Key][^1].Enqueue(entityObject.GetComponent<IForestEntity>());
 					}
 				}
 			}
@@ -48,8 +48,8 @@ namespace BrivaTec.MisaRia.Simulator.ForestEntities
 
 			if (_pool[species][index].Count == 0)
 			{
-				var obj = Instantiate(_prefabDict[species][index].gameObject);
-				_pool[species][index].Enqueue(obj.GetComponent<IForestEntity>());
+				var entityObject = Instantiate(_prefabDict[species][index].gameObject);
+				_pool[species][index].Enqueue(entityObject.GetComponent<IForestEntity>());
 			}
 
 			var instance = _pool[species][index].Dequeue();

@@ -90,11 +90,11 @@ namespace BrivaTec.MisaRia.Simulator.Trees
             {
                 _treeBrgManager.TreeBranchBrgs.Add(species, new List<UrpLitBRG>());
 
-                foreach (GameObject gameObject in _treeBranchDictionary[species])
+                foreach (GameObject branchPrefab in _treeBranchDictionary[species])
                 {
                     UrpLitBRG brg = new();
-                    brg.Mesh = gameObject.GetComponentInChildren<MeshFilter>().sharedMesh;
-                    brg.Materials = new List<Material>(gameObject.GetComponentInChildren<Renderer>().sharedMaterials);
+                    brg.Mesh = branchPrefab.GetComponentInChildren<MeshFilter>().sharedMesh;
+                    brg.Materials = new List<Material>(branchPrefab.GetComponentInChildren<Renderer>().sharedMaterials);
                     _treeBrgManager.TreeBranchBrgs[species].Add(brg);
                 }
             }

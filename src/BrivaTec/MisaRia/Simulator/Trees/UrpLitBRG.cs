@@ -336,15 +336,15 @@ namespace BrivaTec.MisaRia.Simulator.Trees
 				alignment, Allocator.TempJob);
 
 			drawCommands->drawCommandPickingInstanceIDs = null;
-			int tempIndex = 0;
+			int visibleIndex = 0;
 			if (CullingType != CullingType.All)
 			{
 				for (int i = 0; i < _instanceCount; i++)
 				{
 					if ((!_hiddenInstances[i] && _cullingResults[i]) || CullingType == CullingType.None)
 					{
-						drawCommands->visibleInstances[tempIndex] = i;
-						tempIndex++;
+						drawCommands->visibleInstances[visibleIndex] = i;
+						visibleIndex++;
 					}
 				}
 			}
