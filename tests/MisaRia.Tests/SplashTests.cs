@@ -10,7 +10,7 @@ namespace MisaRia.Tests
             using var player = new TestPlayer("Splash");
 
             Assert.Contains("SplashImage [raw image: texture 64x36", player.Run("show Canvas"));
-            Assert.Contains(player.Logs, l => l.StartsWith("[Log] [SV-1] Splash loaded from: "));
+            Assert.Contains(player.Logs, l => l.StartsWith("[Log] Splash loaded from: "));
 
             // A command typed without its argument is refused, and the splash goes on
             Assert.Equal("wait: missing or wrong argument", player.Run("wait"));
@@ -25,7 +25,7 @@ namespace MisaRia.Tests
         {
             using var player = new TestPlayer("Splash", withRunFiles: false);
 
-            Assert.Contains(player.Logs, l => l.StartsWith("[Warning] [SV-1] No splash JPEG found"));
+            Assert.Contains(player.Logs, l => l.StartsWith("[Warning] No splash JPEG found"));
             player.Run("wait 5");
             Assert.Equal("LoginMenu", player.Run("scene"));
         }

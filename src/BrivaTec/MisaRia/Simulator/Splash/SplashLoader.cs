@@ -111,7 +111,7 @@ namespace BrivaTec.MisaRia.Simulator.Splash
 
             if (string.IsNullOrEmpty(appRoot))
             {
-                Debug.LogWarning("[SV-1] Could not resolve application root directory for splash image.");
+                Debug.LogWarning("Could not resolve application root directory for splash image.");
                 return;
             }
 
@@ -127,7 +127,7 @@ namespace BrivaTec.MisaRia.Simulator.Splash
 
             if (string.IsNullOrEmpty(path) || !File.Exists(path))
             {
-                Debug.LogWarning($"[SV-1] No splash JPEG found in '{appRoot}'. Keeping default background.");
+                Debug.LogWarning($"No splash JPEG found in '{appRoot}'. Keeping default background.");
                 return;
             }
 
@@ -139,7 +139,7 @@ namespace BrivaTec.MisaRia.Simulator.Splash
             }
             catch (Exception e)
             {
-                Debug.LogWarning($"[SV-1] Failed to read splash '{path}': {e.Message}");
+                Debug.LogWarning($"Failed to read splash '{path}': {e.Message}");
                 return;
             }
 
@@ -156,11 +156,11 @@ namespace BrivaTec.MisaRia.Simulator.Splash
                     _splashImage.color = new Color(1f, 1f, 1f, 0f);
                 }
 
-                Debug.Log($"[SV-1] Splash loaded from: {path}");
+                Debug.Log($"Splash loaded from: {path}");
             }
             else
             {
-                Debug.LogWarning($"[SV-1] Failed to decode splash JPEG: {path}");
+                Debug.LogWarning($"Failed to decode splash JPEG: {path}");
             }
         }
     }
