@@ -6,8 +6,8 @@ namespace BrivaTec.Framework.Core.ClassExtension
 	{
 		public static void DrawLine(Vector3 p1, Vector3 p2, float width, Color color, float duration = 0)
 		{
-			int centerId = Mathf.CeilToInt(width);
-			if (centerId == 1)
+			int lineCount = Mathf.CeilToInt(width);
+			if (lineCount == 1)
 				Debug.DrawLine(p1, p2, color, duration);
 			else
 			{
@@ -22,9 +22,9 @@ namespace BrivaTec.Framework.Core.ClassExtension
 				var v2 = (camera.transform.position - p1).normalized; // direction to camera
 				var n = Vector3.Cross(v1, v2); // normal vector
 
-				for (int i = 0; i < centerId; i++)
+				for (int i = 0; i < lineCount; i++)
 				{
-					var offset = n * width * ((i / (float)(centerId - 1) - 0.5f));
+					var offset = n * width * ((i / (float)(lineCount - 1) - 0.5f));
 					offset = n * i * 0.0005f;
 					Debug.DrawLine(p1 + offset, p2 + offset, color, duration);
 				}
