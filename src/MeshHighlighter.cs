@@ -61,16 +61,16 @@ public class MeshHighlighter : SerializedMonoBehaviour
 
         for (var i = 0; i < _meshPoolSize; i++)
         {
-            var temp = new GameObject("Mesh");
+            var meshObject = new GameObject("Mesh");
             
-            temp.transform.parent = transform;
+            meshObject.transform.parent = transform;
             
-            temp.AddComponent<MeshFilter>();
-            temp.AddComponent<MeshRenderer>();
+            meshObject.AddComponent<MeshFilter>();
+            meshObject.AddComponent<MeshRenderer>();
             
-            temp.gameObject.SetActive(false);
+            meshObject.SetActive(false);
 
-            _highlightedMeshDatas.Add(new HighlightedMeshData(temp.GetComponent<MeshFilter>(), null, Vector3.zero, Quaternion.identity));
+            _highlightedMeshDatas.Add(new HighlightedMeshData(meshObject.GetComponent<MeshFilter>(), null, Vector3.zero, Quaternion.identity));
         }
     }
 
@@ -81,25 +81,25 @@ public class MeshHighlighter : SerializedMonoBehaviour
 
     public void SetHighlightActive(Transform target, bool value, bool outline = false)
     {
-        var tempImage = target.GetComponent<Image>();
+        var image = target.GetComponent<Image>();
         
-        if (tempImage)
+        if (image)
         {
-            tempImage.gameObject.SetActive(value);
+            image.gameObject.SetActive(value);
 
             if (value)
             {
-                if (!_targetImageColorDictionary.ContainsKey(tempImage))
+                if (!_targetImageColorDictionary.ContainsKey(image))
                 {
-                    _targetImageColorDictionary.Add(tempImage, tempImage.color);
+                    _targetImageColorDictionary.Add(image, image.color);
                 }
             }
             else
             {
-                if (_targetImageColorDictionary.ContainsKey(tempImage))
+                if (_targetImageColorDictionary.ContainsKey(image))
                 {
-                    tempImage.color = _targetImageColorDictionary[tempImage];
-                    _targetImageColorDictionary.Remove(tempImage);
+                    image.color = _targetImageColorDictionary[image];
+                    _targetImageColorDictionary.Remove(image);
                 }
             }
         }
@@ -184,14 +184,14 @@ public class MeshHighlighter : SerializedMonoBehaviour
 
                         var materialsCount = _materialDictionary[materialKey].Count;
                         
-                        var list = new Material[amountOfMaterialToAdd * materialsCount];
+                        var materials = new Material[amountOfMaterialToAdd * materialsCount];
                         
                         for (var j = 0; j < amountOfMaterialToAdd * materialsCount; j++)
                         {
-                            list[j] = _materialDictionary[materialKey][j / amountOfMaterialToAdd];
+                            materials[j] = _materialDictionary[materialKey][j / amountOfMaterialToAdd];
                         }
 
-                        highlightedMeshData.meshFilter.GetComponent<MeshRenderer>().materials = list;
+                        highlightedMeshData.meshFilter.GetComponent<MeshRenderer>().materials = materials;
                         highlightedMeshData.targetTransform = realTargetTransform;
                         highlightedMeshData.meshFilter.gameObject.SetActive(true);
                         
@@ -244,13 +244,13 @@ public class MeshHighlighter : SerializedMonoBehaviour
                 }
                 else
                 {
-                    var remove = meshToHighlightList.Find(x => x.transform == highlightedMeshData.targetTransform);
+                    var meshToRemove = meshToHighlightList.Find(x => x.transform == highlightedMeshData.targetTransform);
 
-                    if (remove != null)
+                    if (meshToRemove != null)
                     {
                         highlightedMeshData.targetTransform = null;
                         highlightedMeshData.meshFilter.gameObject.SetActive(false);
-                        meshToHighlightList.Remove(remove);
+                        meshToHighlightList.Remove(meshToRemove);
                     }
                 }
             }
