@@ -114,9 +114,9 @@ namespace BrivaTec.Framework.Core.Cameras
             _defaultHeightInputAction.action.performed -= SetDefaultHeight;
         }
 
-        private void SetDefaultHeight(InputAction.CallbackContext action)
+        private void SetDefaultHeight(InputAction.CallbackContext context)
         {
-            if (!action.performed)
+            if (!context.performed)
             {
                 return;
             }
