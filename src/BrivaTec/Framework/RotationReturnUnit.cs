@@ -9,25 +9,4 @@ namespace BrivaTec.Framework
         Radiant = Radians,
         Turn = Turns
     }
-
-    public enum Axe
-    {
-        None,
-        X,
-        Y,
-        Z,
-        W,
-        XNegative,
-        YNegative,
-        ZNegative,
-        Right = X,
-        Up = Y,
-        Forward = Z,
-        RightNegative = XNegative,
-        UpNegative = YNegative,
-        ForwardNegative = ZNegative,
-        OptionalAxe1 = XNegative,
-        OptionalAxe2 = YNegative,
-        OptionalAxe3 = ZNegative
-    }
 }
